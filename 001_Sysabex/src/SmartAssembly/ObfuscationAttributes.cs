@@ -81,4 +81,19 @@ namespace SmartAssembly
     {
         public DoNotMoveMethodsAttribute() { }
     }
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class DoNotObfuscateAttribute : Attribute
+    {
+        public DoNotObfuscateAttribute() { }
+    }
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface)]
+    public sealed class DoNotObfuscateTypeAttribute : Attribute
+    {
+        public DoNotObfuscateTypeAttribute() { }
+    }
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface)]
+    public sealed class DoNotPruneTypeAttribute : Attribute
+    {
+        public DoNotPruneTypeAttribute() { }
+    }
 }

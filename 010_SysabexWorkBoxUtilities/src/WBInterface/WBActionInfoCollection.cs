@@ -159,7 +159,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
                     reader.Close();
 
                     throw new WBXmlDeserializationException(
-                        WBInterfaceBase.ParseExceptionString, exc, _parseData);
+                        this.ParseExceptionString, exc, _parseData);
                 }
             }
         }
