@@ -1,0 +1,114 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Sysabex.Tests
+{
+    /// <summary>Runs the stand-ins and the programs as a user would: each in its own process.</summary>
+    internal sealed class Stands : IDisposable
+    {
+        internal readonly string Folder = Path.Combine(Path.GetTempPath(), "sysabex-" + Guid.NewGuid().ToString("N"));
+        internal readonly string SqlLog;
+        internal readonly int Port;
+        private readonly Process sql;
+
+        internal Stands()
+        {
+            Directory.CreateDirectory(Folder);
+            SqlLog = Path.Combine(Folder, "sql.log");
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            sql = Start("Tds.exe", Port + " " + SqlLog, null);
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    new TcpClient("127.0.0.1", Port).Close();
+                    return;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        internal static string Root
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+                while (!File.Exists(Path.Combine(dir.FullName, "Sysabex.sln")))
+                {
+                    dir = dir.Parent;
+                }
+                return dir.FullName;
+            }
+        }
+
+        /// <summary>Copies a farm file of stubs/ into the folder, its database server on this run's port.</summary>
+        internal string Farm(string name)
+        {
+            string path = Path.Combine(Folder, name);
+            File.WriteAllText(path, File.ReadAllText(Path.Combine(Root, "stubs", name)).Replace("127.0.0.1,14330", "127.0.0.1," + Port));
+            return path;
+        }
+
+        internal string Run(string program, string farm)
+        {
+            using (Process process = Start(program, string.Empty, farm))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
+        internal string Sql
+        {
+            get
+            {
+                using (var reader = new StreamReader(new FileStream(SqlLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
+        }
+
+        private Process Start(string program, string arguments, string farm)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program) + "\" " + arguments)
+            {
+                WorkingDirectory = Folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            };
+            if (farm != null)
+            {
+                info.EnvironmentVariables["SP_FARM"] = farm;
+            }
+            Process process = Process.Start(info);
+            process.StandardInput.Close();
+            return process;
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                sql.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
+            sql.Dispose();
+            Directory.Delete(Folder, true);
+        }
+    }
+}
