@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Xml.Linq;
 
 namespace Sysabex.Tests
 {
@@ -52,11 +53,23 @@ namespace Sysabex.Tests
         }
 
         /// <summary>Copies a farm file of stubs/ into the folder, its database server on this run's port.</summary>
-        internal string Farm(string name)
+        internal string Farm(string name, Action<XDocument> change = null)
         {
             string path = Path.Combine(Folder, name);
-            File.WriteAllText(path, File.ReadAllText(Path.Combine(Root, "stubs", name)).Replace("127.0.0.1,14330", "127.0.0.1," + Port));
+            var farm = XDocument.Parse(File.ReadAllText(Path.Combine(Root, "stubs", name)).Replace("127.0.0.1,14330", "127.0.0.1," + Port));
+            if (change != null)
+            {
+                change(farm);
+            }
+            farm.Save(path);
             return path;
+        }
+
+        /// <summary>Points the farm stand-in of this process at a farm file.</summary>
+        internal static void UseFarm(string path)
+        {
+            Environment.SetEnvironmentVariable("SP_FARM", path);
+            Microsoft.SharePoint.Administration.FarmFile.Reset();
         }
 
         internal string Run(string program, string farm)

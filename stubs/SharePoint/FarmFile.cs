@@ -22,6 +22,12 @@ namespace Microsoft.SharePoint.Administration
             }
         }
 
+        /// <summary>Drops the farm read so far; the next use reads the farm file again.</summary>
+        internal static void Reset()
+        {
+            root = null;
+        }
+
         private static string Locate()
         {
             string path = Environment.GetEnvironmentVariable("SP_FARM");
@@ -52,6 +58,18 @@ namespace Microsoft.SharePoint.Administration
         internal static Guid Id(XElement element)
         {
             return new Guid(Attr(element, "Id"));
+        }
+
+        internal static XElement ById(string name, Guid id)
+        {
+            foreach (XElement element in Root.Descendants(name))
+            {
+                if (Id(element) == id)
+                {
+                    return element;
+                }
+            }
+            return null;
         }
     }
 }
