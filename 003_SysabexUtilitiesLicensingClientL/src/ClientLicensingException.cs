@@ -33,6 +33,15 @@ namespace Sysabex.Utilities.Licensing.ClientLicensing
         {
             m_ErrorCode = errorCode;
         }
+        internal ClientLicensingException(ErrorCodes errorCode) : this((int)errorCode)
+        {
+        }
+        internal ClientLicensingException(ErrorCodes errorCode, string message) : this((int)errorCode, message)
+        {
+        }
+        internal ClientLicensingException(ErrorCodes errorCode, string message, Exception inner) : this((int)errorCode, message, inner)
+        {
+        }
         protected ClientLicensingException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WorkflowActions;
 using NLog;
+using NLog.Targets;
 
 namespace Sysabex.WorkBox.Common
 {
@@ -17,7 +18,7 @@ namespace Sysabex.WorkBox.Common
     /// <summary>
     /// Delegate for creatign an NLog Target needed for logging
     /// </summary>
-    internal delegate Target GetLogTarget(Attribute a, WorkflowContext c);
+    internal delegate Target CreateTarget(Attribute a, WorkflowContext c);
 
     /// <summary>
     /// This interface is for all Boxes that can be snapshoted aka. ticked by windows service
@@ -108,7 +109,9 @@ namespace Sysabex.WorkBox.Common
         /// Members are alphabetical, not in order of severity, so comparing their numeric values
         /// says nothing about which level is more severe.
         /// </summary>
-        Debug, Error, Fatal, Info, Off, Trace, Warn
+        Debug, Error, Fatal, Info, Off, Trace, Warn,
+        Exception, Information, Verbose, General, Info_Progress, Medium, Debugging, Detail,
+        TraceUnhandledException, FatalUnhandledException
     }
 
     /// <summary>
@@ -116,7 +119,9 @@ namespace Sysabex.WorkBox.Common
     /// </summary>
     public enum WBLogSource
     {
-        Unknown, Activity, InternalActivity, Designer, WebService, XPathParser, BoxFunction
+        Unknown, Activity, InternalActivity, Designer, WebService, XPathParser, BoxFunction,
+        Condition, SESSION, WBWorkflowLogger, WorkflowEngine, WBActivityLogger, WorkFlow, All,
+        SharePoint, Workflow, WorkflowActivity, Runtime, Desktop, ShareLogger
     }
 }
 

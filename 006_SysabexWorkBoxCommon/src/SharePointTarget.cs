@@ -68,7 +68,7 @@ namespace Sysabex.WorkBox.Common
         /// Writes logging event to the log target.
         /// </summary>
         /// <param name="logEvents">Logging events to be written out.</param>
-        protected override void Write(LogEventInfo[] logEvents)
+        protected void Write(LogEventInfo[] logEvents)
         {
             if (logEvents != null && logEvents.Length > 0)
             {
@@ -76,7 +76,7 @@ namespace Sysabex.WorkBox.Common
                 // the trace session has enabled events through the callback.
                 TraceProvider.RegisterTraceProvider();
 
-                if (Header != null && Header.Length > 0)
+                if (Header != null && Header.Render(logEvents[0]).Length > 0)
                 {
                     TraceProvider.WriteTrace(
                         0, // not used field 
@@ -85,7 +85,7 @@ namespace Sysabex.WorkBox.Common
                         Image, // appFriendlyName
                         Product, // productName
                         Source.ToString(), // categoryName
-                        Header); // message
+                        Header.Render(logEvents[0])); // message
                 }
 
                 foreach (LogEventInfo logEvent in logEvents)
@@ -102,7 +102,7 @@ namespace Sysabex.WorkBox.Common
                         logEvent.FormattedMessage); // message
                 }
 
-                if (Footer != null && Footer.Length > 0)
+                if (Footer != null && Footer.Render(logEvents[0]).Length > 0)
                 {
                     TraceProvider.WriteTrace(
                         0, // not used field 
@@ -111,7 +111,7 @@ namespace Sysabex.WorkBox.Common
                         Image, // appFriendlyName
                         Product, // productName
                         Source.ToString(), // categoryName
-                        Footer); // message
+                        Footer.Render(logEvents[0])); // message
                 }
 
                 TraceProvider.UnregisterTraceProvider();

@@ -135,7 +135,7 @@ namespace Sysabex.WorkBox.Common
                     // GetProperty returns null and this throws.
                     string levelMailStr = at.GetType().GetProperty("MinimalLevel").GetValue(at, null).ToString();
 
-                    LogLevel ll = LogLevel.FromString(levelMailStr);
+                    LogLevel ll = LogLevel.FromString(NLogLevelName(levelMailStr));
 
                     // A "*" rule sends every logger name at level ll or above to the single
                     // target.
@@ -151,6 +151,33 @@ namespace Sysabex.WorkBox.Common
 
             }
             return null;
+        }
+
+        /// <summary>
+        /// The NLog level that a WorkBox level stands for; NLog's own names pass unchanged.
+        /// </summary>
+        private static string NLogLevelName(string level)
+        {
+            switch (level)
+            {
+                case "Exception":
+                case "TraceUnhandledException":
+                    return "Error";
+                case "FatalUnhandledException":
+                    return "Fatal";
+                case "Information":
+                case "General":
+                case "Info_Progress":
+                case "Medium":
+                    return "Info";
+                case "Debugging":
+                    return "Debug";
+                case "Verbose":
+                case "Detail":
+                    return "Trace";
+                default:
+                    return level;
+            }
         }
 
         #endregion

@@ -102,7 +102,7 @@ namespace Sysabex.WorkBox.Common
         public WBSharePointLoggerAttribute(WBLogSource s, WBLogLevel minimalLevel, String image)
         {
             // MinimalLevel is later read by reflection and its name parsed with NLog
-            // LogLevel.FromString, so WBLogLevel member names must match NLog level names.
+            // LogLevel.FromString, after WBLogger maps WorkBox-only level names to NLog ones.
             MinimalLevel = minimalLevel;
             // Product is always fixed here; only source, level and image vary between logged
             // classes.

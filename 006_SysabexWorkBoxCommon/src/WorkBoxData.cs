@@ -133,6 +133,15 @@ namespace Sysabex.WorkBox.Common
             this.Source = logSource;
             this.MinimalLevel = minimalLevel;
         }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="WBMailLoggerAttribute"/> class that mails
+        /// errors and worse.
+        /// </summary>
+        public WBMailLoggerAttribute(String author, WBLogSource logSource)
+            : this(author, logSource, WBLogLevel.Error)
+        {
+        }
         #endregion
     }
     #endregion

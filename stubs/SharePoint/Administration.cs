@@ -11,16 +11,120 @@ namespace Microsoft.SharePoint.Administration
 {
     public enum SPUrlZone { Default, Intranet, Internet, Custom, Extranet }
 
-    public class SPFarm
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class PersistedAttribute : Attribute
+    {
+    }
+
+    /// <summary>An object the farm keeps by id; Update stores it, SPFarm.GetObject finds it.</summary>
+    public class SPPersistedObject
+    {
+        private Hashtable properties;
+
+        protected SPPersistedObject()
+        {
+        }
+
+        protected SPPersistedObject(string name, SPPersistedObject parent)
+            : this(name, parent, Guid.NewGuid())
+        {
+        }
+
+        protected SPPersistedObject(string name, SPPersistedObject parent, Guid id)
+        {
+            this.Name = name;
+            this.Parent = parent;
+            this.StoredId = id;
+        }
+
+        private Guid StoredId;
+
+        public string Name { get; set; }
+
+        public SPPersistedObject Parent { get; private set; }
+
+        public virtual Guid Id
+        {
+            get { return StoredId; }
+        }
+
+        public virtual Hashtable Properties
+        {
+            get { return properties ?? (properties = new Hashtable()); }
+        }
+
+        public virtual void Update()
+        {
+            FarmFile.Objects[Id] = this;
+        }
+
+        public virtual void Delete()
+        {
+            FarmFile.Objects.Remove(Id);
+        }
+    }
+
+    public enum SPServerRole { Invalid, WebFrontEnd, Application, SingleServer }
+
+    public class SPServer
+    {
+        internal SPServer(string address, SPServerRole role)
+        {
+            Address = address;
+            Role = role;
+        }
+
+        public string Address { get; private set; }
+
+        public SPServerRole Role { get; private set; }
+    }
+
+    public class SPFarm : SPPersistedObject
     {
         public static SPFarm Local
         {
             get { return new SPFarm(); }
         }
 
-        public Guid Id
+        public override Guid Id
         {
             get { return FarmFile.Id(FarmFile.Root); }
+        }
+
+        /// <summary>The farm's property bag; kept for the life of the process.</summary>
+        public override Hashtable Properties
+        {
+            get { return FarmFile.Properties; }
+        }
+
+        public Guid TraceSessionGuid
+        {
+            get { return Id; }
+        }
+
+        /// <summary>The farm's servers: Server elements of the farm file (Name, Role).</summary>
+        public IEnumerable<SPServer> Servers
+        {
+            get
+            {
+                return FarmFile.Root.Elements("Server")
+                    .Select(e => new SPServer(FarmFile.Attr(e, "Name"), (SPServerRole)Enum.Parse(typeof(SPServerRole), FarmFile.Attr(e, "Role"))))
+                    .ToList();
+            }
+        }
+
+        public SPPersistedObject GetObject(Guid id)
+        {
+            SPPersistedObject found;
+            return FarmFile.Objects.TryGetValue(id, out found) ? found : null;
+        }
+
+        public override void Update()
+        {
+        }
+
+        public void Update(bool ensure)
+        {
         }
     }
 
@@ -55,6 +159,16 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
+    public class SPOutboundMailServiceInstance
+    {
+        internal SPOutboundMailServiceInstance(string address)
+        {
+            Server = new SPServer(address, SPServerRole.Application);
+        }
+
+        public SPServer Server { get; private set; }
+    }
+
     public class SPWebApplication
     {
         internal readonly XElement Element;
@@ -86,7 +200,28 @@ namespace Microsoft.SharePoint.Administration
 
         public SPJobDefinitionCollection JobDefinitions
         {
-            get { return new SPJobDefinitionCollection(Element); }
+            get { return new SPJobDefinitionCollection(this); }
+        }
+
+        /// <summary>The jobs of this application that are executing now.</summary>
+        public IEnumerable<SPRunningJob> RunningJobs
+        {
+            get { return FarmFile.RunningJobs.Where(j => j.WebApplicationId == Id).ToList(); }
+        }
+
+        /// <summary>The outbound mail server (attribute OutboundMailServer), or null.</summary>
+        public SPOutboundMailServiceInstance OutboundMailServiceInstance
+        {
+            get
+            {
+                string server = FarmFile.Attr(Element, "OutboundMailServer");
+                return server.Length == 0 ? null : new SPOutboundMailServiceInstance(server);
+            }
+        }
+
+        public string OutboundMailSenderAddress
+        {
+            get { return FarmFile.Attr(Element, "OutboundMailSender"); }
         }
 
         public Uri GetResponseUri(SPUrlZone zone)
@@ -105,6 +240,11 @@ namespace Microsoft.SharePoint.Administration
         public static SPAdministrationWebApplication Local
         {
             get { return new SPAdministrationWebApplication(FarmFile.Root.Element("CentralAdministration")); }
+        }
+
+        public static SPAdministrationWebApplication GetInstanceLocalToFarm(SPFarm farm)
+        {
+            return Local;
         }
     }
 
@@ -253,42 +393,165 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
+    public enum SPJobLockType { None, ContentDatabase, Job }
+
+    public enum SPRunningJobStatus { Initialized, Online, Paused, Failed }
+
+    public class SPRunningJob
+    {
+        internal Guid WebApplicationId;
+
+        internal SPRunningJob(SPJobDefinition job)
+        {
+            WebApplicationId = job.WebApplication.Id;
+            JobDefinitionTitle = job.Title;
+            JobDefinitionId = job.Id;
+            Status = SPRunningJobStatus.Online;
+        }
+
+        public Guid JobDefinitionId { get; private set; }
+
+        public string JobDefinitionTitle { get; private set; }
+
+        public SPRunningJobStatus Status { get; private set; }
+    }
+
+    public abstract class SPSchedule
+    {
+        internal static SPSchedule Parse(string text)
+        {
+            string[] parts = text.Split(' ');
+            if (parts.Length != 5 || parts[0] != "daily")
+            {
+                return null;
+            }
+            TimeSpan begin = TimeSpan.Parse(parts[2]);
+            TimeSpan end = TimeSpan.Parse(parts[4]);
+            return new SPDailySchedule
+            {
+                BeginHour = begin.Hours, BeginMinute = begin.Minutes, BeginSecond = begin.Seconds,
+                EndHour = end.Hours, EndMinute = end.Minutes, EndSecond = end.Seconds,
+            };
+        }
+    }
+
+    public class SPDailySchedule : SPSchedule
+    {
+        public int BeginHour { get; set; }
+        public int BeginMinute { get; set; }
+        public int BeginSecond { get; set; }
+        public int EndHour { get; set; }
+        public int EndMinute { get; set; }
+        public int EndSecond { get; set; }
+
+        public override string ToString()
+        {
+            return string.Format("daily between {0:00}:{1:00}:{2:00} and {3:00}:{4:00}:{5:00}", BeginHour, BeginMinute, BeginSecond, EndHour, EndMinute, EndSecond);
+        }
+    }
+
+    /// <summary>
+    /// A timer job. Update installs it on its web application (a JobDefinition element naming its
+    /// type), JobDefinitions gives it back as an object of that type, and the host runs Execute.
+    /// </summary>
     public class SPJobDefinition
     {
-        internal readonly XElement Element;
+        internal XElement Element;
 
-        internal SPJobDefinition(XElement element)
+        public SPJobDefinition()
         {
-            Element = element;
         }
 
-        public string Name
+        public SPJobDefinition(string name, SPWebApplication webApplication, SPServer server, SPJobLockType lockType)
         {
-            get { return FarmFile.Attr(Element, "Name"); }
+            Name = name;
+            Title = name;
+            WebApplication = webApplication;
+            LockType = lockType;
         }
+
+        public string Name { get; set; }
+
+        public string Title { get; set; }
 
         public bool IsDisabled { get; set; }
 
+        public SPSchedule Schedule { get; set; }
+
+        public SPJobLockType LockType { get; private set; }
+
+        public SPWebApplication WebApplication { get; internal set; }
+
+        public Guid Id
+        {
+            get { return Element == null ? Guid.Empty : FarmFile.Id(Element); }
+        }
+
+        public virtual void Execute(Guid targetInstanceId)
+        {
+        }
+
+        internal void Load(XElement element, SPWebApplication application)
+        {
+            Element = element;
+            WebApplication = application;
+            Name = FarmFile.Attr(element, "Name");
+            Title = element.Attribute("Title") == null ? Name : FarmFile.Attr(element, "Title");
+            IsDisabled = FarmFile.Flag(element, "IsDisabled");
+            Schedule = SPSchedule.Parse(FarmFile.Attr(element, "Schedule"));
+        }
+
         public void Update()
         {
+            if (Element == null)
+            {
+                Element = new XElement("JobDefinition", new XAttribute("Id", Guid.NewGuid()));
+                WebApplication.Element.Add(Element);
+            }
+            Element.SetAttributeValue("Name", Name);
+            Element.SetAttributeValue("Title", Title);
             Element.SetAttributeValue("IsDisabled", IsDisabled ? "true" : "false");
+            Element.SetAttributeValue("Schedule", Schedule == null ? null : Schedule.ToString());
+            if (GetType() != typeof(SPJobDefinition))
+            {
+                Element.SetAttributeValue("Type", GetType().AssemblyQualifiedName);
+            }
+        }
+
+        public void Delete()
+        {
+            if (Element != null)
+            {
+                Element.Remove();
+                Element = null;
+            }
         }
     }
 
     public class SPJobDefinitionCollection : IEnumerable<SPJobDefinition>
     {
-        private readonly XElement application;
+        private readonly SPWebApplication application;
 
-        internal SPJobDefinitionCollection(XElement application)
+        internal SPJobDefinitionCollection(SPWebApplication application)
         {
             this.application = application;
         }
 
         public IEnumerator<SPJobDefinition> GetEnumerator()
         {
-            return application.Elements("JobDefinition")
-                .Select(e => new SPJobDefinition(e) { IsDisabled = FarmFile.Attr(e, "IsDisabled") == "true" })
-                .ToList().GetEnumerator();
+            var jobs = new List<SPJobDefinition>();
+            foreach (XElement element in application.Element.Elements("JobDefinition"))
+            {
+                if (element.Attribute("Id") == null)
+                {
+                    element.SetAttributeValue("Id", Guid.NewGuid());
+                }
+                string type = FarmFile.Attr(element, "Type");
+                var job = type.Length == 0 ? new SPJobDefinition() : (SPJobDefinition)Activator.CreateInstance(Type.GetType(type, true));
+                job.Load(element, application);
+                jobs.Add(job);
+            }
+            return jobs.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -1,7 +1,14 @@
 // Stand-in for SharePoint: reads the in-memory farm from the XML farm file named by SP_FARM
-// (default stubs/farm.xml, looked for from the working folder and the program's folder upwards).
+// (default stubs/farm.xml, looked for from the working folder and the program's folder upwards),
+// and keeps what SharePoint keeps beside it: the farm's property bag, persisted objects, running
+// jobs, and who the current user is.
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Web;
 using System.Xml.Linq;
 
 namespace Microsoft.SharePoint.Administration
@@ -9,6 +16,12 @@ namespace Microsoft.SharePoint.Administration
     internal static class FarmFile
     {
         private static XElement root;
+        internal static Hashtable Properties = new Hashtable();
+        internal static Dictionary<Guid, SPPersistedObject> Objects = new Dictionary<Guid, SPPersistedObject>();
+        internal static List<SPRunningJob> RunningJobs = new List<SPRunningJob>();
+
+        [ThreadStatic]
+        internal static bool Elevated;
 
         internal static XElement Root
         {
@@ -26,6 +39,9 @@ namespace Microsoft.SharePoint.Administration
         internal static void Reset()
         {
             root = null;
+            Properties = new Hashtable();
+            Objects = new Dictionary<Guid, SPPersistedObject>();
+            RunningJobs = new List<SPRunningJob>();
         }
 
         private static string Locate()
@@ -49,10 +65,32 @@ namespace Microsoft.SharePoint.Administration
             throw new FileNotFoundException("No farm file: set SP_FARM or add stubs/farm.xml.");
         }
 
+        /// <summary>
+        /// The login of the current user: the signed-in user of the current request, else SP_USER,
+        /// else empty (then a site's first administrator stands for the user).
+        /// </summary>
+        internal static string CurrentLogin
+        {
+            get
+            {
+                HttpContext context = HttpContext.Current;
+                if (context != null && context.User != null && !string.IsNullOrEmpty(context.User.Identity.Name))
+                {
+                    return context.User.Identity.Name;
+                }
+                return Environment.GetEnvironmentVariable("SP_USER") ?? string.Empty;
+            }
+        }
+
         internal static string Attr(XElement element, string name)
         {
             XAttribute attribute = element.Attribute(name);
             return attribute == null ? string.Empty : attribute.Value;
+        }
+
+        internal static bool Flag(XElement element, string name)
+        {
+            return Attr(element, name).Equals("true", StringComparison.OrdinalIgnoreCase);
         }
 
         internal static Guid Id(XElement element)
@@ -64,12 +102,30 @@ namespace Microsoft.SharePoint.Administration
         {
             foreach (XElement element in Root.Descendants(name))
             {
-                if (Id(element) == id)
+                if (element.Attribute("Id") != null && Id(element) == id)
                 {
                     return element;
                 }
             }
             return null;
+        }
+
+        /// <summary>The text the farm file keeps for a value.</summary>
+        internal static string Text(object value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+            if (value is DateTime)
+            {
+                return ((DateTime)value).ToString("s", CultureInfo.InvariantCulture);
+            }
+            if (value is bool)
+            {
+                return (bool)value ? "1" : "0";
+            }
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
     }
 }

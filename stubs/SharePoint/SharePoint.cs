@@ -1,13 +1,16 @@
-// Stand-in for SharePoint's Microsoft.SharePoint: site collections, webs, users, lists, fields,
-// folders, items and queries of the in-memory farm read from the farm file.
+// Stand-in for SharePoint's Microsoft.SharePoint: site collections, webs, users and groups,
+// permissions, lists, fields, content types, folders, files, items and queries of the in-memory
+// farm read from the farm file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Web;
 using System.Xml.Linq;
 using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
@@ -15,14 +18,57 @@ namespace Microsoft.SharePoint
 
     public enum SPQueryThrottleOption { Default, Override, Strict }
 
+    public enum SPFileSystemObjectType { Invalid = -1, File = 0, Folder = 1, Web = 2 }
+
+    public enum SPFieldType
+    {
+        Invalid, Integer, Text, Note, DateTime, Counter, Choice, Lookup, Boolean, Number, Currency, URL,
+        Computed, Threading, Guid, MultiChoice, GridChoice, Calculated, File, Attachments, User,
+        Recurrence, CrossProjectLink, ModStat, Error, ContentTypeId, PageSeparator, ThreadIndex,
+        WorkflowStatus, AllDayEvent, WorkflowEventType, MaxItems
+    }
+
+    [Flags]
+    public enum SPBasePermissions : ulong
+    {
+        EmptyMask = 0,
+        ViewListItems = 0x1,
+        AddListItems = 0x2,
+        EditListItems = 0x4,
+        DeleteListItems = 0x8,
+        ManageLists = 0x800,
+        ManagePermissions = 0x2000000,
+        ManageWeb = 0x40000000,
+        FullMask = ulong.MaxValue
+    }
+
+    public enum SPRoleType { None, Guest, Reader, Contributor, WebDesigner, Administrator, Editor }
+
     public static class SPSecurity
     {
         public delegate void CodeToRunElevated();
 
-        /// <summary>The host runs the code as the farm account; here it simply runs it.</summary>
+        /// <summary>Runs the code as the farm account: every permission check passes meanwhile.</summary>
         public static void RunWithElevatedPrivileges(CodeToRunElevated secureCode)
         {
-            secureCode();
+            bool was = FarmFile.Elevated;
+            FarmFile.Elevated = true;
+            try
+            {
+                secureCode();
+            }
+            finally
+            {
+                FarmFile.Elevated = was;
+            }
+        }
+    }
+
+    public class SPException : Exception
+    {
+        public SPException(string message)
+            : base(message)
+        {
         }
     }
 
@@ -32,6 +78,10 @@ namespace Microsoft.SharePoint
     /// </summary>
     public static class SPBuiltInFieldId
     {
+        public static readonly Guid ID = Make("ID");
+        public static readonly Guid Title = Make("Title");
+        public static readonly Guid Modified = Make("Modified");
+        public static readonly Guid Created = Make("Created");
         public static readonly Guid WorkflowInstance = Make("WorkflowInstance");
         public static readonly Guid WorkflowAssociation = Make("WorkflowAssociation");
         public static readonly Guid WorkflowTemplate = Make("WorkflowTemplate");
@@ -68,6 +118,56 @@ namespace Microsoft.SharePoint
         }
     }
 
+    /// <summary>The site and web of the current request: the web whose URL the request's URL starts with.</summary>
+    public class SPContext
+    {
+        private SPContext(SPWeb web)
+        {
+            Web = web;
+        }
+
+        public static SPContext Current
+        {
+            get
+            {
+                HttpContext http = HttpContext.Current;
+                if (http == null)
+                {
+                    return null;
+                }
+                string url = http.Request.Url.GetLeftPart(UriPartial.Path).ToLowerInvariant();
+                SPWeb best = null;
+                foreach (XElement element in FarmFile.Root.Descendants("Web"))
+                {
+                    var web = new SPWeb(element);
+                    string webUrl = web.Url.ToLowerInvariant() + "/";
+                    if ((url + "/").StartsWith(webUrl, StringComparison.Ordinal) && (best == null || web.Url.Length > best.Url.Length))
+                    {
+                        best = web;
+                    }
+                }
+                return best == null ? null : new SPContext(best);
+            }
+        }
+
+        public SPWeb Web { get; private set; }
+
+        public SPSite Site
+        {
+            get { return Web.Site; }
+        }
+    }
+
+    public class SPUserToken
+    {
+        internal SPUserToken(string login)
+        {
+            Login = login;
+        }
+
+        internal string Login { get; private set; }
+    }
+
     public class SPSite : IDisposable
     {
         internal readonly XElement Element;
@@ -75,6 +175,35 @@ namespace Microsoft.SharePoint
         internal SPSite(XElement element)
         {
             Element = element;
+        }
+
+        public SPSite(Guid id)
+            : this(Find(id))
+        {
+        }
+
+        public SPSite(Guid id, SPUserToken token)
+            : this(id)
+        {
+        }
+
+        /// <summary>The site collection whose URL the given URL starts with.</summary>
+        public SPSite(string requestUrl)
+            : this(FarmFile.Root.Descendants("Site")
+                .Where(e => (requestUrl.TrimEnd('/') + "/").StartsWith(FarmFile.Attr(e, "Url").TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(e => FarmFile.Attr(e, "Url").Length)
+                .FirstOrDefault() ?? throw new System.IO.FileNotFoundException("No site collection at " + requestUrl))
+        {
+        }
+
+        private static XElement Find(Guid id)
+        {
+            XElement element = FarmFile.ById("Site", id);
+            if (element == null)
+            {
+                throw new System.IO.FileNotFoundException("No site collection " + id);
+            }
+            return element;
         }
 
         public Guid ID
@@ -87,14 +216,41 @@ namespace Microsoft.SharePoint
             get { return FarmFile.Attr(Element, "Url").TrimEnd('/'); }
         }
 
+        public int Port
+        {
+            get { return new Uri(Url).Port; }
+        }
+
+        public bool AllowUnsafeUpdates { get; set; }
+
         public SPWebApplication WebApplication
         {
             get { return new SPWebApplication(Element.Parent); }
         }
 
+        public SPWeb RootWeb
+        {
+            get { return new SPWeb(Element.Element("Web")); }
+        }
+
         public SPWebCollection AllWebs
         {
             get { return new SPWebCollection(Element.Descendants("Web").Select(e => new SPWeb(e))); }
+        }
+
+        public SPUser SystemAccount
+        {
+            get { return new SPUser(new XElement("User", new XAttribute("Id", 1073741823), new XAttribute("LoginName", "SHAREPOINT\\system"), new XAttribute("Name", "System Account"))); }
+        }
+
+        public SPWeb OpenWeb()
+        {
+            return RootWeb;
+        }
+
+        public SPWeb OpenWeb(string serverRelativeUrl)
+        {
+            return AllWebs.FirstOrDefault(w => w.ServerRelativeUrl.TrimEnd('/') == serverRelativeUrl.TrimEnd('/')) ?? throw new System.IO.FileNotFoundException("No web at " + serverRelativeUrl);
         }
 
         public void Dispose()
@@ -154,14 +310,76 @@ namespace Microsoft.SharePoint
             get { return new SPSite(Element.Ancestors("Site").First()); }
         }
 
+        public bool AllowUnsafeUpdates { get; set; }
+
+        public CultureInfo Locale
+        {
+            get { return new CultureInfo(Element.Attribute("Locale") == null ? 1033 : int.Parse(FarmFile.Attr(Element, "Locale"))); }
+        }
+
         public SPListCollection Lists
         {
-            get { return new SPListCollection(Element.Elements("List").Select(e => new SPList(e))); }
+            get { return new SPListCollection(this); }
+        }
+
+        public SPWebCollection Webs
+        {
+            get { return new SPWebCollection(Element.Elements("Web").Select(e => new SPWeb(e))); }
+        }
+
+        /// <summary>Folders at the web's root (outside any list), such as WorkBoxWorkflows.</summary>
+        public SPFolderCollection Folders
+        {
+            get { return new SPFolderCollection(null, Element, Element.Elements("Folder").Select(e => new SPFolder(null, e))); }
         }
 
         public SPUserCollection SiteUsers
         {
             get { return new SPUserCollection(Site.Element.Elements("User").Select(e => new SPUser(e))); }
+        }
+
+        public SPUserCollection SiteAdministrators
+        {
+            get { return new SPUserCollection(SiteUsers.Where(u => u.IsSiteAdmin)); }
+        }
+
+        /// <summary>The current user (see FarmFile.CurrentLogin); a site's first administrator when none is named.</summary>
+        public SPUser CurrentUser
+        {
+            get
+            {
+                string login = FarmFile.CurrentLogin;
+                return login.Length == 0 ? SiteAdministrators.FirstOrDefault() : SiteUsers.FirstOrDefault(u => u.LoginName.Equals(login, StringComparison.OrdinalIgnoreCase));
+            }
+        }
+
+        public SPRoleDefinitionCollection RoleDefinitions
+        {
+            get { return new SPRoleDefinitionCollection(); }
+        }
+
+        public SPList GetList(string serverRelativeUrl)
+        {
+            string wanted = serverRelativeUrl.TrimEnd('/');
+            foreach (SPList list in Lists)
+            {
+                string url = list.RootFolder.ServerRelativeUrl;
+                if (url.Equals(wanted, StringComparison.OrdinalIgnoreCase) || url.EndsWith(wanted, StringComparison.OrdinalIgnoreCase))
+                {
+                    return list;
+                }
+            }
+            throw new System.IO.FileNotFoundException("No list at " + serverRelativeUrl);
+        }
+
+        public bool DoesUserHavePermissions(SPBasePermissions permissions)
+        {
+            return FarmFile.Elevated || Permissions.Allow(Element, CurrentUser, permissions);
+        }
+
+        public bool DoesUserHavePermissions(string login, SPBasePermissions permissions)
+        {
+            return Permissions.Allow(Element, SiteUsers.FirstOrDefault(u => u.LoginName.Equals(login, StringComparison.OrdinalIgnoreCase)), permissions);
         }
 
         public void Dispose()
@@ -174,6 +392,62 @@ namespace Microsoft.SharePoint
         internal SPWebCollection(IEnumerable<SPWeb> items)
             : base(items)
         {
+        }
+
+        public SPWeb this[Guid id]
+        {
+            get { return Items.FirstOrDefault(w => w.ID == id) ?? throw new System.IO.FileNotFoundException("No web " + id); }
+        }
+    }
+
+    /// <summary>
+    /// Who may do what: a site administrator everything; others by the role assignments
+    /// (RoleAssignment elements: Member, a login or group name, and Role) of the list, else of the
+    /// nearest web that has any. Administrator is every permission, Contributor the item ones,
+    /// Reader viewing.
+    /// </summary>
+    internal static class Permissions
+    {
+        internal static bool Allow(XElement scope, SPUser user, SPBasePermissions wanted)
+        {
+            if (user == null)
+            {
+                return false;
+            }
+            if (user.IsSiteAdmin)
+            {
+                return true;
+            }
+            XElement holder = scope.AncestorsAndSelf().FirstOrDefault(e => e.Elements("RoleAssignment").Any());
+            if (holder == null)
+            {
+                return false;
+            }
+            SPBasePermissions granted = SPBasePermissions.EmptyMask;
+            var names = new HashSet<string>(user.Groups.Select(g => g.Name), StringComparer.OrdinalIgnoreCase) { user.LoginName };
+            foreach (XElement assignment in holder.Elements("RoleAssignment").Where(a => names.Contains(FarmFile.Attr(a, "Member"))))
+            {
+                granted |= Of((SPRoleType)Enum.Parse(typeof(SPRoleType), FarmFile.Attr(assignment, "Role")));
+            }
+            return (granted & wanted) == wanted;
+        }
+
+        internal static SPBasePermissions Of(SPRoleType role)
+        {
+            switch (role)
+            {
+                case SPRoleType.Administrator:
+                    return SPBasePermissions.FullMask;
+                case SPRoleType.WebDesigner:
+                case SPRoleType.Editor:
+                    return SPBasePermissions.ViewListItems | SPBasePermissions.AddListItems | SPBasePermissions.EditListItems | SPBasePermissions.DeleteListItems | SPBasePermissions.ManageLists;
+                case SPRoleType.Contributor:
+                    return SPBasePermissions.ViewListItems | SPBasePermissions.AddListItems | SPBasePermissions.EditListItems | SPBasePermissions.DeleteListItems;
+                case SPRoleType.Reader:
+                    return SPBasePermissions.ViewListItems;
+                default:
+                    return SPBasePermissions.EmptyMask;
+            }
         }
     }
 
@@ -195,6 +469,38 @@ namespace Microsoft.SharePoint
         {
             get { return FarmFile.Attr(Element, "LoginName"); }
         }
+
+        public string Name
+        {
+            get { return FarmFile.Attr(Element, "Name"); }
+        }
+
+        public string Email
+        {
+            get { return FarmFile.Attr(Element, "Email"); }
+        }
+
+        public bool IsSiteAdmin
+        {
+            get { return FarmFile.Flag(Element, "IsSiteAdmin"); }
+        }
+
+        public SPUserToken UserToken
+        {
+            get { return new SPUserToken(LoginName); }
+        }
+
+        /// <summary>The site's groups (Group elements) that have this user as a Member.</summary>
+        public SPGroupCollection Groups
+        {
+            get
+            {
+                XElement site = Element.Parent;
+                return new SPGroupCollection(site == null ? Enumerable.Empty<SPGroup>() : site.Elements("Group")
+                    .Where(g => g.Elements("Member").Any(m => FarmFile.Attr(m, "Login").Equals(LoginName, StringComparison.OrdinalIgnoreCase)))
+                    .Select(g => new SPGroup(g)));
+            }
+        }
     }
 
     public class SPUserCollection : SPElementCollection<SPUser>
@@ -206,19 +512,29 @@ namespace Microsoft.SharePoint
 
         public SPUser GetByID(int id)
         {
-            SPUser user = Items.FirstOrDefault(u => u.ID == id);
-            if (user == null)
-            {
-                throw new SPException("User cannot be found.");
-            }
-            return user;
+            return Items.FirstOrDefault(u => u.ID == id) ?? throw new SPException("User cannot be found.");
         }
     }
 
-    public class SPException : Exception
+    public class SPGroup
     {
-        public SPException(string message)
-            : base(message)
+        internal readonly XElement Element;
+
+        internal SPGroup(XElement element)
+        {
+            Element = element;
+        }
+
+        public string Name
+        {
+            get { return FarmFile.Attr(Element, "Name"); }
+        }
+    }
+
+    public class SPGroupCollection : SPElementCollection<SPGroup>
+    {
+        internal SPGroupCollection(IEnumerable<SPGroup> items)
+            : base(items)
         {
         }
     }
@@ -236,6 +552,93 @@ namespace Microsoft.SharePoint
         public int LookupId { get; private set; }
 
         public SPUser User { get; private set; }
+    }
+
+    public class SPRoleDefinition
+    {
+        internal SPRoleDefinition(SPRoleType type)
+        {
+            Type = type;
+        }
+
+        public SPRoleType Type { get; private set; }
+
+        public string Name
+        {
+            get { return Type.ToString(); }
+        }
+    }
+
+    public class SPRoleDefinitionCollection
+    {
+        public SPRoleDefinition GetByType(SPRoleType roleType)
+        {
+            return new SPRoleDefinition(roleType);
+        }
+    }
+
+    public class SPRoleDefinitionBindingCollection : List<SPRoleDefinition>
+    {
+    }
+
+    public class SPRoleAssignment
+    {
+        public SPRoleAssignment(string login, string email, string name, string notes)
+        {
+            Member = login;
+            RoleDefinitionBindings = new SPRoleDefinitionBindingCollection();
+        }
+
+        internal string Member { get; private set; }
+
+        public SPRoleDefinitionBindingCollection RoleDefinitionBindings { get; private set; }
+    }
+
+    public class SPRoleAssignmentCollection
+    {
+        private readonly XElement scope;
+
+        internal SPRoleAssignmentCollection(XElement scope)
+        {
+            this.scope = scope;
+        }
+
+        public void Add(SPRoleAssignment assignment)
+        {
+            foreach (SPRoleDefinition role in assignment.RoleDefinitionBindings)
+            {
+                scope.Add(new XElement("RoleAssignment", new XAttribute("Member", assignment.Member), new XAttribute("Role", role.Type)));
+            }
+        }
+    }
+
+    public class SPListCollection : SPElementCollection<SPList>
+    {
+        private readonly SPWeb web;
+
+        internal SPListCollection(SPWeb web)
+            : base(web.Element.Elements("List").Select(e => new SPList(e)))
+        {
+            this.web = web;
+        }
+
+        public SPList this[Guid id]
+        {
+            get { return Items.FirstOrDefault(l => l.ID == id) ?? throw new ArgumentException("No list " + id); }
+        }
+
+        public SPList this[string title]
+        {
+            get { return Items.FirstOrDefault(l => l.Title == title) ?? throw new ArgumentException("No list " + title); }
+        }
+
+        public Guid Add(string title, string description, SPListTemplateType template)
+        {
+            Guid id = Guid.NewGuid();
+            web.Element.Add(new XElement("List", new XAttribute("Id", id), new XAttribute("Title", title), new XAttribute("Description", description),
+                new XAttribute("Template", template), new XAttribute("Url", "Lists/" + title)));
+            return id;
+        }
     }
 
     public class SPList
@@ -288,9 +691,63 @@ namespace Microsoft.SharePoint
             get { return new SPFolder(this, Element); }
         }
 
+        /// <summary>The list's fields: Field elements (Name, Type, Title, Id), and Title, which every list has.</summary>
         public SPFieldCollection Fields
         {
-            get { return new SPFieldCollection(Element.Elements("Field").Select(e => new SPField(e))); }
+            get
+            {
+                IEnumerable<XElement> fields = Element.Elements("Field");
+                if (!fields.Any(f => FarmFile.Attr(f, "Name") == "Title"))
+                {
+                    fields = new[] { new XElement("Field", new XAttribute("Name", "Title"), new XAttribute("Type", "Text")) }.Concat(fields);
+                }
+                return new SPFieldCollection(this, fields.Select(e => new SPField(e)));
+            }
+        }
+
+        /// <summary>Every item (not folder) of the list.</summary>
+        public SPListItemCollection Items
+        {
+            get { return GetItems(new SPQuery { ViewAttributes = "Scope=\"Recursive\"" }); }
+        }
+
+        public SPContentTypeCollection ContentTypes
+        {
+            get { return new SPContentTypeCollection(Element.Elements("ContentType").Select(e => new SPContentType(this, e))); }
+        }
+
+        public SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return new SPWorkflowAssociationCollection(Element.Elements("WorkflowAssociation").Select(e => new SPWorkflowAssociation(e))); }
+        }
+
+        public SPEventReceiverDefinitionCollection EventReceivers
+        {
+            get { return new SPEventReceiverDefinitionCollection(Element); }
+        }
+
+        public bool HasUniqueRoleAssignments
+        {
+            get { return Element.Elements("RoleAssignment").Any() || FarmFile.Flag(Element, "UniqueRoleAssignments"); }
+        }
+
+        /// <summary>Gives the list role assignments of its own, copied from its web when asked.</summary>
+        public void BreakRoleInheritance(bool copyRoleAssignments)
+        {
+            Element.SetAttributeValue("UniqueRoleAssignments", "true");
+            if (copyRoleAssignments)
+            {
+                XElement holder = Element.Parent.AncestorsAndSelf().FirstOrDefault(e => e.Elements("RoleAssignment").Any());
+                if (holder != null)
+                {
+                    Element.Add(holder.Elements("RoleAssignment").Select(a => new XElement(a)));
+                }
+            }
+        }
+
+        public SPRoleAssignmentCollection RoleAssignments
+        {
+            get { return new SPRoleAssignmentCollection(Element); }
         }
 
         public bool EnableThrottling { get; set; }
@@ -299,10 +756,26 @@ namespace Microsoft.SharePoint
         {
         }
 
+        public bool DoesUserHavePermissions(SPUser user, SPBasePermissions permissions)
+        {
+            return Permissions.Allow(Element, user, permissions);
+        }
+
+        public SPListItem GetItemById(int id)
+        {
+            XElement element = AllItemElements().FirstOrDefault(e => FarmFile.Attr(e, "Id") == id.ToString(CultureInfo.InvariantCulture));
+            if (element == null)
+            {
+                throw new ArgumentException("Item does not exist.");
+            }
+            return new SPListItem(this, element);
+        }
+
         /// <summary>
-        /// The items of the query's folder (the root folder if none): its own children, or with
-        /// Scope="RecursiveAll" every item and folder below it, or with Scope="Recursive" every item
-        /// below it. They come in ID order, RowLimit at a time, the next page after the position.
+        /// The items of the query's folder (the root folder if none) that its CAML Where selects:
+        /// the folder's own children, or with Scope="RecursiveAll" every item and folder below it,
+        /// or with Scope="Recursive" every item below it. They come in ID order, RowLimit at a
+        /// time, the next page after the position.
         /// </summary>
         public SPListItemCollection GetItems(SPQuery query)
         {
@@ -322,7 +795,7 @@ namespace Microsoft.SharePoint
                 found = folder.Elements().Where(IsItem);
             }
             AllItemElements();
-            List<SPListItem> items = found.Select(e => new SPListItem(this, e)).OrderBy(i => i.ID).ToList();
+            List<SPListItem> items = found.Select(e => new SPListItem(this, e)).Where(i => Caml.Matches(query.Query, i)).OrderBy(i => i.ID).ToList();
             if (query.ListItemCollectionPosition != null)
             {
                 int after = query.ListItemCollectionPosition.LastId;
@@ -334,7 +807,7 @@ namespace Microsoft.SharePoint
                 items = items.Take((int)query.RowLimit).ToList();
                 next = new SPListItemCollectionPosition("Paged=TRUE&p_ID=" + items[items.Count - 1].ID);
             }
-            return new SPListItemCollection(items, next);
+            return new SPListItemCollection(this, items, next);
         }
 
         private static bool IsItem(XElement element)
@@ -346,20 +819,31 @@ namespace Microsoft.SharePoint
         internal IEnumerable<XElement> AllItemElements()
         {
             List<XElement> all = Element.Descendants().Where(IsItem).ToList();
-            int next = all.Select(e => FarmFile.Attr(e, "Id")).Where(v => v.Length > 0).Select(int.Parse).DefaultIfEmpty(0).Max();
+            int next = NextId(all) - 1;
             foreach (XElement element in all.Where(e => e.Attribute("Id") == null))
             {
                 element.SetAttributeValue("Id", ++next);
             }
             return all;
         }
-    }
 
-    public class SPListCollection : SPElementCollection<SPList>
-    {
-        internal SPListCollection(IEnumerable<SPList> items)
-            : base(items)
+        internal int NextId(IEnumerable<XElement> all = null)
         {
+            return (all ?? Element.Descendants().Where(IsItem)).Select(e => FarmFile.Attr(e, "Id")).Where(v => v.Length > 0).Select(int.Parse).DefaultIfEmpty(0).Max() + 1;
+        }
+
+        internal XElement FolderByUrl(string folderUrl)
+        {
+            if (string.IsNullOrEmpty(folderUrl) || folderUrl.TrimEnd('/').Equals(RootFolder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
+            {
+                return Element;
+            }
+            XElement found = Element.Descendants("Folder").FirstOrDefault(f => new SPFolder(this, f).ServerRelativeUrl.Equals(folderUrl.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
+            if (found == null)
+            {
+                throw new ArgumentException("No folder " + folderUrl);
+            }
+            return found;
         }
     }
 
@@ -377,6 +861,31 @@ namespace Microsoft.SharePoint
             get { return FarmFile.Attr(Element, "Name"); }
         }
 
+        public string Title
+        {
+            get { return Element.Attribute("Title") == null ? InternalName : FarmFile.Attr(Element, "Title"); }
+        }
+
+        public SPFieldType Type
+        {
+            get { return Element.Attribute("Type") == null ? SPFieldType.Text : (SPFieldType)Enum.Parse(typeof(SPFieldType), FarmFile.Attr(Element, "Type")); }
+        }
+
+        public bool Required
+        {
+            get { return FarmFile.Flag(Element, "Required"); }
+        }
+
+        public bool Hidden
+        {
+            get { return FarmFile.Flag(Element, "Hidden"); }
+        }
+
+        public bool ReadOnlyField
+        {
+            get { return FarmFile.Flag(Element, "ReadOnly"); }
+        }
+
         public Guid Id
         {
             get
@@ -389,16 +898,17 @@ namespace Microsoft.SharePoint
         /// <summary>Turns the farm file's text of a value into the field type's value.</summary>
         internal object Parse(string text)
         {
-            switch (FarmFile.Attr(Element, "Type"))
+            switch (Type)
             {
-                case "DateTime":
+                case SPFieldType.DateTime:
                     return DateTime.Parse(text, CultureInfo.InvariantCulture);
-                case "Integer":
-                case "Counter":
+                case SPFieldType.Integer:
+                case SPFieldType.Counter:
                     return int.Parse(text, CultureInfo.InvariantCulture);
-                case "Number":
+                case SPFieldType.Number:
+                case SPFieldType.Currency:
                     return double.Parse(text, CultureInfo.InvariantCulture);
-                case "Boolean":
+                case SPFieldType.Boolean:
                     return text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase);
                 default:
                     return text;
@@ -408,24 +918,108 @@ namespace Microsoft.SharePoint
 
     public class SPFieldCollection : SPElementCollection<SPField>
     {
-        internal SPFieldCollection(IEnumerable<SPField> items)
+        private readonly SPList list;
+
+        internal SPFieldCollection(SPList list, IEnumerable<SPField> items)
             : base(items)
         {
+            this.list = list;
+        }
+
+        public SPField this[string displayName]
+        {
+            get { return Items.FirstOrDefault(f => f.Title == displayName || f.InternalName == displayName) ?? throw new ArgumentException("No field " + displayName); }
+        }
+
+        public SPField this[Guid id]
+        {
+            get { return Items.FirstOrDefault(f => f.Id == id) ?? throw new ArgumentException("No field " + id); }
         }
 
         public bool ContainsField(string fieldName)
         {
-            return Items.Any(f => f.InternalName == fieldName);
+            return Items.Any(f => f.InternalName == fieldName || f.Title == fieldName);
         }
 
         public SPField GetFieldByInternalName(string internalName)
         {
-            SPField field = Items.FirstOrDefault(f => f.InternalName == internalName);
-            if (field == null)
+            return Items.FirstOrDefault(f => f.InternalName == internalName) ?? throw new ArgumentException("Field " + internalName + " does not exist.");
+        }
+
+        public string Add(string name, SPFieldType type, bool required)
+        {
+            list.Element.Add(new XElement("Field", new XAttribute("Name", name), new XAttribute("Type", type), new XAttribute("Required", required ? "true" : "false")));
+            return name;
+        }
+    }
+
+    public class SPContentTypeId
+    {
+        public SPContentTypeId(string id)
+        {
+            Value = id;
+        }
+
+        internal string Value { get; private set; }
+
+        public override string ToString()
+        {
+            return Value;
+        }
+    }
+
+    /// <summary>A list's content type: ContentType element (Id, Name) naming its fields by FieldRef.</summary>
+    public class SPContentType
+    {
+        private readonly SPList list;
+        internal readonly XElement Element;
+
+        internal SPContentType(SPList list, XElement element)
+        {
+            this.list = list;
+            Element = element;
+        }
+
+        public SPContentTypeId Id
+        {
+            get { return new SPContentTypeId(FarmFile.Attr(Element, "Id")); }
+        }
+
+        public string Name
+        {
+            get { return FarmFile.Attr(Element, "Name"); }
+        }
+
+        public bool Sealed
+        {
+            get { return FarmFile.Flag(Element, "Sealed"); }
+        }
+
+        public SPFieldCollection Fields
+        {
+            get
             {
-                throw new ArgumentException("Field " + internalName + " does not exist.");
+                var names = new HashSet<string>(Element.Elements("FieldRef").Select(f => FarmFile.Attr(f, "Name")));
+                return new SPFieldCollection(list, list.Fields.Where(f => names.Contains(f.InternalName)));
             }
-            return field;
+        }
+    }
+
+    public class SPContentTypeCollection : SPElementCollection<SPContentType>
+    {
+        internal SPContentTypeCollection(IEnumerable<SPContentType> items)
+            : base(items)
+        {
+        }
+
+        public SPContentType this[SPContentTypeId id]
+        {
+            get { return Items.FirstOrDefault(c => c.Id.Value.Equals(id.Value, StringComparison.OrdinalIgnoreCase)); }
+        }
+
+        public SPContentType this[string name]
+        {
+            get { return Items.FirstOrDefault(c => c.Name == name); }
         }
     }
 
@@ -446,6 +1040,11 @@ namespace Microsoft.SharePoint
             get { return Element.Name == "List" ? FarmFile.Attr(Element, "Url").Split('/').Last() : FarmFile.Attr(Element, "Name"); }
         }
 
+        public bool Exists
+        {
+            get { return Element.Parent != null || Element.Name == "Farm"; }
+        }
+
         public string ServerRelativeUrl
         {
             get
@@ -453,6 +1052,10 @@ namespace Microsoft.SharePoint
                 if (Element.Name == "List")
                 {
                     return list.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + FarmFile.Attr(Element, "Url");
+                }
+                if (Element.Parent.Name == "Web")
+                {
+                    return new SPWeb(Element.Parent).ServerRelativeUrl.TrimEnd('/') + "/" + Name;
                 }
                 return new SPFolder(list, Element.Parent).ServerRelativeUrl + "/" + Name;
             }
@@ -466,22 +1069,114 @@ namespace Microsoft.SharePoint
 
         public SPFolderCollection SubFolders
         {
-            get { return new SPFolderCollection(Element.Elements("Folder").Select(e => new SPFolder(list, e))); }
+            get { return new SPFolderCollection(list, Element, Element.Elements("Folder").Select(e => new SPFolder(list, e))); }
+        }
+
+        public SPFileCollection Files
+        {
+            get { return new SPFileCollection(Element); }
         }
     }
 
     public class SPFolderCollection : SPElementCollection<SPFolder>
     {
-        internal SPFolderCollection(IEnumerable<SPFolder> items)
+        private readonly SPList list;
+        private readonly XElement parent;
+
+        internal SPFolderCollection(SPList list, XElement parent, IEnumerable<SPFolder> items)
             : base(items)
+        {
+            this.list = list;
+            this.parent = parent;
+        }
+
+        public SPFolder this[string name]
+        {
+            get { return Items.FirstOrDefault(f => f.Name.Equals(name, StringComparison.OrdinalIgnoreCase)) ?? throw new ArgumentException("No folder " + name); }
+        }
+
+        public SPFolder Add(string name)
+        {
+            var element = new XElement("Folder", new XAttribute("Name", name));
+            parent.Add(element);
+            return new SPFolder(list, element);
+        }
+    }
+
+    /// <summary>A file: File element (Name) holding its text, or its bytes in Base64 when Encoding="base64".</summary>
+    public class SPFile
+    {
+        internal readonly XElement Element;
+
+        internal SPFile(XElement element)
+        {
+            Element = element;
+        }
+
+        public string Name
+        {
+            get { return FarmFile.Attr(Element, "Name"); }
+        }
+
+        public bool Exists
+        {
+            get { return Element.Parent != null; }
+        }
+
+        public byte[] OpenBinary()
+        {
+            return FarmFile.Attr(Element, "Encoding") == "base64" ? Convert.FromBase64String(Element.Value) : Encoding.UTF8.GetBytes(Element.Value);
+        }
+
+        public void SaveBinary(byte[] content)
+        {
+            string text = Encoding.UTF8.GetString(content);
+            bool plain = Encoding.UTF8.GetBytes(text).SequenceEqual(content) && text.IndexOf('\0') < 0;
+            Element.Value = plain ? text : Convert.ToBase64String(content);
+            Element.SetAttributeValue("Encoding", plain ? null : "base64");
+        }
+
+        public void Update()
         {
         }
     }
 
+    public class SPFileCollection : SPElementCollection<SPFile>
+    {
+        private readonly XElement folder;
+
+        internal SPFileCollection(XElement folder)
+            : base(folder.Elements("File").Select(e => new SPFile(e)))
+        {
+            this.folder = folder;
+        }
+
+        public SPFile this[string name]
+        {
+            get { return Items.FirstOrDefault(f => f.Name.Equals(name, StringComparison.OrdinalIgnoreCase)) ?? throw new ArgumentException("No file " + name); }
+        }
+
+        public SPFile Add(string name, byte[] content)
+        {
+            folder.Elements("File").Where(f => FarmFile.Attr(f, "Name").Equals(name, StringComparison.OrdinalIgnoreCase)).Remove();
+            var file = new SPFile(new XElement("File", new XAttribute("Name", name)));
+            folder.Add(file.Element);
+            file.SaveBinary(content);
+            return file;
+        }
+    }
+
+    /// <summary>
+    /// A list item or folder: an Item or Folder element whose attributes are its field values by
+    /// internal name. Values set on it are kept until Update, which runs the list's event
+    /// receivers first.
+    /// </summary>
     public class SPListItem
     {
         private readonly SPList list;
-        internal readonly XElement Element;
+        internal XElement Element;
+        private readonly XElement newParent;
+        internal readonly Dictionary<string, string> Changes = new Dictionary<string, string>();
 
         internal SPListItem(SPList list, XElement element)
         {
@@ -489,14 +1184,36 @@ namespace Microsoft.SharePoint
             Element = element;
         }
 
+        internal SPListItem(SPList list, XElement newElement, XElement parent)
+        {
+            this.list = list;
+            Element = newElement;
+            newParent = parent;
+        }
+
         public int ID
         {
-            get { return int.Parse(FarmFile.Attr(Element, "Id"), CultureInfo.InvariantCulture); }
+            get { return Element.Attribute("Id") == null ? 0 : int.Parse(FarmFile.Attr(Element, "Id"), CultureInfo.InvariantCulture); }
+        }
+
+        public string Title
+        {
+            get { return this["Title"] as string; }
+        }
+
+        public string Name
+        {
+            get { return FarmFile.Attr(Element, "Name"); }
         }
 
         public SPList ParentList
         {
             get { return list; }
+        }
+
+        public SPFieldCollection Fields
+        {
+            get { return list.Fields; }
         }
 
         public SPWeb Web
@@ -510,32 +1227,130 @@ namespace Microsoft.SharePoint
             get { return Element.Name == "Folder" ? new SPFolder(list, Element) : null; }
         }
 
+        public SPFileSystemObjectType FileSystemObjectType
+        {
+            get { return Element.Name == "Folder" ? SPFileSystemObjectType.Folder : SPFileSystemObjectType.File; }
+        }
+
+        /// <summary>The workflows run on this item: Workflow elements (InstanceId, Completed).</summary>
+        public SPWorkflowCollection Workflows
+        {
+            get { return new SPWorkflowCollection(Element.Elements("Workflow").Select(e => new SPWorkflow(e))); }
+        }
+
+        private string NameOf(Guid fieldId)
+        {
+            SPField field = list.Fields.FirstOrDefault(f => f.Id == fieldId);
+            return field != null ? field.InternalName : SPBuiltInFieldId.NameOf(fieldId);
+        }
+
         /// <summary>A field's value, null when the item has none, typed by the list's field.</summary>
         public object this[Guid fieldId]
         {
+            get { return this[NameOf(fieldId) ?? fieldId.ToString()]; }
+            set { this[NameOf(fieldId) ?? fieldId.ToString()] = value; }
+        }
+
+        public object this[string fieldName]
+        {
             get
             {
-                SPField field = list.Fields.FirstOrDefault(f => f.Id == fieldId);
-                string name = field != null ? field.InternalName : SPBuiltInFieldId.NameOf(fieldId);
-                XAttribute value = name == null ? null : Element.Attribute(name);
-                if (value == null)
+                SPField field = list.Fields.FirstOrDefault(f => f.InternalName == fieldName || f.Title == fieldName);
+                string name = field != null ? field.InternalName : fieldName;
+                string text;
+                if (!Changes.TryGetValue(name, out text))
+                {
+                    if (name == "ID")
+                    {
+                        return ID;
+                    }
+                    XAttribute attribute = Element.Attribute(name);
+                    text = attribute == null ? null : attribute.Value;
+                }
+                if (text == null)
                 {
                     return null;
                 }
-                return field != null ? field.Parse(value.Value) : value.Value;
+                return field != null ? field.Parse(text) : text;
+            }
+            set
+            {
+                SPField field = list.Fields.FirstOrDefault(f => f.InternalName == fieldName || f.Title == fieldName);
+                Changes[field != null ? field.InternalName : fieldName] = FarmFile.Text(value);
+            }
+        }
+
+        internal string Stored(string name)
+        {
+            XAttribute attribute = Element.Attribute(name);
+            return attribute == null ? null : attribute.Value;
+        }
+
+        public void Update()
+        {
+            bool adding = Element.Parent == null;
+            if (!Events.Fire(this, adding ? SPEventReceiverType.ItemAdding : SPEventReceiverType.ItemUpdating))
+            {
+                return;
+            }
+            if (adding)
+            {
+                Element.SetAttributeValue("Id", list.NextId());
+                Element.SetAttributeValue("Created", FarmFile.Text(DateTime.Now));
+                newParent.Add(Element);
+            }
+            foreach (KeyValuePair<string, string> change in Changes)
+            {
+                Element.SetAttributeValue(change.Key, change.Value);
+            }
+            Changes.Clear();
+            Element.SetAttributeValue("Modified", FarmFile.Text(DateTime.Now));
+            Events.Fire(this, adding ? SPEventReceiverType.ItemAdded : SPEventReceiverType.ItemUpdated);
+        }
+
+        public void Delete()
+        {
+            if (Events.Fire(this, SPEventReceiverType.ItemDeleting))
+            {
+                Element.Remove();
+                Events.Fire(this, SPEventReceiverType.ItemDeleted);
             }
         }
     }
 
     public class SPListItemCollection : SPElementCollection<SPListItem>
     {
-        internal SPListItemCollection(IEnumerable<SPListItem> items, SPListItemCollectionPosition position)
+        private readonly SPList list;
+
+        internal SPListItemCollection(SPList list, IEnumerable<SPListItem> items, SPListItemCollectionPosition position)
             : base(items)
         {
+            this.list = list;
             ListItemCollectionPosition = position;
         }
 
         public SPListItemCollectionPosition ListItemCollectionPosition { get; private set; }
+
+        /// <summary>A new item in the list's root folder; it is stored by its Update.</summary>
+        public SPListItem Add()
+        {
+            return Add(null, SPFileSystemObjectType.File, null);
+        }
+
+        public SPListItem Add(string folderUrl, SPFileSystemObjectType type)
+        {
+            return Add(folderUrl, type, null);
+        }
+
+        public SPListItem Add(string folderUrl, SPFileSystemObjectType type, string leafName)
+        {
+            var element = new XElement(type == SPFileSystemObjectType.Folder ? "Folder" : "Item");
+            if (leafName != null)
+            {
+                element.SetAttributeValue("Name", leafName);
+            }
+            return new SPListItem(list, element, list.FolderByUrl(folderUrl));
+        }
     }
 
     /// <summary>Where the next page of a query starts: after the item whose ID it names.</summary>
@@ -580,17 +1395,172 @@ namespace Microsoft.SharePoint
 
         public SPListItemCollectionPosition ListItemCollectionPosition { get; set; }
     }
+
+    /// <summary>
+    /// Evaluates the Where part of a CAML query on an item: And, Or, Eq, Neq, Gt, Lt, Geq, Leq,
+    /// Contains, BeginsWith, IsNull and IsNotNull, on FieldRef Name (or ID) and Value Type.
+    /// </summary>
+    internal static class Caml
+    {
+        internal static bool Matches(string query, SPListItem item)
+        {
+            if (string.IsNullOrEmpty(query) || query.Trim().Length == 0)
+            {
+                return true;
+            }
+            XElement root = XElement.Parse("<Query>" + query + "</Query>");
+            XElement where = root.Name == "Where" ? root : root.Descendants("Where").FirstOrDefault();
+            return where == null || !where.Elements().Any() || Test(where.Elements().First(), item);
+        }
+
+        private static bool Test(XElement condition, SPListItem item)
+        {
+            switch (condition.Name.LocalName)
+            {
+                case "And":
+                    return condition.Elements().All(c => Test(c, item));
+                case "Or":
+                    return condition.Elements().Any(c => Test(c, item));
+            }
+            XElement fieldRef = condition.Element("FieldRef");
+            string name = FarmFile.Attr(fieldRef, "Name");
+            object actual = name.Length > 0 ? item[name] : item[new Guid(FarmFile.Attr(fieldRef, "ID"))];
+            string text = actual is DateTime ? FarmFile.Text(actual) : actual is bool ? ((bool)actual ? "1" : "0") : actual == null ? null : Convert.ToString(actual, CultureInfo.InvariantCulture);
+            XElement valueElement = condition.Element("Value");
+            string value = valueElement == null ? null : valueElement.Value;
+            string type = valueElement == null ? string.Empty : FarmFile.Attr(valueElement, "Type");
+            switch (condition.Name.LocalName)
+            {
+                case "IsNull":
+                    return string.IsNullOrEmpty(text);
+                case "IsNotNull":
+                    return !string.IsNullOrEmpty(text);
+                case "Eq":
+                    return text != null && Compare(text, value, type) == 0;
+                case "Neq":
+                    return text == null || Compare(text, value, type) != 0;
+                case "Gt":
+                    return text != null && Compare(text, value, type) > 0;
+                case "Lt":
+                    return text != null && Compare(text, value, type) < 0;
+                case "Geq":
+                    return text != null && Compare(text, value, type) >= 0;
+                case "Leq":
+                    return text != null && Compare(text, value, type) <= 0;
+                case "Contains":
+                    return text != null && text.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
+                case "BeginsWith":
+                    return text != null && text.StartsWith(value, StringComparison.OrdinalIgnoreCase);
+                default:
+                    throw new SPException("Unsupported CAML element " + condition.Name.LocalName);
+            }
+        }
+
+        private static int Compare(string actual, string value, string type)
+        {
+            double a, b;
+            switch (type)
+            {
+                case "Integer":
+                case "Number":
+                case "Counter":
+                case "Currency":
+                case "int":
+                    if (double.TryParse(actual, NumberStyles.Any, CultureInfo.InvariantCulture, out a) && double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out b))
+                    {
+                        return a.CompareTo(b);
+                    }
+                    break;
+                case "DateTime":
+                    DateTime x, y;
+                    if (DateTime.TryParse(actual, CultureInfo.InvariantCulture, DateTimeStyles.None, out x) && DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out y))
+                    {
+                        return x.CompareTo(y);
+                    }
+                    break;
+                case "Boolean":
+                    return (actual == "1" || actual.Equals("true", StringComparison.OrdinalIgnoreCase)).CompareTo(value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase));
+            }
+            return string.Compare(actual, value, StringComparison.OrdinalIgnoreCase);
+        }
+    }
 }
 
 namespace Microsoft.SharePoint.Workflow
 {
     public enum SPWorkflowHistoryEventType { None, WorkflowStarted, WorkflowCancelled, WorkflowError, WorkflowComment }
-}
 
-namespace Microsoft.SharePoint.Utilities
-{
-    public static class SPUtility
+    /// <summary>A workflow association of a list: WorkflowAssociation element (Id, BaseId, Name).</summary>
+    public class SPWorkflowAssociation
     {
+        internal readonly XElement Element;
+
+        internal SPWorkflowAssociation(XElement element)
+        {
+            Element = element;
+        }
+
+        public Guid Id
+        {
+            get { return FarmFile.Id(Element); }
+        }
+
+        public Guid BaseId
+        {
+            get { return new Guid(FarmFile.Attr(Element, "BaseId")); }
+        }
+
+        public string Name
+        {
+            get { return FarmFile.Attr(Element, "Name"); }
+        }
+    }
+
+    public class SPWorkflowAssociationCollection : SPElementCollection<SPWorkflowAssociation>
+    {
+        internal SPWorkflowAssociationCollection(IEnumerable<SPWorkflowAssociation> items)
+            : base(items)
+        {
+        }
+
+        public SPWorkflowAssociation GetAssociationByBaseID(Guid baseId)
+        {
+            return Items.FirstOrDefault(a => a.BaseId == baseId);
+        }
+    }
+
+    public class SPWorkflow
+    {
+        internal readonly XElement Element;
+
+        internal SPWorkflow(XElement element)
+        {
+            Element = element;
+        }
+
+        public Guid InstanceId
+        {
+            get { return new Guid(FarmFile.Attr(Element, "InstanceId")); }
+        }
+
+        public bool IsCompleted
+        {
+            get { return FarmFile.Flag(Element, "Completed"); }
+        }
+
+        /// <summary>The modifications the workflow offers now: Modification elements.</summary>
+        public SPElementCollection<XElement> Modifications
+        {
+            get { return new SPElementCollection<XElement>(Element.Elements("Modification")); }
+        }
+    }
+
+    public class SPWorkflowCollection : SPElementCollection<SPWorkflow>
+    {
+        internal SPWorkflowCollection(IEnumerable<SPWorkflow> items)
+            : base(items)
+        {
+        }
     }
 }
 
@@ -604,6 +1574,14 @@ namespace Microsoft.SharePoint.WebControls
 namespace Microsoft.SharePoint.WebPartPages
 {
     public class ListViewWebPart
+    {
+    }
+}
+
+namespace Microsoft.SharePoint.Security
+{
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    public sealed class SharePointPermissionAttribute : Attribute
     {
     }
 }

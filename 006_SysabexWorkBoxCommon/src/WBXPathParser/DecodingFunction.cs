@@ -1385,6 +1385,49 @@ namespace Sysabex.WorkBox.Common.WBXPathParser
 			return query;
 		}
 
+		/// <summary>
+		/// Evaluates to true or false the grammar that ParserXPathToSPQery turns into CAML: groups in
+		/// brackets joined by " &amp;and; " or " &amp;or; ", each comparison computed by
+		/// ComputeComparison. The errors of all comparisons add up in errorCounter.
+		/// </summary>
+		public static bool ParseXPathExpressionToLogicValue(string expression, out int errorCounter, bool internalPattern)
+		{
+			int posOfExternalLogic = getExternalLogicalOrAndPosInExpression(expression);
+
+			if (posOfExternalLogic == -1)
+			{
+				if (DecodingFunction.IsInternalLogicalPattern(expression))
+				{
+					return ParseXPathExpressionToLogicValue(RemoveStatementEnds(expression, 1), out errorCounter, true);
+				}
+
+				return ComputeComparison(expression, out errorCounter);
+			}
+
+			// The outer splitter follows piece number posOfExternalLogic; the pieces before it and
+			// the splitters between them make up the left side.
+			string[] splitted = expression.Split(logicalSplitters, StringSplitOptions.None);
+			int index = 0;
+			for (int k = 0; k < posOfExternalLogic; k++)
+			{
+				index += splitted[k].Length;
+				index += GetLogicalTypeOnStart(expression.Substring(index)) == LogicType.AND ? logicalSplitters[1].Length : logicalSplitters[0].Length;
+			}
+			index += splitted[posOfExternalLogic].Length;
+
+			string part01 = expression.Substring(0, index);
+			string part02 = expression.Substring(index);
+			LogicType type = GetLogicalTypeOnStart(part02);
+			part02 = part02.Substring(type == LogicType.AND ? logicalSplitters[1].Length : logicalSplitters[0].Length);
+
+			int errors01, errors02;
+			bool value01 = ParseXPathExpressionToLogicValue(part01, out errors01, true);
+			bool value02 = ParseXPathExpressionToLogicValue(part02, out errors02, true);
+			errorCounter = errors01 + errors02;
+
+			return type == LogicType.AND ? value01 && value02 : value01 || value02;
+		}
+
 		private static void TraceLog(string message)
 		{
             // The logger is fetched on every call. Calls are gated by the trace level.

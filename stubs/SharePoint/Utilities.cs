@@ -1,0 +1,95 @@
+// Stand-in for SharePoint's Microsoft.SharePoint.Utilities and WorkflowActions: localized
+// resources, principal lookup and the workflow context.
+using System;
+using System.Collections;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Resources;
+using Microsoft.SharePoint.Administration;
+
+namespace Microsoft.SharePoint.Utilities
+{
+    public enum SPPrincipalType { None = 0, User = 1, DistributionList = 2, SecurityGroup = 4, SharePointGroup = 8, All = 15 }
+
+    public class SPPrincipalInfo
+    {
+        internal SPPrincipalInfo(string loginName)
+        {
+            LoginName = loginName;
+            DisplayName = loginName;
+            Email = string.Empty;
+        }
+
+        public string LoginName { get; private set; }
+
+        public string DisplayName { get; private set; }
+
+        public string Email { get; private set; }
+    }
+
+    public static class SPUtility
+    {
+        /// <summary>
+        /// "$Resources:file,key" read from file.resx (or file.&lt;culture&gt;.resx) in the folders
+        /// that SP_RESOURCES lists; the source text itself when it names no resource that is found.
+        /// </summary>
+        public static string GetLocalizedString(string source, string defaultResourceFile, uint language)
+        {
+            if (source == null || !source.StartsWith("$Resources:", StringComparison.Ordinal))
+            {
+                return source;
+            }
+            string[] parts = source.Substring("$Resources:".Length).TrimEnd(';').Split(',');
+            string file = parts.Length > 1 ? parts[0].Trim() : defaultResourceFile;
+            string key = parts[parts.Length - 1].Trim();
+            string culture = new CultureInfo((int)language).Name;
+            foreach (string folder in (Environment.GetEnvironmentVariable("SP_RESOURCES") ?? string.Empty).Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                foreach (string name in new[] { file + "." + culture + ".resx", file + ".resx" })
+                {
+                    string path = Path.Combine(folder, name);
+                    if (File.Exists(path))
+                    {
+                        using (var reader = new ResXResourceReader(path))
+                        {
+                            foreach (DictionaryEntry entry in reader)
+                            {
+                                if ((string)entry.Key == key)
+                                {
+                                    return entry.Value as string;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            return source;
+        }
+
+        /// <summary>A Windows account or group resolves to itself.</summary>
+        public static SPPrincipalInfo ResolveWindowsPrincipal(SPWebApplication webApp, string input, SPPrincipalType scopes, bool addToUserInfoList)
+        {
+            return new SPPrincipalInfo(input);
+        }
+    }
+}
+
+namespace Microsoft.SharePoint.WorkflowActions
+{
+    /// <summary>The site and web a workflow runs in.</summary>
+    public class WorkflowContext
+    {
+        public WorkflowContext(SPWeb web)
+        {
+            Web = web;
+        }
+
+        public SPWeb Web { get; private set; }
+
+        public SPSite Site
+        {
+            get { return Web.Site; }
+        }
+    }
+}
