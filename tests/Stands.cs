@@ -65,10 +65,24 @@ namespace Sysabex.Tests
             return path;
         }
 
+        /// <summary>Points the farm stand-in of this process at the sample farm, fresh.</summary>
+        internal static void UseSampleFarm()
+        {
+            UseFarm(Path.Combine(Root, "stubs", "farm.xml"));
+        }
+
+        /// <summary>Makes a request to the URL by the user the current one of this thread.</summary>
+        internal static void Request(string url, string login)
+        {
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest(string.Empty, url, string.Empty), new System.Web.HttpResponse(TextWriter.Null));
+            System.Web.HttpContext.Current.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(login), new string[0]);
+        }
+
         /// <summary>Points the farm stand-in of this process at a farm file.</summary>
         internal static void UseFarm(string path)
         {
             Environment.SetEnvironmentVariable("SP_FARM", path);
+            System.Web.HttpContext.Current = null;
             Microsoft.SharePoint.Administration.FarmFile.Reset();
         }
 
@@ -93,11 +107,12 @@ namespace Sysabex.Tests
             }
         }
 
-        private Process Start(string program, string arguments, string farm)
+        /// <summary>Starts a program of the test's folder under Mono, its input closed.</summary>
+        internal static Process Start(string program, string arguments, string farm, string folder)
         {
             var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program) + "\" " + arguments)
             {
-                WorkingDirectory = Folder,
+                WorkingDirectory = folder,
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
@@ -109,6 +124,11 @@ namespace Sysabex.Tests
             Process process = Process.Start(info);
             process.StandardInput.Close();
             return process;
+        }
+
+        private Process Start(string program, string arguments, string farm)
+        {
+            return Start(program, arguments, farm, Folder);
         }
 
         public void Dispose()

@@ -285,6 +285,11 @@ namespace Microsoft.SharePoint
             get { return FarmFile.Attr(Element, "Title"); }
         }
 
+        public string Description
+        {
+            get { return FarmFile.Attr(Element, "Description"); }
+        }
+
         /// <summary>The web's part of its URL: empty for a site's root web.</summary>
         public string Name
         {
@@ -658,6 +663,11 @@ namespace Microsoft.SharePoint
         public string Title
         {
             get { return FarmFile.Attr(Element, "Title"); }
+        }
+
+        public string Description
+        {
+            get { return FarmFile.Attr(Element, "Description"); }
         }
 
         public SPListTemplateType BaseTemplate
