@@ -229,7 +229,7 @@ namespace Sysabex.Tests
         {
             string connections = Path.Combine(Path.GetTempPath(), "net-use-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("NET_USE_FILE", connections);
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(Stands.Root, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Stands.Root, "stubs", "path") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             using (new ShareNetUseResourceAuthenticationProvider(@"\\files\invoices\inv-001.pdf", @"dp\jan", "secret"))
             {
                 Assert.EndsWith(@"\files\invoices", File.ReadAllLines(connections).Single());
