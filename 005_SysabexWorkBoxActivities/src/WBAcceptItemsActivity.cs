@@ -14,7 +14,6 @@ using Microsoft.SharePoint.Workflow;
 
 using Sysabex.WorkBox.Common;
 using Sysabex.WorkBox.Common.WBXPathParser;
-using Sysabex.WorkBox.Common.Monitoring;
 
 namespace Sysabex.WorkBox.Activities
 {

@@ -15,7 +15,6 @@ using System.ComponentModel;
 using System.Web.UI;
 
 using Sysabex.WorkBox.Common;
-using Sysabex.WorkBox.Common.Monitoring;
 using Sysabex.WorkBox.Common.WBXPathParser;
 
 

@@ -9,6 +9,7 @@ using System.Workflow.ComponentModel.Compiler;
 using System.Workflow.ComponentModel.Serialization;
 
 using Sysabex.WorkBox.Common;
+using WBXPathParser = Sysabex.WorkBox.Common.WBXPathParser;
 using System.ComponentModel;
 using Microsoft.SharePoint;
 

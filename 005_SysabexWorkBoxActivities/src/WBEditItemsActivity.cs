@@ -14,6 +14,7 @@ using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint.WorkflowActions;
 using Sysabex.WorkBox.Common;
+using WBXPathParser = Sysabex.WorkBox.Common.WBXPathParser;
 using System.Diagnostics;
 
 namespace Sysabex.WorkBox.Activities

@@ -7,6 +7,7 @@ using System.ComponentModel;
 using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint.WorkflowActions;
 using Sysabex.WorkBox.Common;
+using WBXPathParser = Sysabex.WorkBox.Common.WBXPathParser;
 
 namespace Sysabex.WorkBox.Activities
 {

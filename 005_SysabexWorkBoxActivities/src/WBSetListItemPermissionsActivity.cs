@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Sysabex.WorkBox.Common;
+using WBXPathParser = Sysabex.WorkBox.Common.WBXPathParser;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Workflow;
 using System.Workflow.ComponentModel;

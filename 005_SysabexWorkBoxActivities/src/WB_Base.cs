@@ -60,6 +60,14 @@ namespace Sysabex.WorkBox.Activities
         Microsoft.SharePoint.Workflow.SPWorkflowActivationProperties __InitParams { get; set; }
         Guid __WorkflowId { get; set; }
     }
+
+    /// <summary>
+    /// An activity that works on the workflow's own data rather than on SharePoint content; it
+    /// carries the same context as any WorkBox activity.
+    /// </summary>
+    public interface WBIInternalActivity : WBIActivity
+    {
+    }
 }
 namespace Macrobject.Obfuscator
 {

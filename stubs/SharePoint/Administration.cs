@@ -79,7 +79,7 @@ namespace Microsoft.SharePoint.Administration
         public SPServerRole Role { get; private set; }
     }
 
-    public class SPFarm : SPPersistedObject
+    public partial class SPFarm : SPPersistedObject
     {
         public static SPFarm Local
         {
@@ -169,7 +169,7 @@ namespace Microsoft.SharePoint.Administration
         public SPServer Server { get; private set; }
     }
 
-    public class SPWebApplication
+    public partial class SPWebApplication
     {
         internal readonly XElement Element;
 

@@ -168,7 +168,7 @@ namespace Microsoft.SharePoint
         internal string Login { get; private set; }
     }
 
-    public class SPSite : IDisposable
+    public partial class SPSite : IDisposable
     {
         internal readonly XElement Element;
 
@@ -266,7 +266,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPWeb : IDisposable
+    public partial class SPWeb : IDisposable
     {
         internal readonly XElement Element;
 
@@ -340,7 +340,7 @@ namespace Microsoft.SharePoint
 
         public SPUserCollection SiteUsers
         {
-            get { return new SPUserCollection(Site.Element.Elements("User").Select(e => new SPUser(e))); }
+            get { return new SPUserCollection(Site.Element.Elements("User").Select(e => new SPUser(e))) { Site = Site.Element }; }
         }
 
         public SPUserCollection SiteAdministrators
@@ -411,7 +411,7 @@ namespace Microsoft.SharePoint
     /// nearest web that has any. Administrator is every permission, Contributor the item ones,
     /// Reader viewing.
     /// </summary>
-    internal static class Permissions
+    internal static partial class Permissions
     {
         internal static bool Allow(XElement scope, SPUser user, SPBasePermissions wanted)
         {
@@ -423,7 +423,7 @@ namespace Microsoft.SharePoint
             {
                 return true;
             }
-            XElement holder = scope.AncestorsAndSelf().FirstOrDefault(e => e.Elements("RoleAssignment").Any());
+            XElement holder = scope.AncestorsAndSelf().FirstOrDefault(e => e.Elements("RoleAssignment").Any() || FarmFile.Flag(e, "UniqueRoleAssignments"));
             if (holder == null)
             {
                 return false;
@@ -456,7 +456,15 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPUser
+    public class SPMember
+    {
+    }
+
+    public class SPPrincipal : SPMember
+    {
+    }
+
+    public partial class SPUser : SPPrincipal
     {
         internal readonly XElement Element;
 
@@ -508,7 +516,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPUserCollection : SPElementCollection<SPUser>
+    public partial class SPUserCollection : SPElementCollection<SPUser>
     {
         internal SPUserCollection(IEnumerable<SPUser> items)
             : base(items)
@@ -521,7 +529,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPGroup
+    public partial class SPGroup : SPPrincipal
     {
         internal readonly XElement Element;
 
@@ -536,7 +544,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPGroupCollection : SPElementCollection<SPGroup>
+    public partial class SPGroupCollection : SPElementCollection<SPGroup>
     {
         internal SPGroupCollection(IEnumerable<SPGroup> items)
             : base(items)
@@ -559,7 +567,7 @@ namespace Microsoft.SharePoint
         public SPUser User { get; private set; }
     }
 
-    public class SPRoleDefinition
+    public partial class SPRoleDefinition
     {
         internal SPRoleDefinition(SPRoleType type)
         {
@@ -574,7 +582,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPRoleDefinitionCollection
+    public partial class SPRoleDefinitionCollection
     {
         public SPRoleDefinition GetByType(SPRoleType roleType)
         {
@@ -586,7 +594,7 @@ namespace Microsoft.SharePoint
     {
     }
 
-    public class SPRoleAssignment
+    public partial class SPRoleAssignment
     {
         public SPRoleAssignment(string login, string email, string name, string notes)
         {
@@ -594,12 +602,17 @@ namespace Microsoft.SharePoint
             RoleDefinitionBindings = new SPRoleDefinitionBindingCollection();
         }
 
+        public SPRoleAssignment(SPPrincipal principal)
+            : this(principal is SPUser ? ((SPUser)principal).LoginName : ((SPGroup)principal).Name, null, null, null)
+        {
+        }
+
         internal string Member { get; private set; }
 
         public SPRoleDefinitionBindingCollection RoleDefinitionBindings { get; private set; }
     }
 
-    public class SPRoleAssignmentCollection
+    public partial class SPRoleAssignmentCollection
     {
         private readonly XElement scope;
 
@@ -646,7 +659,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPList
+    public partial class SPList
     {
         internal readonly XElement Element;
 
@@ -744,15 +757,7 @@ namespace Microsoft.SharePoint
         /// <summary>Gives the list role assignments of its own, copied from its web when asked.</summary>
         public void BreakRoleInheritance(bool copyRoleAssignments)
         {
-            Element.SetAttributeValue("UniqueRoleAssignments", "true");
-            if (copyRoleAssignments)
-            {
-                XElement holder = Element.Parent.AncestorsAndSelf().FirstOrDefault(e => e.Elements("RoleAssignment").Any());
-                if (holder != null)
-                {
-                    Element.Add(holder.Elements("RoleAssignment").Select(a => new XElement(a)));
-                }
-            }
+            Permissions.Break(Element, copyRoleAssignments);
         }
 
         public SPRoleAssignmentCollection RoleAssignments
@@ -798,7 +803,7 @@ namespace Microsoft.SharePoint
             }
             else if (attributes.Contains("Scope=\"Recursive\""))
             {
-                found = folder.Descendants("Item");
+                found = folder.Descendants().Where(e => IsItem(e) && e.Name != "Folder");
             }
             else
             {
@@ -820,9 +825,10 @@ namespace Microsoft.SharePoint
             return new SPListItemCollection(this, items, next);
         }
 
-        private static bool IsItem(XElement element)
+        /// <summary>Items and folders are items of any list; files are items of a library.</summary>
+        internal bool IsItem(XElement element)
         {
-            return element.Name == "Item" || element.Name == "Folder";
+            return element.Name == "Item" || element.Name == "Folder" || (element.Name == "File" && BaseType == SPBaseType.DocumentLibrary);
         }
 
         /// <summary>Every item and folder of the list; one without an Id gets the next free one.</summary>
@@ -857,7 +863,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPField
+    public partial class SPField
     {
         internal readonly XElement Element;
 
@@ -874,6 +880,7 @@ namespace Microsoft.SharePoint
         public string Title
         {
             get { return Element.Attribute("Title") == null ? InternalName : FarmFile.Attr(Element, "Title"); }
+            set { Element.SetAttributeValue("Title", value); }
         }
 
         public SPFieldType Type
@@ -926,7 +933,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPFieldCollection : SPElementCollection<SPField>
+    public partial class SPFieldCollection : SPElementCollection<SPField>
     {
         private readonly SPList list;
 
@@ -963,7 +970,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPContentTypeId
+    public partial class SPContentTypeId : IEquatable<SPContentTypeId>
     {
         public SPContentTypeId(string id)
         {
@@ -979,7 +986,7 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>A list's content type: ContentType element (Id, Name) naming its fields by FieldRef.</summary>
-    public class SPContentType
+    public partial class SPContentType
     {
         private readonly SPList list;
         internal readonly XElement Element;
@@ -1033,7 +1040,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPFolder
+    public partial class SPFolder
     {
         private readonly SPList list;
         internal readonly XElement Element;
@@ -1074,7 +1081,7 @@ namespace Microsoft.SharePoint
         /// <summary>Items and folders directly in this folder.</summary>
         public int ItemCount
         {
-            get { return Element.Elements().Count(e => e.Name == "Item" || e.Name == "Folder"); }
+            get { return Element.Elements().Count(e => list == null ? e.Name == "Item" || e.Name == "Folder" : list.IsItem(e)); }
         }
 
         public SPFolderCollection SubFolders
@@ -1088,7 +1095,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPFolderCollection : SPElementCollection<SPFolder>
+    public partial class SPFolderCollection : SPElementCollection<SPFolder>
     {
         private readonly SPList list;
         private readonly XElement parent;
@@ -1114,7 +1121,7 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>A file: File element (Name) holding its text, or its bytes in Base64 when Encoding="base64".</summary>
-    public class SPFile
+    public partial class SPFile
     {
         internal readonly XElement Element;
 
@@ -1133,17 +1140,29 @@ namespace Microsoft.SharePoint
             get { return Element.Parent != null; }
         }
 
+        /// <summary>Where the bytes are: the element itself, or its Content child once it has other children.</summary>
+        private XElement Holder
+        {
+            get { return Element.Element("Content") ?? (Element.HasElements ? new XElement("Content") : Element); }
+        }
+
         public byte[] OpenBinary()
         {
-            return FarmFile.Attr(Element, "Encoding") == "base64" ? Convert.FromBase64String(Element.Value) : Encoding.UTF8.GetBytes(Element.Value);
+            XElement holder = Holder;
+            return FarmFile.Attr(holder, "Encoding") == "base64" ? Convert.FromBase64String(holder.Value) : Encoding.UTF8.GetBytes(holder.Value);
         }
 
         public void SaveBinary(byte[] content)
         {
             string text = Encoding.UTF8.GetString(content);
             bool plain = Encoding.UTF8.GetBytes(text).SequenceEqual(content) && text.IndexOf('\0') < 0;
-            Element.Value = plain ? text : Convert.ToBase64String(content);
-            Element.SetAttributeValue("Encoding", plain ? null : "base64");
+            XElement holder = Holder;
+            if (holder.Parent == null && holder != Element)
+            {
+                Element.Add(holder);
+            }
+            holder.Value = plain ? text : Convert.ToBase64String(content);
+            holder.SetAttributeValue("Encoding", plain ? null : "base64");
         }
 
         public void Update()
@@ -1151,7 +1170,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPFileCollection : SPElementCollection<SPFile>
+    public partial class SPFileCollection : SPElementCollection<SPFile>
     {
         private readonly XElement folder;
 
@@ -1181,7 +1200,7 @@ namespace Microsoft.SharePoint
     /// internal name. Values set on it are kept until Update, which runs the list's event
     /// receivers first.
     /// </summary>
-    public class SPListItem
+    public partial class SPListItem
     {
         private readonly SPList list;
         internal XElement Element;
@@ -1328,7 +1347,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPListItemCollection : SPElementCollection<SPListItem>
+    public partial class SPListItemCollection : SPElementCollection<SPListItem>
     {
         private readonly SPList list;
 
@@ -1539,6 +1558,30 @@ namespace Microsoft.SharePoint.Workflow
         }
     }
 
+    /// <summary>What a workflow is started with: where it runs and which instance it is.</summary>
+    public class SPWorkflowActivationProperties
+    {
+        public string WebUrl { get; set; }
+
+        public string ListUrl { get; set; }
+
+        public int ItemId { get; set; }
+
+        public string TemplateName { get; set; }
+
+        public Guid WorkflowId { get; set; }
+    }
+
+    /// <summary>The services a SharePoint workflow may call on its host.</summary>
+    public interface ISharePointService
+    {
+        void UpdateAllTasks(Guid workflowId, System.Collections.Hashtable properties);
+    }
+
+    /// <summary>
+    /// A workflow run on an item: a Workflow element of the item (InstanceId, AssociationId,
+    /// Completed).
+    /// </summary>
     public class SPWorkflow
     {
         internal readonly XElement Element;
@@ -1546,6 +1589,23 @@ namespace Microsoft.SharePoint.Workflow
         internal SPWorkflow(XElement element)
         {
             Element = element;
+        }
+
+        /// <summary>The workflow of that instance id on an item of the web.</summary>
+        public SPWorkflow(SPWeb web, Guid instanceId)
+            : this(web.Element.Elements("List").Descendants("Workflow").FirstOrDefault(w => FarmFile.Attr(w, "InstanceId").Equals(instanceId.ToString(), StringComparison.OrdinalIgnoreCase))
+                ?? throw new ArgumentException("No workflow " + instanceId))
+        {
+        }
+
+        public SPWorkflowAssociation ParentAssociation
+        {
+            get
+            {
+                string id = FarmFile.Attr(Element, "AssociationId");
+                XElement list = Element.Ancestors("List").First();
+                return list.Elements("WorkflowAssociation").Where(a => FarmFile.Attr(a, "Id").Equals(id, StringComparison.OrdinalIgnoreCase)).Select(a => new SPWorkflowAssociation(a)).FirstOrDefault();
+            }
         }
 
         public Guid InstanceId

@@ -77,6 +77,44 @@ namespace Microsoft.SharePoint.Utilities
 
 namespace Microsoft.SharePoint.WorkflowActions
 {
+    /// <summary>A workflow variable of a workflow built by a designer: its name and type name.</summary>
+    public class WorkflowDataField
+    {
+        public WorkflowDataField(string name, string type)
+        {
+            Name = name;
+            Type = type;
+        }
+
+        public WorkflowDataField()
+        {
+        }
+
+        public string Name { get; set; }
+
+        public string Type { get; set; }
+    }
+
+    public class WorkflowDataFieldsCollection : System.Collections.Generic.List<WorkflowDataField>
+    {
+        public WorkflowDataFieldsCollection(System.Workflow.ComponentModel.Activity owner)
+        {
+        }
+    }
+
+    public static class Helper
+    {
+        /// <summary>
+        /// The text with each "[%Variable: name%]" replaced by the value of that workflow variable
+        /// of the root activity.
+        /// </summary>
+        public static string ProcessStringField(string str, System.Workflow.ComponentModel.Activity activity, WorkflowContext context)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(str ?? string.Empty, @"\[%Variable:\s*([^%]+?)\s*%\]", match =>
+                Convert.ToString(new System.Workflow.ComponentModel.ActivityBind(activity.Name, match.Groups[1].Value).GetRuntimeValue(activity), CultureInfo.InvariantCulture));
+        }
+    }
+
     /// <summary>The site and web a workflow runs in.</summary>
     public class WorkflowContext
     {

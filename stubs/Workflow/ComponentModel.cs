@@ -1,20 +1,53 @@
 // Stand-in for Windows Workflow Foundation 3's System.Workflow.ComponentModel: dependency
-// properties and the objects that hold their values.
+// properties with bindings, activities, composite activities, conditions, and what the designers
+// and compiler attach to them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 
 namespace System.Workflow.ComponentModel
 {
+    [Flags]
+    public enum DependencyPropertyOptions
+    {
+        Default = 1,
+        ReadOnly = 2,
+        Optional = 4,
+        Metadata = 8,
+        NonSerialized = 16,
+        DelegateProperty = 32
+    }
+
+    public class PropertyMetadata
+    {
+        public PropertyMetadata(object defaultValue)
+        {
+            DefaultValue = defaultValue;
+            Options = DependencyPropertyOptions.Default;
+        }
+
+        public PropertyMetadata(DependencyPropertyOptions options, params Attribute[] attributes)
+        {
+            Options = options;
+        }
+
+        public object DefaultValue { get; private set; }
+
+        public DependencyPropertyOptions Options { get; private set; }
+    }
+
     public sealed class DependencyProperty
     {
-        private static readonly Dictionary<Type, Dictionary<string, DependencyProperty>> registered = new Dictionary<Type, Dictionary<string, DependencyProperty>>();
+        private static readonly Dictionary<Type, List<DependencyProperty>> registered = new Dictionary<Type, List<DependencyProperty>>();
 
-        private DependencyProperty(string name, Type propertyType, Type ownerType)
+        private DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
         {
             Name = name;
             PropertyType = propertyType;
             OwnerType = ownerType;
+            DefaultMetadata = metadata;
         }
 
         public string Name { get; private set; }
@@ -23,59 +56,327 @@ namespace System.Workflow.ComponentModel
 
         public Type OwnerType { get; private set; }
 
+        public PropertyMetadata DefaultMetadata { get; private set; }
+
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType)
         {
-            var property = new DependencyProperty(name, propertyType, ownerType);
+            return Register(name, propertyType, ownerType, null);
+        }
+
+        public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
+        {
+            var property = new DependencyProperty(name, propertyType, ownerType, defaultMetadata);
             lock (registered)
             {
-                Dictionary<string, DependencyProperty> owned;
+                List<DependencyProperty> owned;
                 if (!registered.TryGetValue(ownerType, out owned))
                 {
-                    registered[ownerType] = owned = new Dictionary<string, DependencyProperty>();
+                    registered[ownerType] = owned = new List<DependencyProperty>();
                 }
-                owned[name] = property;
+                owned.RemoveAll(p => p.Name == name);
+                owned.Add(property);
             }
             return property;
         }
 
-        /// <summary>The property of that name registered by the type or one of its base types.</summary>
-        public static DependencyProperty FromName(string propertyName, Type ownerType)
+        /// <summary>The properties registered by the type and its base types.</summary>
+        public static IList<DependencyProperty> FromType(Type ownerType)
         {
+            var found = new List<DependencyProperty>();
             for (Type type = ownerType; type != null; type = type.BaseType)
             {
                 RuntimeHelpers.RunClassConstructor(type.TypeHandle);
                 lock (registered)
                 {
-                    Dictionary<string, DependencyProperty> owned;
-                    DependencyProperty property;
-                    if (registered.TryGetValue(type, out owned) && owned.TryGetValue(propertyName, out property))
+                    List<DependencyProperty> owned;
+                    if (registered.TryGetValue(type, out owned))
                     {
-                        return property;
+                        found.AddRange(owned.Where(p => !found.Any(f => f.Name == p.Name)));
                     }
+                }
+            }
+            return found;
+        }
+
+        /// <summary>The property of that name registered by the type or one of its base types.</summary>
+        public static DependencyProperty FromName(string propertyName, Type ownerType)
+        {
+            return FromType(ownerType).FirstOrDefault(p => p.Name == propertyName);
+        }
+
+        internal object DefaultValue
+        {
+            get
+            {
+                if (DefaultMetadata != null && DefaultMetadata.DefaultValue != null)
+                {
+                    return DefaultMetadata.DefaultValue;
+                }
+                return PropertyType.IsValueType ? Activator.CreateInstance(PropertyType) : null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Binds a property to a member of another activity of the workflow: Name names the activity
+    /// (the root's own name for the root), Path its property or, on the root, a workflow variable.
+    /// </summary>
+    public sealed class ActivityBind
+    {
+        public ActivityBind(string name, string path)
+        {
+            Name = name;
+            Path = path;
+        }
+
+        public string Name { get; set; }
+
+        public string Path { get; set; }
+
+        private Activity Target(Activity from)
+        {
+            Activity root = from;
+            while (root.Parent != null)
+            {
+                root = root.Parent;
+            }
+            Activity target = root.Name == Name ? root : root.GetActivityByName(Name);
+            if (target == null)
+            {
+                throw new InvalidOperationException("No activity " + Name + " to bind " + Path + " to.");
+            }
+            return target;
+        }
+
+        public object GetRuntimeValue(Activity activity)
+        {
+            Activity target = Target(activity);
+            DependencyProperty property = DependencyProperty.FromName(Path, target.GetType());
+            if (property != null)
+            {
+                return target.GetValue(property);
+            }
+            PropertyInfo info = target.GetType().GetProperty(Path);
+            if (info != null)
+            {
+                return info.GetValue(target, null);
+            }
+            object value;
+            return target.Variables.TryGetValue(Path, out value) ? value : null;
+        }
+
+        public void SetRuntimeValue(Activity activity, object value)
+        {
+            Activity target = Target(activity);
+            DependencyProperty property = DependencyProperty.FromName(Path, target.GetType());
+            if (property != null)
+            {
+                target.SetValue(property, value);
+                return;
+            }
+            PropertyInfo info = target.GetType().GetProperty(Path);
+            if (info != null && info.CanWrite)
+            {
+                info.SetValue(target, value, null);
+                return;
+            }
+            target.Variables[Path] = value;
+        }
+    }
+
+    /// <summary>Holds dependency property values; a value may be a binding, followed on read and write.</summary>
+    public class DependencyObject
+    {
+        private readonly Dictionary<DependencyProperty, object> values = new Dictionary<DependencyProperty, object>();
+
+        /// <summary>The activity whose workflow this object's bindings are resolved in.</summary>
+        internal virtual Activity BindScope { get; set; }
+
+        public object GetValue(DependencyProperty dependencyProperty)
+        {
+            object value;
+            if (!values.TryGetValue(dependencyProperty, out value))
+            {
+                return dependencyProperty.DefaultValue;
+            }
+            var bind = value as ActivityBind;
+            return bind != null && BindScope != null ? bind.GetRuntimeValue(BindScope) : value;
+        }
+
+        public void SetValue(DependencyProperty dependencyProperty, object value)
+        {
+            object stored;
+            var bind = values.TryGetValue(dependencyProperty, out stored) ? stored as ActivityBind : null;
+            if (bind != null && !(value is ActivityBind) && BindScope != null)
+            {
+                bind.SetRuntimeValue(BindScope, value);
+                return;
+            }
+            values[dependencyProperty] = value;
+        }
+
+        public void SetBinding(DependencyProperty dependencyProperty, ActivityBind bind)
+        {
+            values[dependencyProperty] = bind;
+        }
+
+        public bool IsBindingSet(DependencyProperty dependencyProperty)
+        {
+            object stored;
+            return values.TryGetValue(dependencyProperty, out stored) && stored is ActivityBind;
+        }
+
+        protected void SetReadOnlyPropertyValue(DependencyProperty dependencyProperty, object value)
+        {
+            values[dependencyProperty] = value;
+        }
+    }
+
+    public enum ActivityExecutionStatus { Initialized, Executing, Canceling, Closed, Compensating, Faulting }
+
+    public sealed class ActivityExecutionContext
+    {
+        internal ActivityExecutionContext(Activity activity)
+        {
+            Activity = activity;
+        }
+
+        public Activity Activity { get; private set; }
+    }
+
+    public class Activity : DependencyObject
+    {
+        internal readonly Dictionary<string, object> Variables = new Dictionary<string, object>();
+        internal Guid InstanceId;
+
+        public Activity()
+        {
+            Name = GetType().Name;
+        }
+
+        public string Name { get; set; }
+
+        internal override Activity BindScope
+        {
+            get { return this; }
+            set { }
+        }
+
+        public CompositeActivity Parent { get; internal set; }
+
+        public ActivityExecutionStatus ExecutionStatus { get; internal set; }
+
+        /// <summary>The id of the running workflow this activity belongs to.</summary>
+        public Guid WorkflowInstanceId
+        {
+            get
+            {
+                Activity root = this;
+                while (root.Parent != null)
+                {
+                    root = root.Parent;
+                }
+                return root.InstanceId;
+            }
+        }
+
+        public virtual Activity GetActivityByName(string activityQualifiedName)
+        {
+            return null;
+        }
+
+        protected internal virtual ActivityExecutionStatus Execute(ActivityExecutionContext executionContext)
+        {
+            return ActivityExecutionStatus.Closed;
+        }
+
+        /// <summary>Runs the activity: it is Executing meanwhile and Closed when it returns.</summary>
+        internal void Run()
+        {
+            ExecutionStatus = ActivityExecutionStatus.Executing;
+            ExecutionStatus = Execute(new ActivityExecutionContext(this));
+        }
+    }
+
+    /// <summary>An activity with children, run one after another.</summary>
+    public class CompositeActivity : Activity
+    {
+        public CompositeActivity()
+        {
+            Activities = new ActivityCollection(this);
+        }
+
+        public ActivityCollection Activities { get; private set; }
+
+        public override Activity GetActivityByName(string activityQualifiedName)
+        {
+            foreach (Activity child in Activities)
+            {
+                if (child.Name == activityQualifiedName)
+                {
+                    return child;
+                }
+                Activity found = child.GetActivityByName(activityQualifiedName);
+                if (found != null)
+                {
+                    return found;
                 }
             }
             return null;
         }
 
-        internal object DefaultValue
+        protected internal override ActivityExecutionStatus Execute(ActivityExecutionContext executionContext)
         {
-            get { return PropertyType.IsValueType ? Activator.CreateInstance(PropertyType) : null; }
+            foreach (Activity child in Activities.ToList())
+            {
+                child.Run();
+            }
+            return ActivityExecutionStatus.Closed;
         }
     }
 
-    public class DependencyObject
+    public sealed class ActivityCollection : List<Activity>
     {
-        private readonly Dictionary<DependencyProperty, object> values = new Dictionary<DependencyProperty, object>();
+        private readonly CompositeActivity owner;
 
-        public object GetValue(DependencyProperty dependencyProperty)
+        internal ActivityCollection(CompositeActivity owner)
         {
-            object value;
-            return values.TryGetValue(dependencyProperty, out value) ? value : dependencyProperty.DefaultValue;
+            this.owner = owner;
         }
 
-        public void SetValue(DependencyProperty dependencyProperty, object value)
+        public new void Add(Activity activity)
         {
-            values[dependencyProperty] = value;
+            activity.Parent = owner;
+            base.Add(activity);
         }
+    }
+
+    public abstract class ActivityCondition : DependencyObject
+    {
+        public abstract bool Evaluate(Activity activity, IServiceProvider provider);
+    }
+}
+
+namespace System.Workflow.ComponentModel.Compiler
+{
+    public enum ValidationOption { None, Required, Optional }
+
+    [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
+    public sealed class ValidationOptionAttribute : Attribute
+    {
+        public ValidationOptionAttribute(ValidationOption validationOption)
+        {
+            ValidationOption = validationOption;
+        }
+
+        public ValidationOption ValidationOption { get; private set; }
+    }
+}
+
+namespace System.Workflow.ComponentModel.Design
+{
+    /// <summary>The designer of an activity; no designer runs here.</summary>
+    public class ActivityDesigner
+    {
     }
 }

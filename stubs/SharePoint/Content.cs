@@ -1,0 +1,885 @@
+// Stand-in for SharePoint's Microsoft.SharePoint, continued: libraries and their files (check-out,
+// versions, publishing), moderation, attachments, recycling, views, content type parents, site
+// groups and users, role assignments on webs, lists and items, and web-part page batches.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+using Microsoft.SharePoint.Administration;
+
+namespace Microsoft.SharePoint
+{
+    public enum SPBaseType { UnspecifiedBaseType = -1, GenericList = 0, DocumentLibrary = 1 }
+
+    public enum SPModerationStatusType { Approved = 0, Denied = 1, Pending = 2, Draft = 3, Scheduled = 4 }
+
+    public enum SPFileLevel { Published = 1, Draft = 2, Checkout = 255 }
+
+    public enum SPTemplateFileType { StandardPage = 0, WikiPage = 1, FormPage = 2 }
+
+    /// <summary>
+    /// Ids of the built-in content types; a content type's id starts with its parent's, so each id
+    /// below starts with Item's.
+    /// </summary>
+    public static class SPBuiltInContentTypeId
+    {
+        public static readonly SPContentTypeId Item = new SPContentTypeId("0x01");
+        public static readonly SPContentTypeId Document = new SPContentTypeId("0x0101");
+        public static readonly SPContentTypeId Folder = new SPContentTypeId("0x0120");
+        public static readonly SPContentTypeId BasicPage = new SPContentTypeId("0x010109");
+        public static readonly SPContentTypeId WebPartPage = new SPContentTypeId("0x01010901");
+        public static readonly SPContentTypeId WikiDocument = new SPContentTypeId("0x010108");
+    }
+
+    public partial class SPContentTypeId
+    {
+        public bool Equals(SPContentTypeId other)
+        {
+            return !ReferenceEquals(other, null) && string.Equals(Value, other.Value, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as SPContentTypeId);
+        }
+
+        public override int GetHashCode()
+        {
+            return Value.ToUpperInvariant().GetHashCode();
+        }
+
+        public static bool operator ==(SPContentTypeId left, SPContentTypeId right)
+        {
+            return ReferenceEquals(left, null) ? ReferenceEquals(right, null) : left.Equals(right);
+        }
+
+        public static bool operator !=(SPContentTypeId left, SPContentTypeId right)
+        {
+            return !(left == right);
+        }
+
+        /// <summary>The parent's id: without the last two digits, or without "00" and a Guid.</summary>
+        internal SPContentTypeId ParentId
+        {
+            get
+            {
+                if (Value.Length <= 4)
+                {
+                    return null;
+                }
+                int cut = Value.Length >= 38 && Value.Substring(Value.Length - 34, 2) == "00" ? 34 : 2;
+                return new SPContentTypeId(Value.Substring(0, Value.Length - cut));
+            }
+        }
+    }
+
+    public partial class SPContentType
+    {
+        /// <summary>The parent content type: the list's own of that id, else the built-in one.</summary>
+        public SPContentType Parent
+        {
+            get
+            {
+                SPContentTypeId parent = Id.ParentId;
+                if (parent == null)
+                {
+                    return null;
+                }
+                XElement own = list == null ? null : list.Element.Elements("ContentType").FirstOrDefault(c => new SPContentTypeId(FarmFile.Attr(c, "Id")) == parent);
+                return new SPContentType(list, own ?? new XElement("ContentType", new XAttribute("Id", parent.Value)));
+            }
+        }
+
+        public string DocumentTemplateUrl
+        {
+            get { return FarmFile.Attr(Element, "DocumentTemplateUrl"); }
+        }
+    }
+
+    public class SPFormDigestSettings
+    {
+        public bool Enabled { get; set; }
+    }
+
+    public class SPFieldUrlValue
+    {
+        public string Url { get; set; }
+
+        public string Description { get; set; }
+
+        public override string ToString()
+        {
+            return Url + ", " + Description;
+        }
+    }
+
+    /// <summary>A list's default view: the fields it shows, kept as ViewField elements of the list.</summary>
+    public class SPView
+    {
+        private readonly XElement list;
+
+        internal SPView(XElement list)
+        {
+            this.list = list;
+            ViewFields = new SPViewFieldCollection(list);
+        }
+
+        public SPViewFieldCollection ViewFields { get; private set; }
+
+        public void Update()
+        {
+        }
+    }
+
+    public class SPViewFieldCollection : IEnumerable<string>
+    {
+        private readonly XElement list;
+
+        internal SPViewFieldCollection(XElement list)
+        {
+            this.list = list;
+        }
+
+        public void Add(string internalName)
+        {
+            list.Add(new XElement("ViewField", new XAttribute("Name", internalName)));
+        }
+
+        public void Add(SPField field)
+        {
+            Add(field.InternalName);
+        }
+
+        public IEnumerator<string> GetEnumerator()
+        {
+            return list.Elements("ViewField").Select(v => FarmFile.Attr(v, "Name")).ToList().GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
+    public partial class SPList
+    {
+        public SPBaseType BaseType
+        {
+            get { return BaseTemplate == SPListTemplateType.DocumentLibrary ? SPBaseType.DocumentLibrary : SPBaseType.GenericList; }
+        }
+
+        public bool EnableModeration
+        {
+            get { return FarmFile.Flag(Element, "EnableModeration"); }
+            set { Element.SetAttributeValue("EnableModeration", value ? "true" : "false"); }
+        }
+
+        public bool AllowContentTypes
+        {
+            get { return Element.Attribute("AllowContentTypes") == null || FarmFile.Flag(Element, "AllowContentTypes"); }
+        }
+
+        public bool ContentTypesEnabled
+        {
+            get { return FarmFile.Flag(Element, "ContentTypesEnabled"); }
+        }
+
+        public SPView DefaultView
+        {
+            get { return new SPView(Element); }
+        }
+
+        public bool IsContentTypeAllowed(SPContentType contentType)
+        {
+            return IsContentTypeAllowed(contentType.Id);
+        }
+
+        public bool IsContentTypeAllowed(SPContentTypeId contentTypeId)
+        {
+            return ContentTypes.Any(c => c.Id == contentTypeId);
+        }
+    }
+
+    public partial class SPFieldCollection
+    {
+        /// <summary>A new field, added to the list by Add.</summary>
+        public SPField CreateNewField(string typeName, string displayName)
+        {
+            return new SPField(new XElement("Field", new XAttribute("Name", displayName.Replace(" ", "_x0020_")), new XAttribute("Title", displayName), new XAttribute("Type", typeName)));
+        }
+
+        public string Add(SPField field)
+        {
+            list.Element.Add(field.Element);
+            return field.InternalName;
+        }
+    }
+
+    public partial class SPField
+    {
+        public bool ShowInNewForm
+        {
+            get { return !FarmFile.Flag(Element, "HideInNewForm"); }
+            set { Element.SetAttributeValue("HideInNewForm", value ? null : "true"); }
+        }
+
+        public bool ShowInEditForm
+        {
+            get { return !FarmFile.Flag(Element, "HideInEditForm"); }
+            set { Element.SetAttributeValue("HideInEditForm", value ? null : "true"); }
+        }
+
+        public bool ShowInDisplayForm
+        {
+            get { return !FarmFile.Flag(Element, "HideInDisplayForm"); }
+            set { Element.SetAttributeValue("HideInDisplayForm", value ? null : "true"); }
+        }
+
+        public void Update()
+        {
+        }
+    }
+
+    public class SPModerationInformation
+    {
+        private readonly XElement item;
+
+        internal SPModerationInformation(XElement item)
+        {
+            this.item = item;
+        }
+
+        public SPModerationStatusType Status
+        {
+            get { return item.Attribute("ModerationStatus") == null ? SPModerationStatusType.Approved : (SPModerationStatusType)Enum.Parse(typeof(SPModerationStatusType), FarmFile.Attr(item, "ModerationStatus")); }
+            set { item.SetAttributeValue("ModerationStatus", value); }
+        }
+    }
+
+    /// <summary>An item's attachments: Attachment elements holding their bytes.</summary>
+    public class SPAttachmentCollection : IEnumerable<string>
+    {
+        private readonly SPListItem item;
+
+        internal SPAttachmentCollection(SPListItem item)
+        {
+            this.item = item;
+        }
+
+        public int Count
+        {
+            get { return item.Element.Elements("Attachment").Count(); }
+        }
+
+        public string UrlPrefix
+        {
+            get { return item.ParentList.RootFolder.ServerRelativeUrl + "/Attachments/" + item.ID + "/"; }
+        }
+
+        public void Add(string leafName, byte[] data)
+        {
+            var attachment = new XElement("Attachment", new XAttribute("Name", leafName));
+            item.Element.Add(attachment);
+            new SPFile(attachment).SaveBinary(data);
+        }
+
+        public IEnumerator<string> GetEnumerator()
+        {
+            return item.Element.Elements("Attachment").Select(a => FarmFile.Attr(a, "Name")).ToList().GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
+    /// <summary>A version of an item: its field values when the version was made.</summary>
+    public class SPListItemVersion
+    {
+        private readonly SPListItem item;
+        private readonly XElement version;
+
+        internal SPListItemVersion(SPListItem item, XElement version)
+        {
+            this.item = item;
+            this.version = version;
+        }
+
+        public string VersionLabel
+        {
+            get { return FarmFile.Attr(version, "Label"); }
+        }
+
+        public object this[string fieldName]
+        {
+            get
+            {
+                SPField field = item.ParentList.Fields.FirstOrDefault(f => f.InternalName == fieldName || f.Title == fieldName);
+                string name = field != null ? field.InternalName : fieldName;
+                XAttribute value = version.Attribute(name);
+                return value == null ? null : field != null ? field.Parse(value.Value) : value.Value;
+            }
+        }
+    }
+
+    /// <summary>Versions newest first; an item never updated has its current values as its only version.</summary>
+    public class SPListItemVersionCollection : SPElementCollection<SPListItemVersion>
+    {
+        internal SPListItemVersionCollection(IEnumerable<SPListItemVersion> items)
+            : base(items)
+        {
+        }
+    }
+
+    public partial class SPListItem
+    {
+        public SPFile File
+        {
+            get { return Element.Name == "File" ? new SPFile(Element) : null; }
+        }
+
+        public SPModerationInformation ModerationInformation
+        {
+            get { return list.EnableModeration ? new SPModerationInformation(Element) : null; }
+        }
+
+        public SPAttachmentCollection Attachments
+        {
+            get { return new SPAttachmentCollection(this); }
+        }
+
+        public SPListItemVersionCollection Versions
+        {
+            get
+            {
+                var versions = Element.Elements("Version").Reverse().Select(v => new SPListItemVersion(this, v)).ToList();
+                versions.Insert(0, new SPListItemVersion(this, Element));
+                return new SPListItemVersionCollection(versions);
+            }
+        }
+
+        public SPRoleAssignmentCollection RoleAssignments
+        {
+            get { return new SPRoleAssignmentCollection(Element); }
+        }
+
+        public void BreakRoleInheritance(bool copyRoleAssignments)
+        {
+            Permissions.Break(Element, copyRoleAssignments);
+        }
+
+        /// <summary>Saves the values as the current version, without making a new one.</summary>
+        public void UpdateOverwriteVersion()
+        {
+            Update();
+        }
+
+        /// <summary>Saves the values without touching Modified.</summary>
+        public void SystemUpdate(bool incrementListItemVersion)
+        {
+            string modified = Stored("Modified");
+            Update();
+            Element.SetAttributeValue("Modified", modified);
+        }
+
+        /// <summary>Moves the item to its site's recycle bin.</summary>
+        public Guid Recycle()
+        {
+            return Content.Recycle(Element);
+        }
+    }
+
+    internal static class Content
+    {
+        internal static Guid Recycle(XElement element)
+        {
+            XElement site = element.Ancestors("Site").First();
+            XElement bin = site.Element("RecycleBin");
+            if (bin == null)
+            {
+                site.Add(bin = new XElement("RecycleBin"));
+            }
+            element.Remove();
+            var id = Guid.NewGuid();
+            bin.Add(new XElement("Recycled", new XAttribute("Id", id), element));
+            return id;
+        }
+
+        /// <summary>The leaf name of a URL.</summary>
+        internal static string Leaf(string url)
+        {
+            return url.TrimEnd('/').Split('/').Last();
+        }
+    }
+
+    public class SPFileVersion
+    {
+        private readonly XElement version;
+
+        internal SPFileVersion(XElement version)
+        {
+            this.version = version;
+        }
+
+        public string Url
+        {
+            get { return "_vti_history/" + FarmFile.Attr(version, "Label") + "/" + FarmFile.Attr(version.Parent, "Name"); }
+        }
+
+        public string CheckInComment
+        {
+            get { return FarmFile.Attr(version, "Comment"); }
+        }
+
+        public byte[] OpenBinary()
+        {
+            return new SPFile(version).OpenBinary();
+        }
+    }
+
+    public class SPFileVersionCollection : SPElementCollection<SPFileVersion>
+    {
+        internal SPFileVersionCollection(IEnumerable<SPFileVersion> items)
+            : base(items)
+        {
+        }
+    }
+
+    public partial class SPFile
+    {
+        public enum SPCheckOutStatus { None, ShortTerm, LongTerm }
+
+        private SPList List
+        {
+            get { return new SPList(Element.Ancestors("List").First()); }
+        }
+
+        /// <summary>The file's URL relative to its web.</summary>
+        public string Url
+        {
+            get { return new SPFolder(List, Element.Parent).Url + "/" + Name; }
+        }
+
+        public SPListItem Item
+        {
+            get { return new SPListItem(List, Element); }
+        }
+
+        public SPCheckOutStatus CheckOutStatus
+        {
+            get { return Element.Attribute("CheckOut") == null ? SPCheckOutStatus.None : (SPCheckOutStatus)Enum.Parse(typeof(SPCheckOutStatus), FarmFile.Attr(Element, "CheckOut")); }
+        }
+
+        public SPFileLevel Level
+        {
+            get { return CheckOutStatus != SPCheckOutStatus.None ? SPFileLevel.Checkout : Element.Attribute("Level") == null ? SPFileLevel.Published : (SPFileLevel)Enum.Parse(typeof(SPFileLevel), FarmFile.Attr(Element, "Level")); }
+        }
+
+        public SPFileVersionCollection Versions
+        {
+            get { return new SPFileVersionCollection(Element.Elements("Version").Select(v => new SPFileVersion(v))); }
+        }
+
+        public void CheckOut()
+        {
+            if (CheckOutStatus != SPCheckOutStatus.None)
+            {
+                throw new SPException("The file " + Name + " is checked out.");
+            }
+            Element.SetAttributeValue("CheckOut", SPCheckOutStatus.LongTerm);
+            Element.SetAttributeValue("CheckedOutBy", FarmFile.CurrentLogin);
+        }
+
+        public void UndoCheckOut()
+        {
+            Element.SetAttributeValue("CheckOut", null);
+            Element.SetAttributeValue("CheckedOutBy", null);
+        }
+
+        /// <summary>Checks the file in as a new published version, keeping the comment.</summary>
+        public void CheckIn(string comment)
+        {
+            if (CheckOutStatus == SPCheckOutStatus.None)
+            {
+                throw new SPException("The file " + Name + " is not checked out.");
+            }
+            UndoCheckOut();
+            Publish(comment);
+        }
+
+        /// <summary>Makes the current content a published version.</summary>
+        public void Publish(string comment)
+        {
+            var version = new XElement("Version", new XAttribute("Label", (Element.Elements("Version").Count() + 1) + ".0"), new XAttribute("Comment", comment ?? string.Empty));
+            Element.Add(version);
+            new SPFile(version).SaveBinary(OpenBinary());
+            Element.SetAttributeValue("Level", SPFileLevel.Published);
+        }
+
+        public void MoveTo(string newUrl, bool overwrite)
+        {
+            string name = Content.Leaf(newUrl);
+            if (!overwrite && Element.Parent.Elements("File").Any(f => f != Element && FarmFile.Attr(f, "Name") == name))
+            {
+                throw new SPException("A file named " + name + " already exists.");
+            }
+            Element.SetAttributeValue("Name", name);
+        }
+
+        public void Delete()
+        {
+            Element.Remove();
+        }
+
+        public Guid Recycle()
+        {
+            return Content.Recycle(Element);
+        }
+    }
+
+    public partial class SPFileCollection
+    {
+        public SPFile Add(string urlOfFile, byte[] file, bool overwrite)
+        {
+            string name = Content.Leaf(urlOfFile);
+            if (!overwrite && Items.Any(f => f.Name.Equals(name, StringComparison.OrdinalIgnoreCase)))
+            {
+                throw new SPException("A file named " + name + " already exists.");
+            }
+            return Add(name, file);
+        }
+
+        /// <summary>A new page from the template of its kind.</summary>
+        public SPFile Add(string urlOfFile, SPTemplateFileType templateFileType)
+        {
+            string name = Content.Leaf(urlOfFile);
+            return Add(name, System.Text.Encoding.UTF8.GetBytes("<%@ Page %><!-- " + templateFileType + " -->"));
+        }
+    }
+
+    public partial class SPFolder
+    {
+        /// <summary>The folder's URL relative to its web.</summary>
+        public string Url
+        {
+            get
+            {
+                string web = (list != null ? list.ParentWeb : new SPWeb(Element.Ancestors("Web").First())).ServerRelativeUrl.TrimEnd('/');
+                return ServerRelativeUrl.Substring(web.Length).TrimStart('/');
+            }
+        }
+
+        public SPListItem Item
+        {
+            get { return list == null || Element.Name == "List" ? null : new SPListItem(list, Element); }
+        }
+
+        public void Update()
+        {
+        }
+
+        public Guid Recycle()
+        {
+            return Content.Recycle(Element);
+        }
+
+        public void MoveTo(string newUrl)
+        {
+            Element.SetAttributeValue("Name", Content.Leaf(newUrl));
+        }
+
+        /// <summary>Copies the folder with what it holds to a folder of that URL in the same list.</summary>
+        public void CopyTo(string strNewUrl)
+        {
+            var copy = new XElement(Element);
+            foreach (XElement element in copy.DescendantsAndSelf().Where(e => e.Attribute("Id") != null && list.IsItem(e)))
+            {
+                element.SetAttributeValue("Id", null);
+            }
+            copy.SetAttributeValue("Name", Content.Leaf(strNewUrl));
+            Element.Parent.Add(copy);
+            list.AllItemElements();
+        }
+    }
+
+    public partial class SPFolderCollection
+    {
+        public void Delete(string strUrl)
+        {
+            string name = Content.Leaf(strUrl);
+            parent.Elements("Folder").Where(f => FarmFile.Attr(f, "Name").Equals(name, StringComparison.OrdinalIgnoreCase)).Remove();
+        }
+    }
+
+    public partial class SPGroup
+    {
+        public SPUserCollection Users
+        {
+            get
+            {
+                XElement site = Element.Parent;
+                var logins = new HashSet<string>(Element.Elements("Member").Select(m => FarmFile.Attr(m, "Login")), StringComparer.OrdinalIgnoreCase);
+                return new SPUserCollection(site.Elements("User").Where(u => logins.Contains(FarmFile.Attr(u, "LoginName"))).Select(u => new SPUser(u)), Element);
+            }
+        }
+
+        public void Update()
+        {
+        }
+    }
+
+    public partial class SPGroupCollection
+    {
+        internal XElement Site;
+
+        public SPGroup this[string name]
+        {
+            get { return Items.FirstOrDefault(g => g.Name.Equals(name, StringComparison.OrdinalIgnoreCase)) ?? throw new SPException("Group cannot be found."); }
+        }
+
+        public void Add(string name, SPMember owner, SPUser defaultUser, string description)
+        {
+            if (Items.Any(g => g.Name.Equals(name, StringComparison.OrdinalIgnoreCase)))
+            {
+                throw new SPException("The specified name is already in use.");
+            }
+            var group = new XElement("Group", new XAttribute("Name", name));
+            if (defaultUser != null)
+            {
+                group.Add(new XElement("Member", new XAttribute("Login", defaultUser.LoginName)));
+            }
+            Site.Add(group);
+        }
+    }
+
+    public partial class SPUserCollection
+    {
+        private readonly XElement group;
+
+        internal SPUserCollection(IEnumerable<SPUser> items, XElement group)
+            : this(items)
+        {
+            this.group = group;
+        }
+
+        internal XElement Site;
+
+        public SPUser this[string loginName]
+        {
+            get { return Items.FirstOrDefault(u => u.LoginName.Equals(loginName, StringComparison.OrdinalIgnoreCase)) ?? throw new SPException("User cannot be found."); }
+        }
+
+        /// <summary>Adds the user to the site, or, for a group's users, makes a site user a member.</summary>
+        public void Add(string loginName, string email, string name, string notes)
+        {
+            if (group != null)
+            {
+                if (!group.Elements("Member").Any(m => FarmFile.Attr(m, "Login").Equals(loginName, StringComparison.OrdinalIgnoreCase)))
+                {
+                    group.Add(new XElement("Member", new XAttribute("Login", loginName)));
+                }
+                return;
+            }
+            if (Items.Any(u => u.LoginName.Equals(loginName, StringComparison.OrdinalIgnoreCase)))
+            {
+                return;
+            }
+            int id = Site.Elements("User").Select(u => int.Parse(FarmFile.Attr(u, "Id"))).DefaultIfEmpty(0).Max() + 1;
+            Site.Add(new XElement("User", new XAttribute("Id", id), new XAttribute("LoginName", loginName), new XAttribute("Name", name ?? loginName), new XAttribute("Email", email ?? string.Empty), new XAttribute("Notes", notes ?? string.Empty)));
+        }
+    }
+
+    public partial class SPUser
+    {
+        public string Notes
+        {
+            get { return FarmFile.Attr(Element, "Notes"); }
+        }
+    }
+
+    public partial class SPRoleDefinitionCollection
+    {
+        /// <summary>A role by its name: a role type's name, or Full Control, Design, Edit, Contribute, Read.</summary>
+        public SPRoleDefinition this[string name]
+        {
+            get
+            {
+                switch (name)
+                {
+                    case "Full Control":
+                        return GetByType(SPRoleType.Administrator);
+                    case "Design":
+                        return GetByType(SPRoleType.WebDesigner);
+                    case "Edit":
+                        return GetByType(SPRoleType.Editor);
+                    case "Contribute":
+                        return GetByType(SPRoleType.Contributor);
+                    case "Read":
+                        return GetByType(SPRoleType.Reader);
+                }
+                SPRoleType type;
+                if (Enum.TryParse(name, out type))
+                {
+                    return GetByType(type);
+                }
+                throw new SPException("Cannot find a role definition named " + name);
+            }
+        }
+    }
+
+    public partial class SPRoleAssignmentCollection
+    {
+        public int Count
+        {
+            get { return scope.Elements("RoleAssignment").Count(); }
+        }
+
+        public void Remove(int index)
+        {
+            scope.Elements("RoleAssignment").ElementAt(index).Remove();
+        }
+    }
+
+    public partial class SPSite
+    {
+        public SPUser Owner
+        {
+            get { return RootWeb.SiteAdministrators.FirstOrDefault(); }
+        }
+
+        public void Close()
+        {
+        }
+    }
+
+    public partial class SPWeb
+    {
+        public SPWeb ParentWeb
+        {
+            get { return Element.Parent.Name == "Web" ? new SPWeb(Element.Parent) : null; }
+        }
+
+        public SPGroupCollection SiteGroups
+        {
+            get { return new SPGroupCollection(Site.Element.Elements("Group").Select(g => new SPGroup(g))) { Site = Site.Element }; }
+        }
+
+        public SPRoleAssignmentCollection RoleAssignments
+        {
+            get { return new SPRoleAssignmentCollection(Element); }
+        }
+
+        public void BreakRoleInheritance(bool copyRoleAssignments)
+        {
+            Permissions.Break(Element, copyRoleAssignments);
+        }
+
+        /// <summary>The site user of that login, added from the farm's directory (Account elements) when new.</summary>
+        public SPUser EnsureUser(string logonName)
+        {
+            SPUser user = SiteUsers.FirstOrDefault(u => u.LoginName.Equals(logonName, StringComparison.OrdinalIgnoreCase));
+            if (user != null)
+            {
+                return user;
+            }
+            XElement account = FarmFile.Root.Elements("Account").FirstOrDefault(a => FarmFile.Attr(a, "Login").Equals(logonName, StringComparison.OrdinalIgnoreCase));
+            if (account == null)
+            {
+                throw new SPException("The user does not exist or is not unique.");
+            }
+            SPUserCollection users = SiteUsers;
+            users.Site = Site.Element;
+            users.Add(FarmFile.Attr(account, "Login"), FarmFile.Attr(account, "Email"), FarmFile.Attr(account, "Name"), string.Empty);
+            return SiteUsers[logonName];
+        }
+
+        /// <summary>The file at a URL relative to the web or the server: a list's file or attachment.</summary>
+        public SPFile GetFile(string strUrl)
+        {
+            string url = strUrl.StartsWith("/", StringComparison.Ordinal) ? strUrl : ServerRelativeUrl.TrimEnd('/') + "/" + strUrl;
+            foreach (SPList list in Lists)
+            {
+                foreach (XElement element in list.Element.Descendants().Where(e => e.Name == "File" || e.Name == "Attachment"))
+                {
+                    string path = element.Name == "Attachment"
+                        ? new SPListItem(list, element.Parent).Attachments.UrlPrefix + FarmFile.Attr(element, "Name")
+                        : new SPFolder(list, element.Parent).ServerRelativeUrl + "/" + FarmFile.Attr(element, "Name");
+                    if (path.Equals(url, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return new SPFile(element);
+                    }
+                }
+            }
+            throw new System.IO.FileNotFoundException("No file at " + strUrl);
+        }
+
+        /// <summary>Runs a batch of methods; NewWebPage adds a web part page named by Title to the list.</summary>
+        public string ProcessBatchData(string strBatchData)
+        {
+            XElement batch = XElement.Parse(strBatchData);
+            var results = new XElement("Results");
+            foreach (XElement method in batch.Elements("Method"))
+            {
+                Func<string, string> var = name => (string)method.Elements("SetVar").FirstOrDefault(v => (string)v.Attribute("Name") == name);
+                if (var("Cmd") == "NewWebPage")
+                {
+                    SPList list = Lists[new Guid(method.Element("SetList").Value)];
+                    list.RootFolder.Files.Add(var("Title") + ".aspx", System.Text.Encoding.UTF8.GetBytes("<%@ Page %><!-- WebPartPage " + var("WebPartPageTemplate") + " -->"), var("Overwrite") == "true");
+                    results.Add(new XElement("Result", new XAttribute("Code", 0)));
+                }
+                else
+                {
+                    results.Add(new XElement("Result", new XAttribute("Code", -1)));
+                }
+            }
+            return results.ToString();
+        }
+
+        public void Update()
+        {
+        }
+
+        public void Close()
+        {
+        }
+    }
+
+    internal static partial class Permissions
+    {
+        internal static void Break(XElement scope, bool copyRoleAssignments)
+        {
+            if (FarmFile.Flag(scope, "UniqueRoleAssignments"))
+            {
+                return;
+            }
+            XElement holder = scope.Parent.AncestorsAndSelf().FirstOrDefault(e => e.Elements("RoleAssignment").Any() || FarmFile.Flag(e, "UniqueRoleAssignments"));
+            scope.SetAttributeValue("UniqueRoleAssignments", "true");
+            if (copyRoleAssignments && holder != null)
+            {
+                scope.Add(holder.Elements("RoleAssignment").Select(a => new XElement(a)));
+            }
+        }
+    }
+}
+
+namespace Microsoft.SharePoint.Administration
+{
+    public partial class SPWebApplication
+    {
+        public Microsoft.SharePoint.SPFormDigestSettings FormDigestSettings
+        {
+            get { return new Microsoft.SharePoint.SPFormDigestSettings(); }
+        }
+    }
+
+    public partial class SPFarm
+    {
+        public Version BuildVersion
+        {
+            get { return new Version(14, 0, 0, 0); }
+        }
+    }
+}
