@@ -13,6 +13,28 @@ namespace Sysabex.Tests
     {
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         internal readonly List<string> Messages = new List<string>();
+        private static SmtpSink shared;
+
+        /// <summary>
+        /// The sink that WorkBox's mail loggers send to: they keep the port they were made with for
+        /// the life of the process, so every test that reads their mail shares this one.
+        /// </summary>
+        internal static SmtpSink ForWorkBoxLoggers
+        {
+            get
+            {
+                if (shared == null)
+                {
+                    shared = new SmtpSink();
+                    Sysabex.WorkBox.Common.WBGlobals.MailLoggerSmtpPort = shared.Port;
+                }
+                lock (shared.Messages)
+                {
+                    shared.Messages.Clear();
+                }
+                return shared;
+            }
+        }
 
         internal SmtpSink()
         {

@@ -126,9 +126,8 @@ namespace Sysabex.Tests
         public void Logging_MailsCaughtErrorsThroughTheApplicationsMailServer()
         {
             Stands.UseSampleFarm();
-            using (var smtp = new SmtpSink())
+            SmtpSink smtp = SmtpSink.ForWorkBoxLoggers;
             {
-                WBGlobals.MailLoggerSmtpPort = smtp.Port;
                 var step = new LoggedStep();
                 step.SetValue(LoggedStep.ContextProperty, new WorkflowContext(new SPSite(Site).RootWeb));
                 WBLogger.TraceInfo(step, "traced {0}", 1);

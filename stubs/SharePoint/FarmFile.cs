@@ -16,6 +16,8 @@ namespace Microsoft.SharePoint.Administration
     internal static class FarmFile
     {
         private static XElement root;
+        internal static string Path;
+        internal static Dictionary<Guid, System.Workflow.Runtime.WorkflowInstance> Workflows = new Dictionary<Guid, System.Workflow.Runtime.WorkflowInstance>();
         internal static Hashtable Properties = new Hashtable();
         internal static Dictionary<Guid, SPPersistedObject> Objects = new Dictionary<Guid, SPPersistedObject>();
         internal static List<SPRunningJob> RunningJobs = new List<SPRunningJob>();
@@ -29,7 +31,8 @@ namespace Microsoft.SharePoint.Administration
             {
                 if (root == null)
                 {
-                    root = XDocument.Load(Locate()).Root;
+                    Path = Locate();
+                    root = XDocument.Load(Path).Root;
                 }
                 return root;
             }
@@ -42,6 +45,7 @@ namespace Microsoft.SharePoint.Administration
             Properties = new Hashtable();
             Objects = new Dictionary<Guid, SPPersistedObject>();
             RunningJobs = new List<SPRunningJob>();
+            Workflows = new Dictionary<Guid, System.Workflow.Runtime.WorkflowInstance>();
         }
 
         private static string Locate()
@@ -55,7 +59,7 @@ namespace Microsoft.SharePoint.Administration
             {
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
-                    string candidate = Path.Combine(dir.FullName, "stubs", "farm.xml");
+                    string candidate = System.IO.Path.Combine(dir.FullName, "stubs", "farm.xml");
                     if (File.Exists(candidate))
                     {
                         return candidate;
