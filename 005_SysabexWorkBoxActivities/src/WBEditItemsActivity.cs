@@ -207,6 +207,7 @@ namespace Sysabex.WorkBox.Activities
                                                                     {
                                                                         errorMsg = list.Fields.GetFieldByInternalName(this.FieldName).Title + " is ReadOnly field!You cannot edit this field.";
                                                                         WBLogger.TraceInfo(this, errorMsg);
+                                                                        continue;
                                                                     }
                                                                 }
                                                             }

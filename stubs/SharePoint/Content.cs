@@ -424,9 +424,14 @@ namespace Microsoft.SharePoint
             this.version = version;
         }
 
+        /// <summary>The version's URL: _vti_history/ID/name, ID being major × 512 + minor.</summary>
         public string Url
         {
-            get { return "_vti_history/" + FarmFile.Attr(version, "Label") + "/" + FarmFile.Attr(version.Parent, "Name"); }
+            get
+            {
+                string[] label = FarmFile.Attr(version, "Label").Split('.');
+                return "_vti_history/" + (int.Parse(label[0]) * 512 + int.Parse(label[1])) + "/" + FarmFile.Attr(version.Parent, "Name");
+            }
         }
 
         public string CheckInComment

@@ -187,6 +187,8 @@ namespace Microsoft.SharePoint
         {
         }
 
+        private readonly string requestUrl;
+
         /// <summary>The site collection whose URL the given URL starts with.</summary>
         public SPSite(string requestUrl)
             : this(FarmFile.Root.Descendants("Site")
@@ -194,6 +196,7 @@ namespace Microsoft.SharePoint
                 .OrderByDescending(e => FarmFile.Attr(e, "Url").Length)
                 .FirstOrDefault() ?? throw new System.IO.FileNotFoundException("No site collection at " + requestUrl))
         {
+            this.requestUrl = requestUrl;
         }
 
         private static XElement Find(Guid id)
@@ -243,9 +246,15 @@ namespace Microsoft.SharePoint
             get { return new SPUser(new XElement("User", new XAttribute("Id", 1073741823), new XAttribute("LoginName", "SHAREPOINT\\system"), new XAttribute("Name", "System Account"))); }
         }
 
+        /// <summary>The web of the URL the site was opened with (the deepest web it lies in), else the root web.</summary>
         public SPWeb OpenWeb()
         {
-            return RootWeb;
+            if (requestUrl == null)
+            {
+                return RootWeb;
+            }
+            string url = Uri.UnescapeDataString(requestUrl).TrimEnd('/') + "/";
+            return AllWebs.Where(w => url.StartsWith(w.Url + "/", StringComparison.OrdinalIgnoreCase)).OrderByDescending(w => w.Url.Length).FirstOrDefault() ?? RootWeb;
         }
 
         public SPWeb OpenWeb(string serverRelativeUrl)
@@ -363,18 +372,20 @@ namespace Microsoft.SharePoint
             get { return new SPRoleDefinitionCollection(); }
         }
 
-        public SPList GetList(string serverRelativeUrl)
+        /// <summary>The list whose root folder or a page of it is at the URL (server-relative or absolute).</summary>
+        public SPList GetList(string strUrl)
         {
-            string wanted = serverRelativeUrl.TrimEnd('/');
+            Uri absolute;
+            string wanted = Uri.UnescapeDataString(Uri.TryCreate(strUrl, UriKind.Absolute, out absolute) ? absolute.AbsolutePath : strUrl).TrimEnd('/');
             foreach (SPList list in Lists)
             {
                 string url = list.RootFolder.ServerRelativeUrl;
-                if (url.Equals(wanted, StringComparison.OrdinalIgnoreCase) || url.EndsWith(wanted, StringComparison.OrdinalIgnoreCase))
+                if (wanted.Equals(url, StringComparison.OrdinalIgnoreCase) || wanted.StartsWith(url + "/", StringComparison.OrdinalIgnoreCase))
                 {
                     return list;
                 }
             }
-            throw new System.IO.FileNotFoundException("No list at " + serverRelativeUrl);
+            throw new System.IO.FileNotFoundException("No list at " + strUrl);
         }
 
         public bool DoesUserHavePermissions(SPBasePermissions permissions)
@@ -714,16 +725,23 @@ namespace Microsoft.SharePoint
             get { return new SPFolder(this, Element); }
         }
 
-        /// <summary>The list's fields: Field elements (Name, Type, Title, Id), and Title, which every list has.</summary>
+        /// <summary>
+        /// The list's fields: Field elements (Name, Type, Title, Id, Hidden, ReadOnly), after the ones
+        /// every list has: Title, ContentTypeId (hidden), Created and Modified (read-only).
+        /// </summary>
         public SPFieldCollection Fields
         {
             get
             {
-                IEnumerable<XElement> fields = Element.Elements("Field");
-                if (!fields.Any(f => FarmFile.Attr(f, "Name") == "Title"))
+                var own = Element.Elements("Field").ToList();
+                var common = new[]
                 {
-                    fields = new[] { new XElement("Field", new XAttribute("Name", "Title"), new XAttribute("Type", "Text")) }.Concat(fields);
-                }
+                    new XElement("Field", new XAttribute("Name", "Title"), new XAttribute("Type", "Text")),
+                    new XElement("Field", new XAttribute("Name", "ContentTypeId"), new XAttribute("Type", "ContentTypeId"), new XAttribute("Hidden", "true")),
+                    new XElement("Field", new XAttribute("Name", "Created"), new XAttribute("Type", "DateTime"), new XAttribute("ReadOnly", "true")),
+                    new XElement("Field", new XAttribute("Name", "Modified"), new XAttribute("Type", "DateTime"), new XAttribute("ReadOnly", "true")),
+                };
+                IEnumerable<XElement> fields = common.Where(c => !own.Any(f => FarmFile.Attr(f, "Name") == FarmFile.Attr(c, "Name"))).Concat(own);
                 return new SPFieldCollection(this, fields.Select(e => new SPField(e)));
             }
         }
@@ -1112,10 +1130,15 @@ namespace Microsoft.SharePoint
             get { return Items.FirstOrDefault(f => f.Name.Equals(name, StringComparison.OrdinalIgnoreCase)) ?? throw new ArgumentException("No folder " + name); }
         }
 
-        public SPFolder Add(string name)
+        /// <summary>A new folder of the leaf name of the URL; in a list it is an item at once.</summary>
+        public SPFolder Add(string strUrl)
         {
-            var element = new XElement("Folder", new XAttribute("Name", name));
+            var element = new XElement("Folder", new XAttribute("Name", Content.Leaf(strUrl)));
             parent.Add(element);
+            if (list != null)
+            {
+                list.AllItemElements();
+            }
             return new SPFolder(list, element);
         }
     }
@@ -1140,28 +1163,38 @@ namespace Microsoft.SharePoint
             get { return Element.Parent != null; }
         }
 
-        /// <summary>Where the bytes are: the element itself, or its Content child once it has other children.</summary>
-        private XElement Holder
-        {
-            get { return Element.Element("Content") ?? (Element.HasElements ? new XElement("Content") : Element); }
-        }
-
+        /// <summary>
+        /// The bytes: the text of a Content child, else the element's own text; Encoding="base64"
+        /// on the one holding them marks Base64.
+        /// </summary>
         public byte[] OpenBinary()
         {
-            XElement holder = Holder;
-            return FarmFile.Attr(holder, "Encoding") == "base64" ? Convert.FromBase64String(holder.Value) : Encoding.UTF8.GetBytes(holder.Value);
+            XElement content = Element.Element("Content");
+            XElement holder = content ?? Element;
+            string text = content != null ? content.Value : string.Concat(Element.Nodes().OfType<XText>().Select(t => t.Value));
+            return FarmFile.Attr(holder, "Encoding") == "base64" ? Convert.FromBase64String(text) : Encoding.UTF8.GetBytes(text);
         }
 
+        /// <summary>Keeps the bytes as the element's text, or in a Content child when it has other children.</summary>
         public void SaveBinary(byte[] content)
         {
             string text = Encoding.UTF8.GetString(content);
             bool plain = Encoding.UTF8.GetBytes(text).SequenceEqual(content) && text.IndexOf('\0') < 0;
-            XElement holder = Holder;
-            if (holder.Parent == null && holder != Element)
+            Element.Nodes().OfType<XText>().Remove();
+            XElement holder = Element.Element("Content");
+            if (holder == null && Element.HasElements)
             {
-                Element.Add(holder);
+                Element.AddFirst(holder = new XElement("Content"));
             }
-            holder.Value = plain ? text : Convert.ToBase64String(content);
+            holder = holder ?? Element;
+            if (holder == Element)
+            {
+                Element.AddFirst(new XText(plain ? text : Convert.ToBase64String(content)));
+            }
+            else
+            {
+                holder.Value = plain ? text : Convert.ToBase64String(content);
+            }
             holder.SetAttributeValue("Encoding", plain ? null : "base64");
         }
 
@@ -1191,6 +1224,11 @@ namespace Microsoft.SharePoint
             var file = new SPFile(new XElement("File", new XAttribute("Name", name)));
             folder.Add(file.Element);
             file.SaveBinary(content);
+            XElement list = folder.AncestorsAndSelf("List").FirstOrDefault();
+            if (list != null)
+            {
+                new SPList(list).AllItemElements();
+            }
             return file;
         }
     }
