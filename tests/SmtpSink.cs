@@ -11,7 +11,7 @@ namespace Sysabex.Tests
     /// <summary>A mail server on this machine that keeps every message it is sent.</summary>
     internal sealed class SmtpSink : IDisposable
     {
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener listener;
         internal readonly List<string> Messages = new List<string>();
         private static SmtpSink shared;
 
@@ -36,8 +36,9 @@ namespace Sysabex.Tests
             }
         }
 
-        internal SmtpSink()
+        internal SmtpSink(int port = 0)
         {
+            listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             new Thread(Accept) { IsBackground = true }.Start();
         }

@@ -164,7 +164,7 @@ namespace Sysabex.WorkBox.Activities
                         {
                             if (wildcard.IsMatch(currentfile))
                             {
-                                string sourcen = directory + currentfile;
+                                string sourcen = directory + "/" + currentfile;
                                 FtpFileProxy rfi = null;
                                 if (targetCredential != null)
                                 {

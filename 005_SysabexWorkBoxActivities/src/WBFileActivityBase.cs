@@ -37,7 +37,7 @@ namespace Sysabex.WorkBox.Activities
             set { SetValue(BottomLengthProperty, value); }
         }
 
-        public static DependencyProperty UpperLastWriteTimeUtcProperty = DependencyProperty.Register("UpperLastWriteTimeUtc", typeof(DateTime), typeof(WBFileActivityBase));
+        public static DependencyProperty UpperLastWriteTimeUtcProperty = DependencyProperty.Register("UpperLastWriteTimeUtc", typeof(DateTime), typeof(WBFileActivityBase), new PropertyMetadata(DateTime.MaxValue));
         [ValidationOption(ValidationOption.Optional)]
         public DateTime UpperLastWriteTimeUtc
         {
@@ -53,7 +53,7 @@ namespace Sysabex.WorkBox.Activities
             set { SetValue(BottomLastWriteTimeUtcProperty, value); }
         }
 
-        public static DependencyProperty UpperCreationTimeUtcProperty = DependencyProperty.Register("UpperCreationTimeUtc", typeof(DateTime), typeof(WBFileActivityBase));
+        public static DependencyProperty UpperCreationTimeUtcProperty = DependencyProperty.Register("UpperCreationTimeUtc", typeof(DateTime), typeof(WBFileActivityBase), new PropertyMetadata(DateTime.MaxValue));
         [ValidationOption(ValidationOption.Optional)]
         public DateTime UpperCreationTimeUtc
         {
@@ -69,7 +69,7 @@ namespace Sysabex.WorkBox.Activities
             set { SetValue(BottomCreationTimeUtcProperty, value); }
         }
 
-        public static DependencyProperty UpperLastAccessTimeUtcProperty = DependencyProperty.Register("UpperLastAccessTimeUtc", typeof(DateTime), typeof(WBFileActivityBase));
+        public static DependencyProperty UpperLastAccessTimeUtcProperty = DependencyProperty.Register("UpperLastAccessTimeUtc", typeof(DateTime), typeof(WBFileActivityBase), new PropertyMetadata(DateTime.MaxValue));
         [ValidationOption(ValidationOption.Optional)]
         public DateTime UpperLastAccessTimeUtc
         {
