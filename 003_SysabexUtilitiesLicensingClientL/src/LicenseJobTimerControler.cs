@@ -118,6 +118,7 @@ namespace Sysabex.Utilities.Licensing.ClientLicensing
             }
 
             job.Schedule = GetNextDailySchedule();
+            job.Update();
             return true;
         }
 

@@ -61,10 +61,12 @@ namespace Sysabex.Utilities.Licensing.LicenseManagement
             catch (ClientLicensingException ce)
             {
                this.lblErrorMessage.Text = getErrorCodeText(ce.ErrorCode);
+               this.lblErrorMessage.RenderControl(writer);
             }
             catch (Exception)
             {
                this.lblErrorMessage.Text = HttpContext.GetGlobalResourceObject("Sysabex.Utilities.Licensing.LicenseManagement.DPLicenseManagement", "dplicenesemanagement_downloadpkerror").ToString();
+               this.lblErrorMessage.RenderControl(writer);
             }
          }
       } // End of Render

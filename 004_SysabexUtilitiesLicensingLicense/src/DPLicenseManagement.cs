@@ -690,7 +690,7 @@ namespace Sysabex.Utilities.Licensing.LicenseManagement
             // The rows for FEWs, CALs and expiry date appear only when LicenseType is not
             // NoLicense. Each such row increments row, and row always points at the row that was
             // added last.
-            if (productLicensingInfo.LicenseAttributes.LicenseType != LicenseType.NoLicense)
+            if (productLicensingInfo.LicenseAttributes.LicenseType != LicenseType.None)
             {
                 productInfo.Rows.Add(new HtmlTableRow());
                 row++;

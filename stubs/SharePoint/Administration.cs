@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+using Microsoft.SharePoint;
 
 namespace Microsoft.SharePoint.Administration
 {
@@ -195,7 +196,7 @@ namespace Microsoft.SharePoint.Administration
 
         public SPSiteCollection Sites
         {
-            get { return new SPSiteCollection(Element.Elements("Site").Select(e => new SPSite(e))); }
+            get { return new SPSiteCollection(Element.Elements("Site").Select(e => new SPSite(e)), this); }
         }
 
         public SPJobDefinitionCollection JobDefinitions
@@ -256,7 +257,7 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    public class SPWebService
+    public partial class SPWebService
     {
         public static SPWebService ContentService
         {
@@ -341,7 +342,7 @@ namespace Microsoft.SharePoint.Administration
     /// <summary>
     /// The features activated on a scope. Adding one activates its definition (a FeatureDefinition
     /// element of the farm file): the job definitions it declares are installed on the web
-    /// application it names.
+    /// application it names, and the receiver it names runs.
     /// </summary>
     public class SPFeatureCollection : IEnumerable<SPFeature>
     {
@@ -374,12 +375,32 @@ namespace Microsoft.SharePoint.Administration
                 application.Elements("JobDefinition").Where(j => FarmFile.Attr(j, "Name") == FarmFile.Attr(job, "Name")).Remove();
                 application.Add(new XElement("JobDefinition", job.Attributes().Where(a => a.Name != "WebApplication")));
             }
-            return new SPFeature(feature);
+            var added = new SPFeature(feature);
+            SPFeatureReceiver receiver = Receiver(definition);
+            if (receiver != null)
+            {
+                receiver.FeatureActivated(new SPFeatureReceiverProperties(added));
+            }
+            return added;
         }
 
+        /// <summary>Deactivates the feature: its receiver runs first, then it is gone.</summary>
         public void Remove(Guid id)
         {
+            SPFeature feature = this[id];
+            SPFeatureReceiver receiver = Receiver(FarmFile.ById("FeatureDefinition", id));
+            if (feature != null && receiver != null)
+            {
+                receiver.FeatureDeactivating(new SPFeatureReceiverProperties(feature));
+            }
             scope.Elements("Feature").Where(e => FarmFile.Id(e) == id).Remove();
+        }
+
+        /// <summary>The receiver the definition names (ReceiverAssembly, ReceiverClass), if any.</summary>
+        private static SPFeatureReceiver Receiver(XElement definition)
+        {
+            string type = definition == null ? string.Empty : FarmFile.Attr(definition, "ReceiverClass");
+            return type.Length == 0 ? null : (SPFeatureReceiver)Activator.CreateInstance(Type.GetType(type + ", " + FarmFile.Attr(definition, "ReceiverAssembly"), true));
         }
 
         public IEnumerator<SPFeature> GetEnumerator()
@@ -425,12 +446,12 @@ namespace Microsoft.SharePoint.Administration
             {
                 return null;
             }
-            TimeSpan begin = TimeSpan.Parse(parts[2]);
-            TimeSpan end = TimeSpan.Parse(parts[4]);
+            int[] begin = parts[2].Split(':').Select(int.Parse).ToArray();
+            int[] end = parts[4].Split(':').Select(int.Parse).ToArray();
             return new SPDailySchedule
             {
-                BeginHour = begin.Hours, BeginMinute = begin.Minutes, BeginSecond = begin.Seconds,
-                EndHour = end.Hours, EndMinute = end.Minutes, EndSecond = end.Seconds,
+                BeginHour = begin[0], BeginMinute = begin[1], BeginSecond = begin[2],
+                EndHour = end[0], EndMinute = end[1], EndSecond = end[2],
             };
         }
     }

@@ -13,7 +13,7 @@ using System.Xml.Linq;
 
 namespace Microsoft.SharePoint.Administration
 {
-    internal static class FarmFile
+    internal static partial class FarmFile
     {
         private static XElement root;
         internal static string Path;

@@ -269,10 +269,13 @@ namespace Microsoft.SharePoint
 
     public class SPSiteCollection : SPElementCollection<SPSite>
     {
-        internal SPSiteCollection(IEnumerable<SPSite> items)
+        internal SPSiteCollection(IEnumerable<SPSite> items, SPWebApplication webApplication)
             : base(items)
         {
+            WebApplication = webApplication;
         }
+
+        public SPWebApplication WebApplication { get; private set; }
     }
 
     public partial class SPWeb : IDisposable
@@ -641,7 +644,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPListCollection : SPElementCollection<SPList>
+    public partial class SPListCollection : SPElementCollection<SPList>
     {
         private readonly SPWeb web;
 
@@ -682,11 +685,6 @@ namespace Microsoft.SharePoint
         public Guid ID
         {
             get { return FarmFile.Id(Element); }
-        }
-
-        public string Title
-        {
-            get { return FarmFile.Attr(Element, "Title"); }
         }
 
         public string Description

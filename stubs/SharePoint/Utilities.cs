@@ -30,9 +30,15 @@ namespace Microsoft.SharePoint.Utilities
 
     public static class SPUtility
     {
+        /// <summary>A folder of the setup folder ("hive").</summary>
+        public static string GetGenericSetupPath(string subdirectory)
+        {
+            return Path.Combine(FarmFile.Folder("SP_HIVE", "hive"), subdirectory);
+        }
+
         /// <summary>
-        /// "$Resources:file,key" read from file.resx (or file.&lt;culture&gt;.resx) in the folders
-        /// that SP_RESOURCES lists; the source text itself when it names no resource that is found.
+        /// "$Resources:file,key" read from file.resx (or file.&lt;culture&gt;.resx) in the hive's
+        /// Resources folder; the source text itself when it names no resource that is found.
         /// </summary>
         public static string GetLocalizedString(string source, string defaultResourceFile, uint language)
         {
@@ -44,7 +50,7 @@ namespace Microsoft.SharePoint.Utilities
             string file = parts.Length > 1 ? parts[0].Trim() : defaultResourceFile;
             string key = parts[parts.Length - 1].Trim();
             string culture = new CultureInfo((int)language).Name;
-            foreach (string folder in (Environment.GetEnvironmentVariable("SP_RESOURCES") ?? string.Empty).Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string folder in new[] { GetGenericSetupPath("Resources") })
             {
                 foreach (string name in new[] { file + "." + culture + ".resx", file + ".resx" })
                 {

@@ -1,17 +1,18 @@
 // Stand-in for the SharePoint host: does SharePoint's part for hosted code, on the in-memory farm of
-// the farm file (SP_FARM). Commands:
+// the farm file (SP_FARM). Commands, several joined by "then", run in order on one farm:
 //   workflow ASSOCIATION WEBURL LIST ITEMID   starts the list's workflow association on the item,
 //                                             runs it to its end and prints its status and variables
-// Option --save FILE writes the farm, as the command left it, to FILE.
+//   feature activate|deactivate FEATUREID     activates or deactivates a farm feature (its receiver runs)
+//   job run JOBNAME                           runs a timer job of a web application now
+//   item delete WEBURL LIST ITEMID            deletes a list item (the list's event receivers run)
+//   serve                                     serves the pages of every web application at its URL
+// Option --save FILE writes the farm, as the commands left it, to FILE.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
-using System.Workflow.ComponentModel;
-using System.Workflow.Runtime;
-using Microsoft.SharePoint;
+using System.Web.Hosting;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Workflow;
-using Microsoft.SharePoint.WorkflowActions;
 
 namespace SharePointHost
 {
@@ -27,23 +28,48 @@ namespace SharePointHost
                 save = words[option + 1];
                 words.RemoveRange(option, 2);
             }
+            if (words.Count == 0)
+            {
+                Console.Error.WriteLine("usage: SharePointHost COMMAND [then COMMAND ...] [--save FILE]");
+                return 2;
+            }
             try
             {
-                int result;
-                switch (words.Count > 0 ? words[0] : string.Empty)
+                Deploy();
+                var commands = new List<string[]>();
+                for (int start = 0; start < words.Count;)
                 {
-                    case "workflow":
-                        result = RunWorkflow(words[1], words[2], words[3], int.Parse(words[4]));
-                        break;
-                    default:
-                        Console.Error.WriteLine("usage: SharePointHost workflow ASSOCIATION WEBURL LIST ITEMID [--save FILE]");
-                        return 2;
+                    int end = words.IndexOf("then", start);
+                    end = end < 0 ? words.Count : end;
+                    commands.Add(words.GetRange(start, end - start).ToArray());
+                    start = end + 1;
                 }
-                if (save != null)
+                bool serve = commands.Last()[0] == "serve";
+                if (!serve)
                 {
-                    FarmFile.Root.Save(save);
+                    int failed = 0;
+                    foreach (string[] command in commands)
+                    {
+                        failed += Commands.Run(command, Console.Out);
+                    }
+                    if (save != null)
+                    {
+                        FarmFile.Root.Save(save);
+                    }
+                    return failed == 0 ? 0 : 1;
                 }
-                return result;
+                // The pages and the commands before them share the ASP.NET application's farm.
+                string site = FarmFile.Folder("SP_SITE", "site");
+                var server = (Server)ApplicationHost.CreateApplicationHost(typeof(Server), "/", site);
+                foreach (string[] command in commands.Take(commands.Count - 1))
+                {
+                    Console.Write(server.Run(command));
+                }
+                string[] prefixes = FarmFile.Root.Elements("CentralAdministration").Concat(FarmFile.Root.Elements("WebApplication"))
+                    .Select(e => new Uri(FarmFile.Attr(e, "Url")).GetLeftPart(UriPartial.Authority) + "/").Distinct().ToArray();
+                Console.WriteLine("Serving " + string.Join(" ", prefixes));
+                server.Listen(prefixes);
+                return 0;
             }
             catch (Exception ex)
             {
@@ -52,39 +78,32 @@ namespace SharePointHost
             }
         }
 
-        internal static SPWeb OpenWeb(string url)
+        /// <summary>
+        /// Lays out what SharePoint's setup would: the parts' resources in the hive's Resources
+        /// folder, and the site folder with the parts' assemblies in bin and their pages in _admin.
+        /// </summary>
+        private static void Deploy()
         {
-            using (var site = new SPSite(url))
-            {
-                return site.AllWebs.First(w => w.Url.Equals(url.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
-            }
+            string here = AppDomain.CurrentDomain.BaseDirectory;
+            string hive = FarmFile.Folder("SP_HIVE", "hive");
+            string site = FarmFile.Folder("SP_SITE", "site");
+            Copy(Path.Combine(here, "Resources"), Path.Combine(hive, "Resources"), "*.resx");
+            Copy(Path.Combine(here, "ADMIN"), Path.Combine(site, "_admin"), "*.aspx");
+            Copy(here, Path.Combine(site, "bin"), "*.dll");
+            Copy(here, Path.Combine(site, "bin"), "*.exe");
+            Directory.CreateDirectory(Path.Combine(site, "App_GlobalResources"));
         }
 
-        private static int RunWorkflow(string association, string webUrl, string listTitle, int itemId)
+        private static void Copy(string from, string to, string pattern)
         {
-            SPWeb web = OpenWeb(webUrl);
-            SPList list = web.Lists[listTitle];
-            SPWorkflowAssociation found = list.WorkflowAssociations.FirstOrDefault(a => a.Name == association);
-            if (found == null)
+            Directory.CreateDirectory(to);
+            if (Directory.Exists(from))
             {
-                throw new ArgumentException("No workflow association " + association + " on " + listTitle);
-            }
-            SPWorkflow workflow = web.Site.WorkflowManager.StartWorkflow(list.GetItemById(itemId), found, string.Empty);
-            WorkflowInstance instance = FarmFile.Workflows[workflow.InstanceId];
-            Console.WriteLine("Workflow {0}: {1}", workflow.InstanceId, instance.Status);
-            if (instance.Error != null)
-            {
-                Console.WriteLine("Error: {0}", instance.Error.Message);
-            }
-            var fields = instance.Root.GetType().GetProperty("WorkflowFields");
-            if (fields != null)
-            {
-                foreach (WorkflowDataField field in (IEnumerable<WorkflowDataField>)fields.GetValue(instance.Root, null))
+                foreach (string file in Directory.GetFiles(from, pattern))
                 {
-                    Console.WriteLine("{0} = {1}", field.Name, new ActivityBind(instance.Root.Name, field.Name).GetRuntimeValue(instance.Root));
+                    File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
                 }
             }
-            return instance.Status == WorkflowStatus.Completed ? 0 : 1;
         }
     }
 }

@@ -160,6 +160,82 @@ namespace Sysabex.Utilities.Licensing.LicenseManagement.DPLicenseActivation {
         }
     }
 
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://sysabex.com/licensewebservice/")]
+    public class GetOrdersRequestBody {
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string login;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string password;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string productName;
+        
+        public GetOrdersRequestBody() {
+        }
+        
+        public GetOrdersRequestBody(string login, string password, string productName) {
+            this.login = login;
+            this.password = password;
+            this.productName = productName;
+        }
+    }
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://sysabex.com/licensewebservice/")]
+    public class RegisterRequestBody {
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string login;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string password;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string productName;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=3)]
+        public string productKey;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(Order=4)]
+        public int orderId;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=5)]
+        public string title;
+        
+        public RegisterRequestBody() {
+        }
+        
+        public RegisterRequestBody(string login, string password, string productName, string productKey, int orderId, string title) {
+            this.login = login;
+            this.password = password;
+            this.productName = productName;
+            this.productKey = productKey;
+            this.orderId = orderId;
+            this.title = title;
+        }
+    }
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://sysabex.com/licensewebservice/")]
+    public class RegisterResponseBody {
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string RegisterResult;
+        
+        public RegisterResponseBody() {
+        }
+        
+        public RegisterResponseBody(string RegisterResult) {
+            this.RegisterResult = RegisterResult;
+        }
+    }
+
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
     public class DPLicenseActivationSoapClient : System.ServiceModel.ClientBase<DPLicenseActivationSoap>, DPLicenseActivationSoap {
