@@ -21,6 +21,18 @@ namespace Sysabex.Tests
                 File.Copy(Path.Combine(Stands.Root, "stubs", "farm.xml"), Path.Combine(folder, "farm.xml"));
                 host = Stands.Start("SharePointHost.exe", "feature activate " + LicensingTests.LicenceFeature + " then serve", Path.Combine(folder, "farm.xml"), folder);
                 Log = host.StandardOutput.ReadLine() + "\n" + host.StandardOutput.ReadLine();
+                for (int i = 0; i < 100; i++)
+                {
+                    try
+                    {
+                        new System.Net.Sockets.TcpClient("127.0.0.1", 2013).Close();
+                        break;
+                    }
+                    catch (System.Net.Sockets.SocketException)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
+                }
             }
 
             public void Dispose()
