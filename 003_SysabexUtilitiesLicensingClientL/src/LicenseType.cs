@@ -33,5 +33,11 @@ namespace Sysabex.Utilities.Licensing.ClientLicensing
         Standard_LM02      = 601,
         StandardPlus_LM02  = 602,
         Enterprise_LM02    = 603,
+
+        VersionTrial          = 701,
+        MultipleSingleLicense = 702,
+        MultipleSiteLicense   = 703,
+        SiteLicense2          = 704,
+        WorkBoxLicense        = 705,
     }
 }

@@ -324,18 +324,19 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    public class SPFeature
+    /// <summary>An installed feature: a FeatureDefinition element (Id, Name, Status).</summary>
+    public class SPFeatureDefinition
     {
         internal readonly XElement Element;
 
-        internal SPFeature(XElement element)
+        internal SPFeatureDefinition(XElement element)
         {
             Element = element;
         }
 
-        public Guid DefinitionId
+        public SPObjectStatus Status
         {
-            get { return FarmFile.Id(Element); }
+            get { return Element == null ? SPObjectStatus.Offline : (SPObjectStatus)Enum.Parse(typeof(SPObjectStatus), FarmFile.Attr(Element, "Status").Length == 0 ? "Online" : FarmFile.Attr(Element, "Status")); }
         }
     }
 
@@ -394,6 +395,21 @@ namespace Microsoft.SharePoint.Administration
                 receiver.FeatureDeactivating(new SPFeatureReceiverProperties(feature));
             }
             scope.Elements("Feature").Where(e => FarmFile.Id(e) == id).Remove();
+        }
+
+        /// <summary>Runs the receiver's FeatureInstalled, or FeatureUninstalling, as installing the definition would.</summary>
+        internal static void Install(Guid id, bool install)
+        {
+            XElement definition = FarmFile.ById("FeatureDefinition", id) ?? throw new InvalidOperationException("No feature definition " + id + " in the farm.");
+            SPFeatureReceiver receiver = Receiver(definition);
+            if (receiver != null && install)
+            {
+                receiver.FeatureInstalled(new SPFeatureReceiverProperties(new SPFeature(definition)));
+            }
+            else if (receiver != null)
+            {
+                receiver.FeatureUninstalling(new SPFeatureReceiverProperties(new SPFeature(definition)));
+            }
         }
 
         /// <summary>The receiver the definition names (ReceiverAssembly, ReceiverClass), if any.</summary>
@@ -578,6 +594,41 @@ namespace Microsoft.SharePoint.Administration
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
+        }
+    }
+}
+
+namespace Microsoft.SharePoint
+{
+    using Microsoft.SharePoint.Administration;
+
+    public class SPFeature
+    {
+        internal readonly XElement Element;
+
+        internal SPFeature(XElement element)
+        {
+            Element = element;
+        }
+
+        public Guid DefinitionId
+        {
+            get { return FarmFile.Id(Element); }
+        }
+
+        /// <summary>The site collection or web the feature is activated on; the web service for farm features.</summary>
+        public object Parent
+        {
+            get
+            {
+                XElement scope = Element.Parent;
+                return scope.Name == "Site" ? new SPSite(scope) : scope.Name == "Web" ? (object)new SPWeb(scope) : SPWebService.ContentService;
+            }
+        }
+
+        public SPFeatureDefinition Definition
+        {
+            get { return new SPFeatureDefinition(FarmFile.ById("FeatureDefinition", DefinitionId)); }
         }
     }
 }

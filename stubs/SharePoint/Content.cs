@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Web;
 using System.Xml.Linq;
 using Microsoft.SharePoint.Administration;
 
@@ -128,6 +129,19 @@ namespace Microsoft.SharePoint
 
         public SPViewFieldCollection ViewFields { get; private set; }
 
+        /// <summary>The view's CAML query (the list's ViewQuery element).</summary>
+        public string Query
+        {
+            get { XElement query = list.Element("ViewQuery"); return query == null ? string.Empty : string.Concat(query.Nodes()); }
+            set { list.Elements("ViewQuery").Remove(); list.Add(XElement.Parse("<ViewQuery>" + value + "</ViewQuery>")); }
+        }
+
+        /// <summary>HTML, GRID, CALENDAR, GANTT or CHART (attribute ViewType of the list).</summary>
+        public string Type
+        {
+            get { return FarmFile.Attr(list, "ViewType").Length == 0 ? "HTML" : FarmFile.Attr(list, "ViewType"); }
+        }
+
         public void Update()
         {
         }
@@ -150,6 +164,11 @@ namespace Microsoft.SharePoint
         public void Add(SPField field)
         {
             Add(field.InternalName);
+        }
+
+        public void Delete(string internalName)
+        {
+            list.Elements("ViewField").Where(v => FarmFile.Attr(v, "Name") == internalName).Remove();
         }
 
         public IEnumerator<string> GetEnumerator()
@@ -801,7 +820,7 @@ namespace Microsoft.SharePoint
             return SiteUsers[logonName];
         }
 
-        /// <summary>The file at a URL relative to the web or the server: a list's file or attachment.</summary>
+        /// <summary>The file at a URL relative to the web or the server: a list's file or attachment; one that does not exist when none is there.</summary>
         public SPFile GetFile(string strUrl)
         {
             string url = strUrl.StartsWith("/", StringComparison.Ordinal) ? strUrl : ServerRelativeUrl.TrimEnd('/') + "/" + strUrl;
@@ -818,7 +837,7 @@ namespace Microsoft.SharePoint
                     }
                 }
             }
-            throw new System.IO.FileNotFoundException("No file at " + strUrl);
+            return new SPFile(new XElement("File", new XAttribute("Name", url.Substring(url.LastIndexOf('/') + 1))));
         }
 
         /// <summary>Runs a batch of methods; NewWebPage adds a web part page named by Title to the list.</summary>
@@ -885,6 +904,246 @@ namespace Microsoft.SharePoint.Administration
         public Version BuildVersion
         {
             get { return new Version(14, 0, 0, 0); }
+        }
+    }
+}
+
+namespace Microsoft.SharePoint
+{
+    public enum SPOpenBinaryOptions { None, SkipVirusScan, Unprotected }
+
+    public partial class SPSite
+    {
+        public SPWeb OpenWeb(Guid id)
+        {
+            return AllWebs[id];
+        }
+    }
+
+    public partial class SPFieldCollection
+    {
+        /// <summary>The field of that internal or display name.</summary>
+        public SPField GetField(string strName)
+        {
+            return this.FirstOrDefault(f => f.InternalName == strName) ?? this.FirstOrDefault(f => f.Title == strName) ?? throw new ArgumentException("No field " + strName);
+        }
+    }
+
+    public partial class SPWeb
+    {
+        public SPGroupCollection Groups
+        {
+            get { return SiteGroups; }
+        }
+
+        public SPRegionalSettings RegionalSettings
+        {
+            get { return new SPRegionalSettings { LocaleId = (uint)Locale.LCID }; }
+        }
+
+        /// <summary>The folder at a server-relative URL: a list's root folder or one of its folders.</summary>
+        public SPFolder GetFolder(string strUrl)
+        {
+            foreach (SPList list in Lists)
+            {
+                if (list.RootFolder.ServerRelativeUrl.Equals(strUrl, StringComparison.OrdinalIgnoreCase))
+                {
+                    return list.RootFolder;
+                }
+                XElement folder = list.Element.Descendants("Folder").FirstOrDefault(f => new SPFolder(list, f).ServerRelativeUrl.Equals(strUrl, StringComparison.OrdinalIgnoreCase));
+                if (folder != null)
+                {
+                    return new SPFolder(list, folder);
+                }
+            }
+            throw new System.IO.DirectoryNotFoundException("No folder at " + strUrl);
+        }
+    }
+
+    public class SPRegionalSettings
+    {
+        public uint LocaleId { get; internal set; }
+    }
+
+    public partial class SPSite
+    {
+        /// <summary>The features activated on the site collection.</summary>
+        public Microsoft.SharePoint.Administration.SPFeatureCollection Features
+        {
+            get { return new Microsoft.SharePoint.Administration.SPFeatureCollection(Element); }
+        }
+    }
+
+    public partial class SPList
+    {
+        public SPBasePermissions AnonymousPermMask64
+        {
+            get { return SPBasePermissions.EmptyMask; }
+        }
+
+        public bool DoesUserHavePermissions(SPBasePermissions permissions)
+        {
+            return DoesUserHavePermissions(ParentWeb.CurrentUser, permissions);
+        }
+    }
+
+    public partial class SPListItem
+    {
+        /// <summary>The item's content type (attribute ContentTypeId), else the list's first one.</summary>
+        public SPContentType ContentType
+        {
+            get
+            {
+                string id = FarmFile.Attr(Element, "ContentTypeId");
+                return id.Length > 0 ? ParentList.ContentTypes[new SPContentTypeId(id)] : ParentList.ContentTypes.FirstOrDefault();
+            }
+        }
+    }
+
+    public partial class SPContentTypeId
+    {
+        public bool IsChildOf(SPContentTypeId id)
+        {
+            return Value.StartsWith(id.Value, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    public partial class SPContentType
+    {
+        public SPList ParentList
+        {
+            get { return list; }
+        }
+
+        /// <summary>The links to the content type's fields, in order.</summary>
+        public IEnumerable<SPFieldLink> FieldLinks
+        {
+            get { return Fields.Select(f => new SPFieldLink { Id = f.Id, Name = f.InternalName }).ToList(); }
+        }
+    }
+
+    public class SPFieldLink
+    {
+        public Guid Id { get; internal set; }
+
+        public string Name { get; internal set; }
+    }
+
+    public partial class SPFile
+    {
+        /// <summary>When the file was last saved (attribute Modified).</summary>
+        public DateTime TimeLastModified
+        {
+            get { string modified = FarmFile.Attr(Element, "Modified"); return modified.Length == 0 ? DateTime.MinValue : DateTime.Parse(modified, null, System.Globalization.DateTimeStyles.RoundtripKind); }
+        }
+
+        public System.IO.Stream OpenBinaryStream()
+        {
+            return new System.IO.MemoryStream(OpenBinary());
+        }
+
+        public System.IO.Stream OpenBinaryStream(SPOpenBinaryOptions options)
+        {
+            return OpenBinaryStream();
+        }
+    }
+
+    public partial class SPFileCollection
+    {
+        public SPFile Add(string urlOfFile, System.IO.Stream file, bool overwrite)
+        {
+            var bytes = new System.IO.MemoryStream();
+            file.CopyTo(bytes);
+            return Add(urlOfFile, bytes.ToArray(), overwrite);
+        }
+    }
+
+    public partial class SPRoleAssignmentCollection : IEnumerable<SPRoleAssignment>
+    {
+        /// <summary>The assignments in force: the scope's own, else those it inherits; one per member.</summary>
+        public IEnumerator<SPRoleAssignment> GetEnumerator()
+        {
+            XElement holder = scope.AncestorsAndSelf().FirstOrDefault(e => e.Elements("RoleAssignment").Any() || FarmFile.Flag(e, "UniqueRoleAssignments"));
+            var web = new SPWeb(scope.AncestorsAndSelf("Web").First());
+            var assignments = new List<SPRoleAssignment>();
+            foreach (string member in holder == null ? new string[0] : holder.Elements("RoleAssignment").Select(a => FarmFile.Attr(a, "Member")).Distinct(StringComparer.OrdinalIgnoreCase))
+            {
+                SPPrincipal principal = web.SiteUsers.FirstOrDefault(u => u.LoginName.Equals(member, StringComparison.OrdinalIgnoreCase))
+                    ?? (SPPrincipal)web.SiteGroups.FirstOrDefault(g => g.Name.Equals(member, StringComparison.OrdinalIgnoreCase));
+                if (principal != null)
+                {
+                    assignments.Add(new SPRoleAssignment(principal));
+                }
+            }
+            return assignments.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
+    public partial class SPUser
+    {
+        /// <summary>The security id of the user's account (attribute Sid of the user, else of the farm account).</summary>
+        public string Sid
+        {
+            get
+            {
+                XElement account = FarmFile.Root.Elements("Account").FirstOrDefault(a => FarmFile.Attr(a, "Login").Equals(LoginName, StringComparison.OrdinalIgnoreCase));
+                return Element.Attribute("Sid") != null ? FarmFile.Attr(Element, "Sid") : account == null ? string.Empty : FarmFile.Attr(account, "Sid");
+            }
+        }
+
+        public SPWeb ParentWeb
+        {
+            get { return new SPWeb(Element.Parent.Element("Web")); }
+        }
+    }
+
+    public static partial class SPEncode
+    {
+        public static string UrlEncode(string value)
+        {
+            return HttpUtility.UrlEncode(value);
+        }
+    }
+}
+
+namespace Microsoft.SharePoint.Utilities
+{
+    [Flags]
+    public enum SPRedirectFlags { Default = 0, CheckUrl = 1, Trusted = 2, RelativeToLayoutsPage = 4, UseSource = 8, DoNotEncodeUrl = 16, Static = 32 }
+
+    public static class SPHttpUtility
+    {
+        public static string NoEncode(string value)
+        {
+            return value;
+        }
+
+        public static string UrlPathEncode(string value, bool allowHashParameter)
+        {
+            return HttpUtility.UrlPathEncode(value);
+        }
+
+        public static string HtmlEncode(string value)
+        {
+            return HttpUtility.HtmlEncode(value);
+        }
+    }
+
+    public static partial class SPUtility
+    {
+        /// <summary>Redirects to the Source parameter (UseSource), to a page of _layouts, or to the URL itself.</summary>
+        public static bool Redirect(string url, SPRedirectFlags flags, HttpContext context)
+        {
+            string source = context.Request.QueryString["Source"];
+            string target = (flags & SPRedirectFlags.UseSource) != 0 && !string.IsNullOrEmpty(source) ? source
+                : (flags & SPRedirectFlags.RelativeToLayoutsPage) != 0 || !url.Contains("/") ? SPContext.Current.Web.ServerRelativeUrl.TrimEnd('/') + "/_layouts/" + url : url;
+            context.Response.Redirect(target, true);
+            return true;
         }
     }
 }

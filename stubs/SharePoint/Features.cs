@@ -95,7 +95,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public static class SPEncode
+    public static partial class SPEncode
     {
         public static string HtmlEncode(string value)
         {

@@ -81,7 +81,7 @@ namespace Microsoft.SharePoint
         public static readonly Guid ID = Make("ID");
         public static readonly Guid Title = Make("Title");
         public static readonly Guid Modified = Make("Modified");
-        public static readonly Guid Created = Make("Created");
+        public static readonly Guid Created = new Guid("8c06beca-0777-48f7-91c7-6da68bc07b69");
         public static readonly Guid WorkflowInstance = Make("WorkflowInstance");
         public static readonly Guid WorkflowAssociation = Make("WorkflowAssociation");
         public static readonly Guid WorkflowTemplate = Make("WorkflowTemplate");
@@ -156,6 +156,59 @@ namespace Microsoft.SharePoint
         {
             get { return Web.Site; }
         }
+
+        /// <summary>The list of the request: its List parameter (an id), else the list whose URL the request is in.</summary>
+        public SPList List
+        {
+            get
+            {
+                HttpRequest request = HttpContext.Current.Request;
+                Guid id;
+                if (Guid.TryParse(request.QueryString["List"] ?? string.Empty, out id))
+                {
+                    return Web.Lists[id];
+                }
+                try
+                {
+                    return Web.GetList(request.Url.AbsolutePath);
+                }
+                catch (System.IO.FileNotFoundException)
+                {
+                    return null;
+                }
+            }
+        }
+
+        /// <summary>The item of the request: its ID parameter in the list of the request.</summary>
+        public SPListItem ListItem
+        {
+            get
+            {
+                int id;
+                SPList list = List;
+                return list != null && int.TryParse(HttpContext.Current.Request.QueryString["ID"], out id) ? list.GetItemById(id) : null;
+            }
+        }
+
+        public SPFormContext FormContext
+        {
+            get { return new SPFormContext(HttpContext.Current.Request.Url.AbsolutePath); }
+        }
+    }
+
+    /// <summary>The form of the request: display, edit or new, by its page.</summary>
+    public class SPFormContext
+    {
+        internal SPFormContext(string path)
+        {
+            string page = System.IO.Path.GetFileName(path).ToLowerInvariant();
+            FormMode = page == "dispform.aspx" ? Microsoft.SharePoint.WebControls.SPControlMode.Display
+                : page == "editform.aspx" ? Microsoft.SharePoint.WebControls.SPControlMode.Edit
+                : page == "newform.aspx" ? Microsoft.SharePoint.WebControls.SPControlMode.New
+                : Microsoft.SharePoint.WebControls.SPControlMode.Invalid;
+        }
+
+        public Microsoft.SharePoint.WebControls.SPControlMode FormMode { get; set; }
     }
 
     public class SPUserToken
@@ -476,6 +529,11 @@ namespace Microsoft.SharePoint
 
     public class SPPrincipal : SPMember
     {
+        /// <summary>A user's login; a group's name.</summary>
+        public virtual string LoginName
+        {
+            get { return ((SPGroup)this).Name; }
+        }
     }
 
     public partial class SPUser : SPPrincipal
@@ -492,7 +550,7 @@ namespace Microsoft.SharePoint
             get { return int.Parse(FarmFile.Attr(Element, "Id")); }
         }
 
-        public string LoginName
+        public override string LoginName
         {
             get { return FarmFile.Attr(Element, "LoginName"); }
         }
@@ -612,16 +670,20 @@ namespace Microsoft.SharePoint
     {
         public SPRoleAssignment(string login, string email, string name, string notes)
         {
-            Member = login;
+            MemberName = login;
             RoleDefinitionBindings = new SPRoleDefinitionBindingCollection();
         }
 
+
         public SPRoleAssignment(SPPrincipal principal)
-            : this(principal is SPUser ? ((SPUser)principal).LoginName : ((SPGroup)principal).Name, null, null, null)
+            : this(principal.LoginName, null, null, null)
         {
+            Member = principal;
         }
 
-        internal string Member { get; private set; }
+        internal string MemberName { get; private set; }
+
+        public SPPrincipal Member { get; private set; }
 
         public SPRoleDefinitionBindingCollection RoleDefinitionBindings { get; private set; }
     }
@@ -639,7 +701,7 @@ namespace Microsoft.SharePoint
         {
             foreach (SPRoleDefinition role in assignment.RoleDefinitionBindings)
             {
-                scope.Add(new XElement("RoleAssignment", new XAttribute("Member", assignment.Member), new XAttribute("Role", role.Type)));
+                scope.Add(new XElement("RoleAssignment", new XAttribute("Member", assignment.MemberName), new XAttribute("Role", role.Type)));
             }
         }
     }
@@ -725,7 +787,8 @@ namespace Microsoft.SharePoint
 
         /// <summary>
         /// The list's fields: Field elements (Name, Type, Title, Id, Hidden, ReadOnly), after the ones
-        /// every list has: Title, ContentTypeId (hidden), Created and Modified (read-only).
+        /// every list has: Title, ContentTypeId (hidden), Created and Modified (read-only), and Attachments
+        /// on lists that are not libraries.
         /// </summary>
         public SPFieldCollection Fields
         {
@@ -736,9 +799,10 @@ namespace Microsoft.SharePoint
                 {
                     new XElement("Field", new XAttribute("Name", "Title"), new XAttribute("Type", "Text")),
                     new XElement("Field", new XAttribute("Name", "ContentTypeId"), new XAttribute("Type", "ContentTypeId"), new XAttribute("Hidden", "true")),
-                    new XElement("Field", new XAttribute("Name", "Created"), new XAttribute("Type", "DateTime"), new XAttribute("ReadOnly", "true")),
+                    new XElement("Field", new XAttribute("Name", "Created"), new XAttribute("Id", SPBuiltInFieldId.Created), new XAttribute("Type", "DateTime"), new XAttribute("ReadOnly", "true")),
                     new XElement("Field", new XAttribute("Name", "Modified"), new XAttribute("Type", "DateTime"), new XAttribute("ReadOnly", "true")),
-                };
+                    new XElement("Field", new XAttribute("Name", "Attachments"), new XAttribute("Type", "Attachments")),
+                }.Where(c => FarmFile.Attr(c, "Name") != "Attachments" || FarmFile.Attr(Element, "Template") != "DocumentLibrary").ToArray();
                 IEnumerable<XElement> fields = common.Where(c => !own.Any(f => FarmFile.Attr(f, "Name") == FarmFile.Attr(c, "Name"))).Concat(own);
                 return new SPFieldCollection(this, fields.Select(e => new SPField(e)));
             }
@@ -1176,6 +1240,7 @@ namespace Microsoft.SharePoint
         /// <summary>Keeps the bytes as the element's text, or in a Content child when it has other children.</summary>
         public void SaveBinary(byte[] content)
         {
+            Element.SetAttributeValue("Modified", DateTime.UtcNow.ToString("o"));
             string text = Encoding.UTF8.GetString(content);
             bool plain = Encoding.UTF8.GetBytes(text).SequenceEqual(content) && text.IndexOf('\0') < 0;
             Element.Nodes().OfType<XText>().Remove();
@@ -1670,17 +1735,16 @@ namespace Microsoft.SharePoint.Workflow
     }
 }
 
-namespace Microsoft.SharePoint.WebControls
-{
-    public class SPControl
-    {
-    }
-}
-
 namespace Microsoft.SharePoint.WebPartPages
 {
-    public class ListViewWebPart
+    /// <summary>A list view web part: the list, the view's type and its XML.</summary>
+    public class ListViewWebPart : System.Web.UI.WebControls.WebParts.WebPart
     {
+        public string ListName { get; set; }
+
+        public ViewType ViewType { get; set; }
+
+        public string ListViewXml { get; set; }
     }
 }
 

@@ -28,8 +28,26 @@ namespace Microsoft.SharePoint.Utilities
         public string Email { get; private set; }
     }
 
-    public static class SPUtility
+    public static partial class SPUtility
     {
+        /// <summary>Sends an HTML mail (headers to, cc, bcc, from, subject) through the web application's outbound mail server.</summary>
+        public static bool SendEmail(SPWeb web, System.Collections.Specialized.StringDictionary headers, string body)
+        {
+            Microsoft.SharePoint.Administration.SPWebApplication application = web.Site.WebApplication;
+            var message = new System.Net.Mail.MailMessage { From = new System.Net.Mail.MailAddress(headers["from"] ?? application.OutboundMailSenderAddress),
+                Subject = headers["subject"], Body = body, IsBodyHtml = true };
+            foreach (string key in new[] { "to", "cc", "bcc" })
+            {
+                if (!string.IsNullOrEmpty(headers[key]))
+                {
+                    (key == "to" ? message.To : key == "cc" ? message.CC : message.Bcc).Add(headers[key].Replace(';', ','));
+                }
+            }
+            string port = FarmFile.Attr(application.Element, "OutboundMailPort");
+            new System.Net.Mail.SmtpClient(application.OutboundMailServiceInstance.Server.Address, port.Length == 0 ? 25 : int.Parse(port)).Send(message);
+            return true;
+        }
+
         /// <summary>A folder of the setup folder ("hive").</summary>
         public static string GetGenericSetupPath(string subdirectory)
         {

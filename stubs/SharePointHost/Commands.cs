@@ -22,12 +22,17 @@ namespace SharePointHost
                 switch (command[0] + " " + (command.Length > 1 ? command[1] : string.Empty))
                 {
                     case "feature activate":
-                        SPWebService.ContentService.Features.Add(new Guid(command[2]));
+                        (command.Length > 3 ? new SPSite(command[3]).Features : SPWebService.ContentService.Features).Add(new Guid(command[2]));
                         output.WriteLine("Feature {0} activated.", command[2]);
                         return 0;
                     case "feature deactivate":
-                        SPWebService.ContentService.Features.Remove(new Guid(command[2]));
+                        (command.Length > 3 ? new SPSite(command[3]).Features : SPWebService.ContentService.Features).Remove(new Guid(command[2]));
                         output.WriteLine("Feature {0} deactivated.", command[2]);
+                        return 0;
+                    case "feature install":
+                    case "feature uninstall":
+                        SPFeatureCollection.Install(new Guid(command[2]), command[1] == "install");
+                        output.WriteLine("Feature {0} {1}ed.", command[2], command[1]);
                         return 0;
                     case "job run":
                         return RunJob(command[2], output);

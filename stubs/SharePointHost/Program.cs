@@ -2,7 +2,10 @@
 // the farm file (SP_FARM). Commands, several joined by "then", run in order on one farm:
 //   workflow ASSOCIATION WEBURL LIST ITEMID   starts the list's workflow association on the item,
 //                                             runs it to its end and prints its status and variables
-//   feature activate|deactivate FEATUREID     activates or deactivates a farm feature (its receiver runs)
+//   feature activate|deactivate FEATUREID [SITEURL]
+//                                             activates or deactivates a farm feature, or a site
+//                                             collection's (its receiver runs)
+//   feature install|uninstall FEATUREID       runs the receiver of an installed or uninstalled feature
 //   job run JOBNAME                           runs a timer job of a web application now
 //   item delete WEBURL LIST ITEMID            deletes a list item (the list's event receivers run)
 //   serve                                     serves the pages of every web application at its URL
@@ -80,7 +83,8 @@ namespace SharePointHost
 
         /// <summary>
         /// Lays out what SharePoint's setup would: the parts' resources in the hive's Resources
-        /// folder, and the site folder with the parts' assemblies in bin and their pages in _admin.
+        /// folder, the stock web services in ISAPI, and the site folder with the parts' assemblies in bin
+        /// and their pages in _admin and _layouts.
         /// </summary>
         private static void Deploy()
         {
@@ -89,19 +93,23 @@ namespace SharePointHost
             string site = FarmFile.Folder("SP_SITE", "site");
             Copy(Path.Combine(here, "Resources"), Path.Combine(hive, "Resources"), "*.resx");
             Copy(Path.Combine(here, "ADMIN"), Path.Combine(site, "_admin"), "*.aspx");
+            Copy(Path.Combine(here, "LAYOUTS"), Path.Combine(site, "_layouts"), "*.as?x", SearchOption.AllDirectories);
+            Copy(Path.Combine(here, "ISAPI"), Path.Combine(hive, "ISAPI"), "*.asmx");
             Copy(here, Path.Combine(site, "bin"), "*.dll");
             Copy(here, Path.Combine(site, "bin"), "*.exe");
-            Directory.CreateDirectory(Path.Combine(site, "App_GlobalResources"));
+            Copy(Path.Combine(here, "App_GlobalResources"), Path.Combine(site, "App_GlobalResources"), "wss.resx");
         }
 
-        private static void Copy(string from, string to, string pattern)
+        private static void Copy(string from, string to, string pattern, SearchOption depth = SearchOption.TopDirectoryOnly)
         {
             Directory.CreateDirectory(to);
             if (Directory.Exists(from))
             {
-                foreach (string file in Directory.GetFiles(from, pattern))
+                foreach (string file in Directory.GetFiles(from, pattern, depth))
                 {
-                    File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
+                    string target = Path.Combine(to, file.Substring(from.TrimEnd(Path.DirectorySeparatorChar).Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target, true);
                 }
             }
         }

@@ -1473,16 +1473,16 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
 
         public static bool IsFileLeafRefField(string fieldName)
         {
-            return IsInArray(GlobalConstants.FileLeafRefField, fieldName);
+            return IsInArray(GlobalConstants.ITEM_ACTION_MENU_FIELDS, fieldName);
         }
 
         public static bool IsTitleField(string fieldName)
         {
-            return IsInArray(GlobalConstants.TitleField, fieldName);
+            return IsInArray(GlobalConstants.TITLE_FIELDS, fieldName);
         }
         public static bool IsCreatedInfoField(string fieldName)
         {
-            return IsInArray(GlobalConstants.CreatedInfoField, fieldName);
+            return IsInArray(GlobalConstants.HIDDEN_FIELDS, fieldName);
         }
 
         /// <summary>
@@ -1890,7 +1890,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
                             if (isDocSet && ContentTypeManager.IsFileLeafRefField(otherFieldName))
                             {
                                 /// Hide Field FileLeafRef (value on configuration must be on title for SCP Doc Set to be hided (for NewMenu overide)
-                                listFieldNames.InsertRange(0, GlobalConstants.TitleField);
+                                listFieldNames.InsertRange(0, GlobalConstants.TITLE_FIELDS);
                             }
                             else if (!listFieldNames.Contains(otherFieldName))
                             {
@@ -1902,16 +1902,16 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
                                     // group of alias names at the front. The Contains check on the
                                     // configured name keeps the same name from adding its group
                                     // twice.
-                                    listFieldNames.InsertRange(0, GlobalConstants.TitleField);
+                                    listFieldNames.InsertRange(0, GlobalConstants.TITLE_FIELDS);
                                     //Updated for MenuNew disable and overide
                                 }
                                 else if (ContentTypeManager.IsFileLeafRefField(otherFieldName))
                                 {
-                                    listFieldNames.InsertRange(0, GlobalConstants.FileLeafRefField);
+                                    listFieldNames.InsertRange(0, GlobalConstants.ITEM_ACTION_MENU_FIELDS);
                                 }
                                 else if (ContentTypeManager.IsCreatedInfoField(otherFieldName))
                                 {
-                                    listFieldNames.InsertRange(0, GlobalConstants.CreatedInfoField);
+                                    listFieldNames.InsertRange(0, GlobalConstants.HIDDEN_FIELDS);
                                     //we put CreatedInfoField (created at modified at for the MenuNew)
                                 }
                                 else

@@ -1,6 +1,5 @@
 using System;
 
-using Sysabex.SharePointColumnProtectorPro.Dto;
 using Microsoft.SharePoint;
 
 namespace Sysabex.SharePointColumnProtectorPro.Business {

@@ -89,7 +89,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
             try
             {
                 // Getting config structure from stream.
-                ContentTypeConfiguration newConfiguration = ContentTypeManager.DeserializeXmlConfiguration(stream);
+                ContentTypeConfiguration newConfiguration = ContentTypeManager.Deserialize(stream);
 
                 // Reading current configuration.
                 ctManager.LoadConfiguration();

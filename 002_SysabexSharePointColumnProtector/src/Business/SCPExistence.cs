@@ -14,6 +14,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
     None,
     Full,
     Incorrect,
-    Old
+    Old,
+    TrialExpired
   }
 }

@@ -11,7 +11,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business {
         /// Starts at -1. CheckLicense always overwrites it on every path.
         /// </summary>
         private int? daysToLicenseExpire = -1;
-		private License license;
+		private SCPExistence license;
 		private bool isTrial;
 		private bool isDeveloper;
 
@@ -21,7 +21,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business {
 		} // end: SCPLicense ( )
 
 		public int? DaysToLicenseExpire { get { return this.daysToLicenseExpire; } private set { this.daysToLicenseExpire = value; } }
-		public License License { get { return license; } private set { license = value; } }
+		public SCPExistence License { get { return license; } private set { license = value; } }
 		public bool IsTrial { get { return isTrial; } private set { isTrial = value; } }
 		public bool IsDeveloper { get { return isDeveloper; } private set { isDeveloper = value; } }
 
@@ -40,41 +40,41 @@ namespace Sysabex.SharePointColumnProtectorPro.Business {
 
 				switch(productLicense.LicenseAttributes.LicenseType) { 
 					case LicenseType.VersionTrial: {
-						scpLicense.License = License.Old;
+						scpLicense.License = SCPExistence.Old;
 						scpLicense.IsTrial = true;
 					} break;
 					case LicenseType.MultipleSingleLicense: {
-						scpLicense.License = License.Old;
+						scpLicense.License = SCPExistence.Old;
 					} break;
 					case LicenseType.MultipleSiteLicense: {
-						scpLicense.License = License.Old;
+						scpLicense.License = SCPExistence.Old;
 					} break;
-					case LicenseType.DeveloperLicense: {
-						scpLicense.License = License.Full;
+					case LicenseType.Developer: {
+						scpLicense.License = SCPExistence.Full;
 						scpLicense.IsDeveloper = true;
 					} break;
 					case LicenseType.SiteLicense2: {
-						scpLicense.License = License.Old;
+						scpLicense.License = SCPExistence.Old;
 					} break;
 					case LicenseType.WorkBoxLicense: {
-						scpLicense.License = License.Full;
+						scpLicense.License = SCPExistence.Full;
 					} break;
 					// Any licence type not listed maps to Incorrect even though the licence itself
 					// is valid.
 					default : {
-						scpLicense.License = License.Incorrect;
+						scpLicense.License = SCPExistence.Incorrect;
 					} break;
 				} // end: switch
 
 				scpLicense.DaysToLicenseExpire = productLicense.LicenseAttributes.DaysToLicenseExpire;
 			} // end: if license is valid
 			else if(productLicense.Valid) {
-				scpLicense.License = License.Full;
+				scpLicense.License = SCPExistence.Full;
 				scpLicense.IsTrial = true;
 				scpLicense.DaysToLicenseExpire = productLicense.TrialPeriod;
 			}
 			else {
-				scpLicense.License = License.None;
+				scpLicense.License = SCPExistence.None;
 				scpLicense.IsTrial = true;
 				scpLicense.DaysToLicenseExpire = 0;
 			}

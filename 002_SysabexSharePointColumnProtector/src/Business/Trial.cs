@@ -1,6 +1,5 @@
 using Microsoft.SharePoint.WebPartPages;
 
-using Sysabex.SharePointColumnProtectorPro.Exceptions;
 using Sysabex.SharePointColumnProtectorPro.Resources;
 using Sysabex.Utilities.Licensing.ClientLicensing;
 using Microsoft.SharePoint;

@@ -4,14 +4,10 @@ using System.Text;
 using System.Web;
 using System.Web.UI.WebControls;
 
-using Sysabex.SharePointColumnProtectorPro.Constants;
-using Sysabex.SharePointColumnProtectorPro.DL;
-using Sysabex.SharePointColumnProtectorPro.Enums;
 using Sysabex.SharePointColumnProtectorPro.Resources;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
-using Sysabex.SharePointColumnProtectorPro.Dto;
 using Sysabex.SharePointColumnProtectorPro.Common;
 
 namespace Sysabex.SharePointColumnProtectorPro.Business {

@@ -107,8 +107,8 @@ namespace Sysabex.SharePointColumnProtectorPro.Features
 
         #region Private Operation
         private static readonly string WebRootDir = SPUtility.GetGenericSetupPath("ISAPI");
-        private static readonly string activeFile = WebRootDir + "\\Lists.asmx";
-        private static readonly string backupFile = WebRootDir + "\\Lists.asmx.backup";
+        private static readonly string activeFile = Path.Combine(WebRootDir, "Lists.asmx");
+        private static readonly string backupFile = Path.Combine(WebRootDir, "Lists.asmx.backup");
         /// <summary>
         /// Each of these bodies makes up the whole ASMX file; the product bodies name the assembly
         /// by version and public key token, so they must be updated if the assembly version
@@ -117,8 +117,8 @@ namespace Sysabex.SharePointColumnProtectorPro.Features
         private static readonly string stsBodyLists = "<%@ WebService Language=\"c#\" Class=\"Sysabex.SharePointColumnProtectorPro.Business.Lists, Sysabex.SharePointColumnProtectorPro, Version=1.1.0.0, Culture=neutral, PublicKeyToken=cb05a05b6cc829ce\" %>";
         private static readonly string defaultBodyLists = "<%@ WebService Language=\"c#\" Class=\"Microsoft.SharePoint.SoapServer.Lists,stssoap\" %>";
 
-        private static readonly string activeFileViews = WebRootDir + "\\Views.asmx";
-        private static readonly string backupFileViews = WebRootDir + "\\Views.asmx.backup";
+        private static readonly string activeFileViews = Path.Combine(WebRootDir, "Views.asmx");
+        private static readonly string backupFileViews = Path.Combine(WebRootDir, "Views.asmx.backup");
         private static readonly string stsBodyViews = "<%@ WebService Language=\"c#\" Class=\"Sysabex.SharePointColumnProtectorPro.Business.Views, Sysabex.SharePointColumnProtectorPro, Version=1.1.0.0, Culture=neutral, PublicKeyToken=cb05a05b6cc829ce\" %>";
         private static readonly string defaultBodyViews = "<%@ WebService Language=\"c#\" Class=\"Microsoft.SharePoint.SoapServer.Views,stssoap\" %>";
 

@@ -77,7 +77,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
-            _listId = SCPHelper.GetListID(Request);
+            _listId = UrlHelper.GetListID(Request);
             // Resolves the list during init so Page_Load and every event handler can use it. An id
             // that does not belong to this web fails here, before any control logic runs.
             list = Web.Lists[_listId];
@@ -194,7 +194,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
             base.OnPreRender(e);
 
             // sets user guide link depending on whether it exists somewhere in _layouts or not
-            string fileUrl = Web.Url + "/_layouts/Sysabex.SharePointColumnProtectorPro/docs/" + SCPHelper.GetUserGuideFileName(Web);
+            string fileUrl = Web.Url + "/_layouts/Sysabex.SharePointColumnProtectorPro/docs/" + UrlHelper.GetUserGuideFileName(Web);
             WebRequest request = WebRequest.Create(fileUrl);
             try
             {
@@ -202,7 +202,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
                 WebResponse response = request.GetResponse();
                 // On success the link is rebuilt as server-relative, so it keeps working whatever
                 // host name the user browsed with.
-                fileUrl = SCPHelper.GetServerRelativeUrl(Web) + "_layouts/Sysabex.SharePointColumnProtectorPro/docs/" + SCPHelper.GetUserGuideFileName(Web); // successfuly obtained response
+                fileUrl = UrlHelper.GetServerRelativeUrl(Web) + "_layouts/Sysabex.SharePointColumnProtectorPro/docs/" + UrlHelper.GetUserGuideFileName(Web); // successfuly obtained response
             }
             catch (Exception)
             {
@@ -210,7 +210,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
                 fileUrl = @"http://www.guides.example/docs/SCP_2007_-_User_Guide.pdf"; // response failed
             }
 
-            litPageDesc.Text = string.Format(Sysabex_SharepointColumnProtectorPro.AdminAspx_litPageDesc, fileUrl, SCPHelper.GetUserGuideFileName(Web));
+            litPageDesc.Text = string.Format(Sysabex_SharepointColumnProtectorPro.AdminAspx_litPageDesc, fileUrl, UrlHelper.GetUserGuideFileName(Web));
             litPageShortDesc.Text = Sysabex_SharepointColumnProtectorPro.AdminAspx_litPageShortDesc;
             litPageTitle.Text = Sysabex_SharepointColumnProtectorPro.AdminAspx_litPageTitle;
             litPageTopTitle.Text = Sysabex_SharepointColumnProtectorPro.AdminAspx_litPageTitle;
@@ -426,7 +426,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
             // non-trial licences.
             if (scpLicense.IsTrial)
             {
-                if (scpLicense.License == SCPLicenseResult.TrialExpired)
+                if (scpLicense.License == SCPExistence.TrialExpired)
                 {
                     ShowLicenseMessage(Sysabex_SharepointColumnProtectorPro.WBAdministration_LicenseTrialExpired);
                     ShowLicenseSolveProblem();
@@ -441,7 +441,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
 
             // License is tested as a bit flag, so any result that includes the Incorrect bit takes
             // this branch, whatever other bits are set.
-            if ((scpLicense.License & SCPLicenseResult.Incorrect) == SCPLicenseResult.Incorrect)
+            if ((scpLicense.License & SCPExistence.Incorrect) == SCPExistence.Incorrect)
             {
                 // A day count of exactly 0 means the licence has run out. A null or non-zero count
                 // is reported as simply not valid.
@@ -544,8 +544,8 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
         /// </summary>
         protected String GetNavigateUrl(String contentTypeId)
         {
-            string baseUrl = SCPHelper.GetAbsoluteUrl(Web, Context, true);
-            return SCPHelper.CreateQueryUrl(SCPHelper.GetServerRelativeUrl(Web) + "_layouts/Sysabex.SharePointColumnProtectorPro/ContentType.aspx",
+            string baseUrl = UrlHelper.GetAbsoluteUrl(Web, Context, true);
+            return UrlHelper.CreateQueryUrl(UrlHelper.GetServerRelativeUrl(Web) + "_layouts/Sysabex.SharePointColumnProtectorPro/ContentType.aspx",
                                     new KeyValuePair<string, string>[] {
                                         new KeyValuePair<string,string>("List", this._listId.ToString()),
                                         new KeyValuePair<string,string>("ctId", contentTypeId),

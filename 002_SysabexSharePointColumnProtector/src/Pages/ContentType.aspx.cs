@@ -7,7 +7,6 @@ using Sysabex.SharePointColumnProtectorPro.Business;
 using Sysabex.SharePointColumnProtectorPro.UserControls;
 using Sysabex.SharePointColumnProtectorPro.Resources;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using Common = Sysabex.SharePointColumnProtectorPro.Common;
@@ -64,8 +63,8 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
 			bool canManageList = false;
 			try
             {
-                _fListID = Business.g.GetListID(Request);
-                _fContentTypeID = Business.g.GetContentTypeID(Request);
+                _fListID = Business.UrlHelper.GetListID(Request);
+                _fContentTypeID = Business.UrlHelper.GetContentTypeID(Request);
                 list = Web.Lists[_fListID];
                 canManageList = list.DoesUserHavePermissions(SPBasePermissions.ManageLists);
                 if (canManageList)

@@ -3,7 +3,6 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Publishing;
 using Microsoft.SharePoint.WebControls;
 using Sysabex.SharePointColumnProtectorPro.Business;
 
@@ -38,7 +37,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
             {
                 // The query string is passed on unchanged, so the standard page gets the same list
                 // and view parameters.
-                string fullUrl = g.GetFullUrl(SPContext.Current.Site, this.Page.Request.Url.AbsoluteUri, SPContext.Current.Web.ServerRelativeUrl + "/_layouts/RssXsltDP.aspx?" + this.Page.Request.QueryString);
+                string fullUrl = UrlHelper.GetFullUrl(SPContext.Current.Site, this.Page.Request.Url.AbsoluteUri, SPContext.Current.Web.ServerRelativeUrl + "/_layouts/RssXsltDP.aspx?" + this.Page.Request.QueryString);
                 // Redirect(string) ends the response, so no code after it runs for an unlicensed
                 // request.
                 this.Page.Response.Redirect(fullUrl);

@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Navigation;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Utilities;
@@ -31,7 +30,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
             base.OnInit(e);
             // This runs in OnInit, before Page_Load, so currentList is already set when
             // permissions are checked; an unknown ID throws here.
-            this.listGUID = g.GetListID(this.Request);
+            this.listGUID = UrlHelper.GetListID(this.Request);
             this.currentList = this.Web.Lists[this.listGUID];
         }
 

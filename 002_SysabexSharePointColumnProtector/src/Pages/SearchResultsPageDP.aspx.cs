@@ -47,7 +47,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
             // string; Redirect ends the response there.
             if (!isLicensed)
             {
-                string fullUrl = g.GetFullUrl(SPContext.Current.Site, this.Page.Request.Url.AbsoluteUri, SPContext.Current.Web.ServerRelativeUrl + "/_layouts/searchresultsDP.aspx?" + this.Page.Request.QueryString);
+                string fullUrl = UrlHelper.GetFullUrl(SPContext.Current.Site, this.Page.Request.Url.AbsoluteUri, SPContext.Current.Web.ServerRelativeUrl + "/_layouts/searchresultsDP.aspx?" + this.Page.Request.QueryString);
                 this.Page.Response.Redirect(fullUrl);
             }
 

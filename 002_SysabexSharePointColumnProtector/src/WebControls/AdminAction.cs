@@ -83,10 +83,10 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
 
             SPWeb web = SPContext.Current.Web;
 
-            string url = g.GetAbsoluteUrl(this.Context, true);
+            string url = UrlHelper.GetAbsoluteUrl(this.Context, true);
             // Passes the list name and the current absolute URL as Source so the admin page can
             // identify the list and return to this page.
-            this.ClientOnClickNavigateUrl = g.CreateQueryUrl(g.GetServerRelativeUrl(web) + "_layouts/Sysabex.SharePointColumnProtectorPro/admin.aspx",
+            this.ClientOnClickNavigateUrl = UrlHelper.CreateQueryUrl(UrlHelper.GetServerRelativeUrl(web) + "_layouts/Sysabex.SharePointColumnProtectorPro/admin.aspx",
                                                         new KeyValuePair<string, string>("List", aView.ListName),
                                                         new KeyValuePair<string, string>("Source", url));
             base.CreateChildControls();

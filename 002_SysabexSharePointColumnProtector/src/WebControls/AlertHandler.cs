@@ -7,7 +7,6 @@ using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint;
 using Sysabex.SharePointColumnProtectorPro.Business;
 using Sysabex.SharePointColumnProtectorPro.Common;
-using Sysabex.SharePointColumnProtectorPro.Services;
 using System.Xml;
 using System.Text.RegularExpressions;
 using Microsoft.SharePoint.Utilities;

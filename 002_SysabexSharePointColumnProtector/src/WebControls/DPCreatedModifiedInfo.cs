@@ -6,7 +6,6 @@ using Microsoft.SharePoint.Administration;
 using System.Web;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Client;
 using Sysabex.SharePointColumnProtectorPro.Business;
 using System.Web.Caching;
 using System.Web.Security;

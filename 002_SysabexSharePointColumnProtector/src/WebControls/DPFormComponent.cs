@@ -9,7 +9,6 @@ using Sysabex.SharePointColumnProtectorPro.Business;
 using Sysabex.SharePointColumnProtectorPro.Common;
 using Sysabex.Utilities.Licensing.ClientLicensing;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Navigation;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;

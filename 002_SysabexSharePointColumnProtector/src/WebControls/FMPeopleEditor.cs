@@ -63,7 +63,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
                 {
                     switch (Mode)
                     {
-                        case FMPeopleEditorMode.Editor:
+                        case FMPeopleEditorMode.Edit:
                             _clientIdItems = ColumnPermissionItem.EditorClientIDItems;
                             break;
 

@@ -1,7 +1,6 @@
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.WebPartPages.Communication;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;

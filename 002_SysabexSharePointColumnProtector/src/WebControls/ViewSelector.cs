@@ -10,7 +10,6 @@ using Sysabex.SharePointColumnProtectorPro.Business;
 using Microsoft.SharePoint.WebPartPages;
 using System.Reflection;
 using System.Reflection.Emit;
-using Microsoft.SharePoint.Search.Query;
 using Microsoft.SharePoint.Utilities;
 
 namespace Sysabex.SharePointColumnProtectorPro.WebControls
@@ -66,15 +65,15 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
 
                 try { 
                     manager.LoadConfiguration();
-                    manager.Synchronize();
+                    manager.Synchronize(false);
                 }
                 catch (Exception ex) {
                   Log.Unexpected("ContentTypeManager synchronization failed" + ex.Message);
                 }
 
                 isReadOnlyMode = GetIsReadOnlyMode();
-                deniedReadColumns = manager.GetDeniedFields(web.CurrentUser, SCPPermissionMode.Display);
-                deniedEditColumns = manager.GetDeniedFields(web.CurrentUser, SCPPermissionMode.Edit);
+                deniedReadColumns = manager.GetDeniedFields(web.CurrentUser, SCPPermissionMode.Display, "", false);
+                deniedEditColumns = manager.GetDeniedFields(web.CurrentUser, SCPPermissionMode.Edit, "", false);
 
               }
             }
@@ -102,7 +101,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
 
           try { 
               manager.LoadConfiguration();
-              manager.Synchronize();
+              manager.Synchronize(false);
           }
           catch (Exception ex) { 
               Log.Unexpected("ContentTypeManager synchronization failed" + ex.Message);
@@ -110,8 +109,8 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
 
 
           isReadOnlyMode = GetIsReadOnlyMode();
-          deniedReadColumns = manager.GetDeniedFields(web.CurrentUser, SCPPermissionMode.Display);
-          deniedEditColumns = manager.GetDeniedFields(web.CurrentUser, SCPPermissionMode.Edit);
+          deniedReadColumns = manager.GetDeniedFields(web.CurrentUser, SCPPermissionMode.Display, "", false);
+          deniedEditColumns = manager.GetDeniedFields(web.CurrentUser, SCPPermissionMode.Edit, "", false);
         }
 
         if (deniedReadColumns == null && deniedEditColumns == null)

@@ -1,0 +1,1 @@
+<%@ WebService Language="c#" Class="Microsoft.SharePoint.SoapServer.Views,stssoap" %>
