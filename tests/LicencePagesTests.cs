@@ -1,6 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.IO;
 using System.Net;
 using Xunit;
 
@@ -9,35 +6,11 @@ namespace Sysabex.Tests
     /// <summary>The licence pages, served by the host after it activated the licence feature.</summary>
     public class LicencePagesTests : IClassFixture<LicencePagesTests.Host>
     {
-        public class Host : IDisposable
+        public class Host : ServedFarm
         {
-            private readonly Process host;
-            internal readonly string Log;
-
             public Host()
+                : base("feature activate " + LicensingTests.LicenceFeature)
             {
-                string folder = Path.Combine(Path.GetTempPath(), "host-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(folder);
-                File.Copy(Path.Combine(Stands.Root, "stubs", "farm.xml"), Path.Combine(folder, "farm.xml"));
-                host = Stands.Start("SharePointHost.exe", "feature activate " + LicensingTests.LicenceFeature + " then serve", Path.Combine(folder, "farm.xml"), folder);
-                Log = host.StandardOutput.ReadLine() + "\n" + host.StandardOutput.ReadLine();
-                for (int i = 0; i < 100; i++)
-                {
-                    try
-                    {
-                        new System.Net.Sockets.TcpClient("127.0.0.1", 2013).Close();
-                        break;
-                    }
-                    catch (System.Net.Sockets.SocketException)
-                    {
-                        System.Threading.Thread.Sleep(100);
-                    }
-                }
-            }
-
-            public void Dispose()
-            {
-                host.Kill();
             }
         }
 
@@ -50,25 +23,7 @@ namespace Sysabex.Tests
 
         private static string Get(string page, out HttpStatusCode status)
         {
-            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:2013/_admin/" + page);
-            request.Timeout = 60000;
-            try
-            {
-                using (var response = (HttpWebResponse)request.GetResponse())
-                using (var reader = new StreamReader(response.GetResponseStream()))
-                {
-                    status = response.StatusCode;
-                    return reader.ReadToEnd();
-                }
-            }
-            catch (WebException ex)
-            {
-                using (var reader = new StreamReader(ex.Response.GetResponseStream()))
-                {
-                    status = ((HttpWebResponse)ex.Response).StatusCode;
-                    return reader.ReadToEnd();
-                }
-            }
+            return ServedFarm.Get("http://127.0.0.1:2013/_admin/" + page, out status);
         }
 
         [Fact]

@@ -74,6 +74,9 @@ namespace Sysabex.Tests
         /// <summary>Makes a request to the URL by the user the current one of this thread.</summary>
         internal static void Request(string url, string login)
         {
+            // An application at the test's folder, so that settings read within the request are found.
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
             System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest(string.Empty, url, string.Empty), new System.Web.HttpResponse(TextWriter.Null));
             System.Web.HttpContext.Current.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(login), new string[0]);
         }
@@ -142,6 +145,64 @@ namespace Sysabex.Tests
             }
             sql.Dispose();
             Directory.Delete(Folder, true);
+        }
+    }
+
+    /// <summary>The host serving a fresh copy of the sample farm after its commands; Log holds its first two lines.</summary>
+    public class ServedFarm : IDisposable
+    {
+        private readonly Process host;
+        internal readonly string Log;
+        internal readonly string Folder = Path.Combine(Path.GetTempPath(), "host-" + Guid.NewGuid().ToString("N"));
+
+        protected ServedFarm(string commands)
+        {
+            Directory.CreateDirectory(Folder);
+            File.Copy(Path.Combine(Stands.Root, "stubs", "farm.xml"), Path.Combine(Folder, "farm.xml"));
+            host = Stands.Start("SharePointHost.exe", commands + " then serve", Path.Combine(Folder, "farm.xml"), Folder);
+            Log = host.StandardOutput.ReadLine() + "\n" + host.StandardOutput.ReadLine();
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    new TcpClient("127.0.0.1", 2013).Close();
+                    break;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        /// <summary>A page of the served farm, and its status.</summary>
+        internal static string Get(string url, out HttpStatusCode status)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Timeout = 60000;
+            try
+            {
+                using (var response = (HttpWebResponse)request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    status = response.StatusCode;
+                    return reader.ReadToEnd();
+                }
+            }
+            catch (WebException ex)
+            {
+                using (var reader = new StreamReader(ex.Response.GetResponseStream()))
+                {
+                    status = ((HttpWebResponse)ex.Response).StatusCode;
+                    return reader.ReadToEnd();
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            host.Kill();
+            host.WaitForExit();
         }
     }
 }

@@ -1050,9 +1050,14 @@ namespace Microsoft.SharePoint
 
     public partial class SPFileCollection
     {
+        /// <summary>A file of the whole stream's content.</summary>
         public SPFile Add(string urlOfFile, System.IO.Stream file, bool overwrite)
         {
             var bytes = new System.IO.MemoryStream();
+            if (file.CanSeek)
+            {
+                file.Position = 0;
+            }
             file.CopyTo(bytes);
             return Add(urlOfFile, bytes.ToArray(), overwrite);
         }

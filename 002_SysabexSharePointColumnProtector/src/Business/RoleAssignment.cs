@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.DirectoryServices.AccountManagement;
 using System.Linq;
 using System.Xml.Serialization;
 using Microsoft.SharePoint;
@@ -49,9 +51,14 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
             {
                 return false;
             }
+            // The user's roles hold the Edit and Display members the user is; Deny members are
+            // matched here, by login, SharePoint group or domain group.
             RoleAssignmentCollection roles = manager.UserRoles;
             Func<Permission, bool> holds = permission => permission != null && permission.Members != null && permission.Members.Any(m => roles[m.LoginName] != null);
-            if (holds(field.Deny))
+            List<string> principalGroups;
+            UserPrincipal principal;
+            if (field.Deny != null && field.Deny.Members != null
+                && field.Deny.Members.Any(m => PermissionManager.CheckIfUserIsInRole(m, user, groups, null, null, out principalGroups, out principal)))
             {
                 return false;
             }

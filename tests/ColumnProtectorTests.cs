@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using Microsoft.SharePoint;
+using Sysabex.SharePointColumnProtectorPro.Business;
+using Xunit;
+
+namespace Sysabex.Tests
+{
+    /// <summary>The column protector's feature, pages and configuration on the Invoices list, which has two content types.</summary>
+    public class ColumnProtectorTests : IClassFixture<ColumnProtectorTests.Host>
+    {
+        internal const string Feature = "49ebe7f8-555e-48a8-a431-d3190785f261";
+        private const string Pages = "http://127.0.0.1:8081/_layouts/Sysabex.SharePointColumnProtectorPro/";
+        private const string Invoice = "0x01008A1B2C3D4E5F60718293A4B5C6D7E8F9";
+        private const string CreditNote = "0x01008A1B2C3D4E5F60718293A4B5C6D7E8FA";
+        private static readonly Guid Invoices = new Guid("b2a7d9c4-6e31-4f08-9c5a-8d1e3f7b0a26");
+
+        public class Host : ServedFarm
+        {
+            public Host()
+                : base("feature activate " + Feature + " http://127.0.0.1:8081")
+            {
+            }
+        }
+
+        private readonly Host served;
+
+        public ColumnProtectorTests(Host served)
+        {
+            this.served = served;
+        }
+
+        /// <summary>A manager of the Invoices list in a request of the user, on a fresh sample farm.</summary>
+        private static ContentTypeManager Manager(string login)
+        {
+            Stands.UseSampleFarm();
+            Stands.Request("http://127.0.0.1:8081/Lists/Invoices/AllItems.aspx", login);
+            var manager = new ContentTypeManager(SPContext.Current.Web, Invoices) { CheckUserPermissions = false };
+            manager.LoadConfiguration();
+            manager.Synchronize(false);
+            return manager;
+        }
+
+        /// <summary>Turns protection on for every content type and the list, as the admin page's link does.</summary>
+        private static void TurnAllOn(ContentTypeManager manager)
+        {
+            manager.UpdateAvailablity(true);
+            manager.Enabled = true;
+            manager.LoadConfiguration();
+            Assert.True(manager.TryToAttachAlerts(SPContext.Current.Web));
+        }
+
+        /// <summary>Saves the columns' members for the invoice content type as the content-type page does.</summary>
+        private static void SetColumn(ContentTypeManager manager, string column, string edit, string display, string deny)
+        {
+            List<ColumnPermission> rows = manager.Get(Invoice);
+            ColumnPermission row = rows.Single(r => r.ColumnName == column);
+            rows[rows.IndexOf(row)] = new ColumnPermission(column, row.ColumnID, edit, display, deny, false, -1);
+            manager.Update(rows, Invoice);
+        }
+
+        /// <summary>Whether the user may see and edit the column, as the forms ask.</summary>
+        private static string Rights(string login, string column)
+        {
+            SPWeb web = SPContext.Current.Web;
+            SPUser user = web.SiteUsers[login];
+            var manager = new ContentTypeManager(web, Invoices, user, Invoice);
+            SPField field = web.Lists[Invoices].Fields.GetFieldByInternalName(column);
+            return (manager.Display(field, user) ? "see" : "-") + "," + (manager.Edit(field, user) ? "edit" : "-");
+        }
+
+        [Fact]
+        public void FeatureInstall_SwapsTheListServices_AndActivationTurnsOnTheSite()
+        {
+            string folder = served.Folder + "-install";
+            Directory.CreateDirectory(folder);
+            string farm = Path.Combine(folder, "farm.xml");
+            File.Copy(Path.Combine(Stands.Root, "stubs", "farm.xml"), farm);
+            string isapi = Path.Combine(folder, "hive", "ISAPI", "Lists.asmx");
+            using (Process host = Stands.Start("SharePointHost.exe", "feature install " + Feature + " then feature activate " + Feature + " http://127.0.0.1:8081 --save " + farm, farm, folder))
+            {
+                Assert.Contains("Feature " + Feature + " activated.", host.StandardOutput.ReadToEnd());
+            }
+            Assert.Contains("Sysabex.SharePointColumnProtectorPro.Business.Lists", File.ReadAllText(isapi));
+            Assert.Contains("Feature Id=\"" + Feature + "\"", File.ReadAllText(farm));
+            using (Process host = Stands.Start("SharePointHost.exe", "feature deactivate " + Feature + " http://127.0.0.1:8081 then feature uninstall " + Feature, farm, folder))
+            {
+                Assert.Contains("Feature " + Feature + " uninstalled.", host.StandardOutput.ReadToEnd());
+            }
+            Assert.Contains("Microsoft.SharePoint.SoapServer.Lists,stssoap", File.ReadAllText(isapi));
+            Assert.False(File.Exists(isapi + ".backup"));
+        }
+
+        [Fact]
+        public void AdminAndDownloadPages_StopAtTheLicenceCheck()
+        {
+            HttpStatusCode status;
+            string page = ServedFarm.Get(Pages + "admin.aspx?List=" + Invoices + "&Source=/Lists/Invoices", out status);
+            Assert.Equal(HttpStatusCode.InternalServerError, status);
+            Assert.Contains("ClientLicensingException", page);
+            Assert.Contains("SCPLicense.CheckLicense", page);
+            page = ServedFarm.Get(Pages + "SaveConfiguration.aspx?List=" + Invoices, out status);
+            Assert.Equal(HttpStatusCode.InternalServerError, status);
+            Assert.Contains("SCPLicense.CheckLicense", page);
+        }
+
+        [Fact]
+        public void ContentTypePage_ShowsEachColumnWithItsPickers_AndDisablesSavingWithoutALicence()
+        {
+            HttpStatusCode status;
+            string page = ServedFarm.Get(Pages + "ContentType.aspx?List=" + Invoices + "&ctId=" + CreditNote + "&Source=/Lists/Invoices", out status);
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Contains("perAllowEdit\" value=\"Approvers,Accountants\"", page);
+            Assert.Contains("Paid", page);
+            Assert.Contains("name=\"btnOk\" value=\"OK\" disabled=\"disabled\"", page);
+        }
+
+        [Fact]
+        public void SwitchingAContentTypeOff_KeepsTheOtherOn_AndIgnoreLevelIsStored()
+        {
+            ContentTypeManager manager = Manager("dp\\jan.kowalski");
+            Assert.Equal(new[] { Invoice, CreditNote }, manager.ContentTypes.Select(c => c.Id).ToArray());
+            TurnAllOn(manager);
+            Assert.Equal("SPAlertTemplateType.GenericListSCP", SPContext.Current.Web.Lists[Invoices].AlertTemplate.Name);
+            manager.UpdateAvailablity(CreditNote, false);
+            manager.LoadConfiguration();
+            manager.SetEnabled(false);
+            Assert.Equal(new[] { true, false }, manager.ContentTypes.Select(c => c.Available).ToArray());
+            Assert.True(manager.Enabled);
+            manager.Update(IgnoreSCPLevel.SiteAdmin);
+            manager = new ContentTypeManager(SPContext.Current.Web, Invoices) { CheckUserPermissions = false };
+            manager.LoadConfiguration();
+            Assert.Equal(IgnoreSCPLevel.SiteAdmin, manager.IgnoreSCPLevel);
+            Assert.False(manager.ContentTypes[1].Available);
+        }
+
+        [Fact]
+        public void SavedConfiguration_LoadsBackAfterClearing_AndAnotherListsIsRefused()
+        {
+            ContentTypeManager manager = Manager("dp\\jan.kowalski");
+            SetColumn(manager, "Amount", "dp\\anna.nowak", "", "dp\\piotr.zielinski");
+            byte[] saved = SPContext.Current.Web.GetFile(manager.FileUrl).OpenBinary();
+            manager.ResetSettings(false);
+            Assert.Equal("", manager.Get(Invoice).Single(r => r.ColumnName == "Amount").EditCommaSeparatedAccounts);
+            Assert.True(PermissionManager.LoadConfiguration(manager, new MemoryStream(saved)));
+            ColumnPermission amount = manager.Get(Invoice).Single(r => r.ColumnName == "Amount");
+            Assert.Equal("dp\\anna.nowak", amount.EditCommaSeparatedAccounts);
+            Assert.Equal("dp\\piotr.zielinski", amount.DenyCommaSeparatedAccounts);
+            manager.ResetSettings(true);
+            Assert.Equal("Approvers,Accountants", manager.Get(Invoice).Single(r => r.ColumnName == "Amount").EditCommaSeparatedAccounts);
+
+            var archive = new ContentTypeManager(SPContext.Current.Web, new Guid("9a4d1e6c-3b8f-4702-a5c9-e1f7b3d2c680")) { CheckUserPermissions = false };
+            archive.LoadConfiguration();
+            archive.Synchronize(false);
+            Assert.False(PermissionManager.LoadConfiguration(archive, new MemoryStream(saved)));
+        }
+
+        [Fact]
+        public void ColumnRights_DenyWins_EditImpliesSee_GroupsCount_AndTheIgnoreLevelBypasses()
+        {
+            ContentTypeManager manager = Manager("dp\\jan.kowalski");
+            TurnAllOn(manager);
+            manager.Update(IgnoreSCPLevel.None);
+            SetColumn(manager, "Amount", "dp\\anna.nowak", "dp\\anna.nowak,Accountants", "dp\\piotr.zielinski");
+            SetColumn(manager, "Status", "", "Approvers", "");
+            Assert.Equal("see,edit", Rights("dp\\anna.nowak", "Amount"));
+            Assert.Equal("-,-", Rights("dp\\piotr.zielinski", "Amount"));
+            Assert.Equal("see,-", Rights("dp\\anna.nowak", "Status"));
+            Assert.Equal("-,-", Rights("dp\\jan.kowalski", "Status"));
+            Assert.Equal("see,edit", Rights("dp\\piotr.zielinski", "Title"));
+
+            manager.Update(IgnoreSCPLevel.SiteAdmin);
+            Assert.Equal("see,edit", Rights("dp\\jan.kowalski", "Status"));
+            Assert.Equal("-,-", Rights("dp\\piotr.zielinski", "Amount"));
+            manager.Update(IgnoreSCPLevel.ManageList);
+            Assert.Equal("see,edit", Rights("dp\\piotr.zielinski", "Amount"));
+            Assert.Equal("see,-", Rights("dp\\anna.nowak", "Status"));
+        }
+    }
+}
