@@ -22,7 +22,7 @@ namespace Sysabex.Tests
         public class Host : ServedFarm
         {
             public Host()
-                : base("feature activate " + Feature + " http://127.0.0.1:8081")
+                : base("feature install " + Feature + " then feature activate " + Feature + " http://127.0.0.1:8081")
             {
             }
         }
@@ -71,6 +71,26 @@ namespace Sysabex.Tests
             var manager = new ContentTypeManager(web, Invoices, user, Invoice);
             SPField field = web.Lists[Invoices].Fields.GetFieldByInternalName(column);
             return (manager.Display(field, user) ? "see" : "-") + "," + (manager.Edit(field, user) ? "edit" : "-");
+        }
+
+        /// <summary>A SOAP call to a web service of the served portal.</summary>
+        private static string Soap(string service, string space, string method, string parameters)
+        {
+            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:8081/_vti_bin/" + service);
+            request.Method = "POST";
+            request.ContentType = "text/xml; charset=utf-8";
+            request.Headers["SOAPAction"] = "\"" + space + method + "\"";
+            byte[] body = System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><"
+                + method + " xmlns=\"" + space + "\">" + parameters + "</" + method + "></soap:Body></soap:Envelope>");
+            using (Stream stream = request.GetRequestStream())
+            {
+                stream.Write(body, 0, body.Length);
+            }
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         [Fact]
@@ -179,6 +199,66 @@ namespace Sysabex.Tests
             manager.Update(IgnoreSCPLevel.ManageList);
             Assert.Equal("see,edit", Rights("dp\\piotr.zielinski", "Amount"));
             Assert.Equal("see,-", Rights("dp\\anna.nowak", "Status"));
+        }
+
+        [Fact]
+        public void ListsService_IsTheProtectors_AndWithoutALicencePassesEveryColumn()
+        {
+            Assert.Contains("Sysabex.SharePointColumnProtectorPro.Business.Lists", File.ReadAllText(Path.Combine(served.Folder, "hive", "ISAPI", "Lists.asmx")));
+            const string Lists = "http://schemas.microsoft.com/sharepoint/soap/";
+            string answer = Soap("Lists.asmx", Lists, "GetListItems", "<listName>Invoices</listName><viewFields><ViewFields><FieldRef Name=\"Amount\" /></ViewFields></viewFields>");
+            Assert.Contains("ows_Amount=\"120.5\"", answer);
+            Assert.DoesNotContain("ows_Status", answer);
+            answer = Soap("Lists.asmx", Lists, "GetList", "<listName>Invoices</listName>");
+            Assert.Contains("Name=\"Amount\"", answer);
+            Assert.DoesNotContain("Hidden=", answer);
+        }
+
+        [Fact]
+        public void VisibleFieldsService_AnswersNotInstalledWithoutALicence()
+        {
+            string answer = Soap("Sysabex.SharePointColumnProtectorPro/VisibleFieldsService.asmx", "http://tempuri.org/", "GetContentTypeHiddenFields",
+                "<listID>" + Invoices + "</listID><contenTypeId>" + Invoice + "</contenTypeId>");
+            Assert.Contains("<Result xmlns=\"\"><Status>NotInstalled</Status><HiddenFields /></Result>", answer);
+        }
+
+        [Fact]
+        public void DeniedFields_ForDisplayAndEdit_FollowTheColumnRules()
+        {
+            ContentTypeManager manager = Manager("dp\\jan.kowalski");
+            TurnAllOn(manager);
+            manager.Update(IgnoreSCPLevel.None);
+            SetColumn(manager, "Amount", "dp\\anna.nowak", "", "dp\\piotr.zielinski");
+            SPWeb web = SPContext.Current.Web;
+            SPUser piotr = web.SiteUsers["dp\\piotr.zielinski"];
+            var forPiotr = new ContentTypeManager(web, Invoices, piotr, Invoice);
+            Assert.Contains("Amount", forPiotr.GetDeniedFields(piotr, SCPPermissionMode.Display, "", false));
+            Assert.DoesNotContain("Title", forPiotr.GetDeniedFields(piotr, SCPPermissionMode.Edit, "", false));
+            SPUser anna = web.SiteUsers["dp\\anna.nowak"];
+            Assert.DoesNotContain("Amount", new ContentTypeManager(web, Invoices, anna, Invoice).GetDeniedFields(anna, SCPPermissionMode.Edit, "", false));
+        }
+
+        [Fact]
+        public void TimerJobs_CopyTheResources_AndSwitchTheControlTemplates()
+        {
+            string folder = served.Folder + "-jobs";
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(served.Folder, "farm.xml"), Path.Combine(folder, "farm.xml"));
+            string resources = Path.Combine(folder, "site", "App_GlobalResources", "Sysabex.SharePointColumnProtectorPro.resx");
+            string templates = Path.Combine(folder, "hive", "Template", "CONTROLTEMPLATES", "Sysabex_SCP_DefaultTemplates.ascx");
+            using (Process host = Stands.Start("SharePointHost.exe", "job run SCPConfigurationApply", Path.Combine(folder, "farm.xml"), folder))
+            {
+                Assert.Equal("Job SCPConfigurationApply ran.", host.StandardOutput.ReadLine());
+            }
+            Assert.True(File.Exists(resources));
+            Assert.Contains("ID=\"ListFormSCP\"", File.ReadAllText(templates));
+            Assert.Contains("ID=\"ViewSelectorSCP\"", File.ReadAllText(templates));
+            using (Process host = Stands.Start("SharePointHost.exe", "job run SCPConfigurationApply then job run SCPConfigurationRetract", Path.Combine(folder, "farm.xml"), folder))
+            {
+                host.StandardOutput.ReadToEnd();
+            }
+            Assert.False(File.Exists(resources));
+            Assert.Contains("ID=\"ListForm\"", File.ReadAllText(templates));
         }
     }
 }

@@ -8,10 +8,31 @@ using Microsoft.SharePoint.SoapServer.SoapXml;
 
 namespace Microsoft.SharePoint.SoapServer.SoapXml
 {
-    /// <summary>An XML element carried through a SOAP call; callers read and replace its OuterXml.</summary>
-    public class SoapXmlElement
+    /// <summary>An XML element carried through a SOAP call as it is; callers read and replace its OuterXml.</summary>
+    public class SoapXmlElement : System.Xml.Serialization.IXmlSerializable
     {
         public string OuterXml { get; set; }
+
+        public System.Xml.Schema.XmlSchema GetSchema()
+        {
+            return null;
+        }
+
+        public void ReadXml(System.Xml.XmlReader reader)
+        {
+            XElement wrapper = XElement.Load(reader.ReadSubtree());
+            reader.Read();
+            XElement element = wrapper.Elements().FirstOrDefault();
+            OuterXml = element == null ? string.Empty : element.ToString(SaveOptions.DisableFormatting);
+        }
+
+        public void WriteXml(System.Xml.XmlWriter writer)
+        {
+            if (!string.IsNullOrEmpty(OuterXml))
+            {
+                writer.WriteRaw(OuterXml);
+            }
+        }
     }
 }
 
@@ -44,7 +65,7 @@ namespace Microsoft.SharePoint.SoapServer
         private static string[] FieldNames(SPList list, SoapXmlElement viewFields)
         {
             XElement fields = viewFields == null || string.IsNullOrEmpty(viewFields.OuterXml) ? null : XElement.Parse(viewFields.OuterXml);
-            var names = fields == null ? new string[0] : fields.Descendants("FieldRef").Select(f => (string)f.Attribute("Name")).ToArray();
+            var names = fields == null ? new string[0] : fields.Descendants().Where(f => f.Name.LocalName == "FieldRef").Select(f => (string)f.Attribute("Name")).ToArray();
             return names.Length > 0 ? names : list.Fields.Cast<SPField>().Select(f => f.InternalName).ToArray();
         }
 
@@ -94,9 +115,9 @@ namespace Microsoft.SharePoint.SoapServer
         {
             SPList list = Find(listName);
             var results = new XElement("Results");
-            foreach (XElement method in XElement.Parse(updates.OuterXml).Elements("Method"))
+            foreach (XElement method in XElement.Parse(updates.OuterXml).Elements().Where(e => e.Name.LocalName == "Method"))
             {
-                var values = method.Elements("Field").ToDictionary(f => (string)f.Attribute("Name"), f => f.Value);
+                var values = method.Elements().Where(e => e.Name.LocalName == "Field").ToDictionary(f => (string)f.Attribute("Name"), f => f.Value);
                 string cmd = (string)method.Attribute("Cmd");
                 SPListItem item = cmd == "New" ? list.Items.Add() : list.GetItemById(int.Parse(values["ID"]));
                 if (cmd == "Delete")

@@ -29,6 +29,22 @@ namespace SharePointHost
             return output.ToString();
         }
 
+        /// <summary>
+        /// Does what SharePoint's web site setup does for pages: _vti_bin is the setup folder's ISAPI
+        /// folder, and assemblies named by a strong name or by SharePoint's own name for its web
+        /// services (stssoap) come from bin, as from the global assembly cache.
+        /// </summary>
+        public void Prepare(string isapi)
+        {
+            HostingEnvironment.RegisterVirtualPathProvider(new IsapiFolder(isapi));
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            {
+                string name = new System.Reflection.AssemblyName(args.Name).Name;
+                string path = Path.Combine(HttpRuntime.BinDirectory, (name.Equals("stssoap", StringComparison.OrdinalIgnoreCase) ? "Microsoft.SharePoint" : name) + ".dll");
+                return File.Exists(path) ? System.Reflection.Assembly.LoadFrom(path) : null;
+            };
+        }
+
         public void Listen(string[] prefixes)
         {
             var listener = new HttpListener();
@@ -53,6 +69,51 @@ namespace SharePointHost
                         context.Response.Close();
                     }
                 });
+            }
+        }
+    }
+
+    /// <summary>The files of the setup folder's ISAPI folder, served as /_vti_bin/ of every web.</summary>
+    internal class IsapiFolder : VirtualPathProvider
+    {
+        private readonly string folder;
+
+        internal IsapiFolder(string folder)
+        {
+            this.folder = folder;
+        }
+
+        private string Map(string virtualPath)
+        {
+            int at = virtualPath.IndexOf("/_vti_bin/", StringComparison.OrdinalIgnoreCase);
+            return at < 0 ? null : Path.Combine(folder, virtualPath.Substring(at + "/_vti_bin/".Length));
+        }
+
+        public override bool FileExists(string virtualPath)
+        {
+            string path = Map(virtualPath);
+            return path == null ? Previous.FileExists(virtualPath) : File.Exists(path);
+        }
+
+        public override VirtualFile GetFile(string virtualPath)
+        {
+            string path = Map(virtualPath);
+            return path == null ? Previous.GetFile(virtualPath) : new IsapiFile(virtualPath, path);
+        }
+
+        private class IsapiFile : VirtualFile
+        {
+            private readonly string path;
+
+            internal IsapiFile(string virtualPath, string path)
+                : base(virtualPath)
+            {
+                this.path = path;
+            }
+
+            public override Stream Open()
+            {
+                return File.OpenRead(path);
             }
         }
     }

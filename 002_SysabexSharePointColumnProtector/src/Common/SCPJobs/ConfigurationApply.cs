@@ -104,7 +104,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Common.SCPJobs
             try
             {
                 string sourcePath = SPUtility.GetGenericSetupPath("Template");
-                sourcePath = Path.Combine(sourcePath, "CONTROLTEMPLATES\\Sysabex_SCP_DefaultTemplates.ascx");
+                sourcePath = Path.Combine(sourcePath, "CONTROLTEMPLATES", "Sysabex_SCP_DefaultTemplates.ascx");
                 // If the template file is absent the step is skipped without error.
                 if (File.Exists(sourcePath))
                 {

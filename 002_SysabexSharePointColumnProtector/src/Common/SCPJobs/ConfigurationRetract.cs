@@ -96,7 +96,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Common.SCPJobs
             try
             {
                 string sourcePath = SPUtility.GetGenericSetupPath("Template");
-                sourcePath = Path.Combine(sourcePath, "CONTROLTEMPLATES\\Sysabex_SCP_DefaultTemplates.ascx");
+                sourcePath = Path.Combine(sourcePath, "CONTROLTEMPLATES", "Sysabex_SCP_DefaultTemplates.ascx");
                 if (File.Exists(sourcePath))
                 {
                     string content = string.Empty;

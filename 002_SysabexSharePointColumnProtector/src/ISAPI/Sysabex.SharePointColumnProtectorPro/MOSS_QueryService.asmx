@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="Sysabex.SharePointColumnProtectorPro.Business.MOSS.QueryService, Sysabex.SharePointColumnProtectorPro" %>
