@@ -79,7 +79,7 @@ namespace Sysabex.Tests
             var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:8081/_vti_bin/" + service);
             request.Method = "POST";
             request.ContentType = "text/xml; charset=utf-8";
-            request.Headers["SOAPAction"] = "\"" + space + method + "\"";
+            request.Headers["SOAPAction"] = "\"" + space.TrimEnd('/') + "/" + method + "\"";
             byte[] body = System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><"
                 + method + " xmlns=\"" + space + "\">" + parameters + "</" + method + "></soap:Body></soap:Envelope>");
             using (Stream stream = request.GetRequestStream())
@@ -259,6 +259,58 @@ namespace Sysabex.Tests
             }
             Assert.False(File.Exists(resources));
             Assert.Contains("ID=\"ListForm\"", File.ReadAllText(templates));
+        }
+
+        [Fact]
+        public void AlertMail_GoesOutWhole_AndTheCutTakesTheDeniedRows()
+        {
+            ContentTypeManager manager = Manager("dp\\jan.kowalski");
+            SPWeb web = SPContext.Current.Web;
+            web.Element.Add(new System.Xml.Linq.XElement("Alert", new System.Xml.Linq.XAttribute("Id", Guid.NewGuid()), new System.Xml.Linq.XAttribute("Title", "Invoice changes"),
+                new System.Xml.Linq.XAttribute("List", Invoices), new System.Xml.Linq.XAttribute("User", 9), new System.Xml.Linq.XAttribute("Template", "SPAlertTemplateType.GenericList")));
+            TurnAllOn(manager);
+            Assert.Equal("SPAlertTemplateType.GenericListSCP", web.Alerts[0].AlertTemplateName);
+            manager.Update(IgnoreSCPLevel.None);
+            SetColumn(manager, "Amount", "dp\\anna.nowak", "", "dp\\piotr.zielinski");
+            string mail;
+            using (var smtp = new SmtpSink(25))
+            {
+                SPListItem item = web.Lists[Invoices].GetItemById(1);
+                item["Amount"] = "99";
+                item.Update();
+                mail = SmtpSink.Decoded(smtp.Messages.Single());
+            }
+            Assert.Contains("piotr.zielinski@dp.test", mail);
+            Assert.Contains("Amount:</td><td class=\"formbody\"><span class=\"edited\">99</span>", mail);
+
+            SPUser piotr = web.SiteUsers["dp\\piotr.zielinski"];
+            var handler = new Sysabex.SharePointColumnProtectorPro.WebControls.AlertHandler();
+            var fields = new System.Xml.XmlDocument();
+            fields.LoadXml("<Fields><Field Name=\"Title\" /><Field Name=\"Amount\" /></Fields>");
+            var arguments = new object[] { new ContentTypeManager(web, Invoices, piotr, Invoice), web.Lists[Invoices], piotr, fields.DocumentElement, null };
+            var cut = (List<string>)typeof(Sysabex.SharePointColumnProtectorPro.WebControls.AlertHandler).GetMethod("GetFieldsUnderSCPPermissionsToCut", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(handler, arguments);
+            Assert.Equal(new[] { "Amount" }, cut);
+            string body = "<html><body><table><tr><td class=\"formlabel\">Title:</td><td>INV-001</td></tr><tr><td class=\"formlabel\">Amount:</td><td><span class=\"edited\">99</span></td></tr><tr><td class=\"descriptiontext\">x</td></tr></table></body></html>";
+            var cutArguments = new object[] { body, cut, arguments[4], 0, null };
+            string cutBody = (string)typeof(Sysabex.SharePointColumnProtectorPro.WebControls.AlertHandler).GetMethod("CutFields", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(handler, cutArguments);
+            Assert.Contains("Title:", cutBody);
+            Assert.DoesNotContain("Amount:", cutBody);
+            Assert.Equal(new[] { "Amount" }, (List<string>)cutArguments[4]);
+        }
+
+        [Fact]
+        public void SearchAndRssPages_StopAtTheLicenceCheck_AndTheQueryServicesPassThrough()
+        {
+            HttpStatusCode status;
+            Assert.Contains("ClientLicensingException", ServedFarm.Get("http://127.0.0.1:8081/_layouts/RssXsltDP.aspx", out status));
+            Assert.Equal(HttpStatusCode.InternalServerError, status);
+            Assert.Contains("ClientLicensingException", ServedFarm.Get("http://127.0.0.1:8081/_layouts/searchresultsDP.aspx?k=INV", out status));
+            const string Search = "urn:Microsoft.Search";
+            string answer = Soap("Sysabex.SharePointColumnProtectorPro/WSS_QueryService.asmx", Search, "Query",
+                "<queryXml>&lt;QueryPacket&gt;&lt;Query&gt;&lt;Context&gt;&lt;QueryText&gt;INV-002&lt;/QueryText&gt;&lt;/Context&gt;&lt;/Query&gt;&lt;/QueryPacket&gt;</queryXml>");
+            Assert.Contains("&lt;title&gt;INV-002&lt;/title&gt;", answer);
+            Assert.DoesNotContain("INV-001", answer);
+            Assert.Contains("<StatusResult />", Soap("Sysabex.SharePointColumnProtectorPro/MOSS_QueryService.asmx", Search, "Status", string.Empty));
         }
     }
 }

@@ -1433,9 +1433,11 @@ namespace Microsoft.SharePoint
             {
                 Element.SetAttributeValue(change.Key, change.Value);
             }
+            var changed = new List<string>(Changes.Keys);
             Changes.Clear();
             Element.SetAttributeValue("Modified", FarmFile.Text(DateTime.Now));
             Events.Fire(this, adding ? SPEventReceiverType.ItemAdded : SPEventReceiverType.ItemUpdated);
+            AlertMail.Raise(this, adding ? 1 : 2, changed);
         }
 
         public void Delete()
