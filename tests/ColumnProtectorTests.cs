@@ -312,5 +312,31 @@ namespace Sysabex.Tests
             Assert.DoesNotContain("INV-001", answer);
             Assert.Contains("<StatusResult />", Soap("Sysabex.SharePointColumnProtectorPro/MOSS_QueryService.asmx", Search, "Status", string.Empty));
         }
+
+        [Fact]
+        public void ItemForms_UseTheProtectorsTemplate_WhereWorkBoxLocksAColumn_AndOtherwiseLetEverythingThrough()
+        {
+            HttpStatusCode status;
+            string locked = ServedFarm.Get("http://127.0.0.1:8081/Lists/Invoices/EditForm.aspx?ID=1", out status);
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Contains("<input name=\"Title\" value=\"INV-001\" />", locked);
+            Assert.Contains("Amount</td><td class=\"ms-formbody\">120.5</td>", locked);
+            Assert.Contains("<option selected=\"selected\">Invoice</option><option>Credit note</option>", locked);
+            string open = ServedFarm.Get("http://127.0.0.1:8081/Lists/Invoices/EditForm.aspx?ID=2", out status);
+            Assert.Contains("<input name=\"Amount\" value=\"80\" />", open);
+            Assert.Contains("Amount</td><td class=\"ms-formbody\">80</td>", ServedFarm.Get("http://127.0.0.1:8081/Lists/Invoices/DispForm.aspx?ID=2", out status));
+        }
+
+        [Fact]
+        public void ListView_ShowsEveryColumnWithItsSelector_AndHidesTheAdminMenuWithoutALicence()
+        {
+            HttpStatusCode status;
+            string view = ServedFarm.Get("http://127.0.0.1:8081/Lists/Invoices/AllItems.aspx", out status);
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Contains("<th>Amount</th>", view);
+            Assert.Contains("<td>120.5</td>", view);
+            Assert.Matches("ms-formtable\">\\s*Invoices\\s*</table><table class=\"ms-listviewtable\">", view);
+            Assert.DoesNotContain("admin.aspx", view);
+        }
     }
 }

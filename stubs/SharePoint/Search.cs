@@ -56,8 +56,17 @@ namespace Microsoft.SharePoint.Search.Query
 
 namespace Microsoft.SharePoint.Search.Internal.WebControls
 {
+    /// <summary>A web part that renders only its contents (Mono's WebPart has no frame of its own).</summary>
+    public class SearchWebPart : WebPart
+    {
+        protected override void Render(System.Web.UI.HtmlTextWriter writer)
+        {
+            RenderContents(writer);
+        }
+    }
+
     /// <summary>Runs the query of the request's k parameter and lists the matching titles.</summary>
-    public class CoreResultsWebPart : WebPart
+    public class CoreResultsWebPart : SearchWebPart
     {
         private XmlDocument xmlResponseDoc;
 
@@ -77,15 +86,15 @@ namespace Microsoft.SharePoint.Search.Internal.WebControls
         }
     }
 
-    public class SearchSummaryWebPart : WebPart
+    public class SearchSummaryWebPart : SearchWebPart
     {
     }
 
-    public class SearchStatsWebPart : WebPart
+    public class SearchStatsWebPart : SearchWebPart
     {
     }
 
-    public class SearchPagingWebPart : WebPart
+    public class SearchPagingWebPart : SearchWebPart
     {
     }
 }

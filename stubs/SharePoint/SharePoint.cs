@@ -787,8 +787,8 @@ namespace Microsoft.SharePoint
 
         /// <summary>
         /// The list's fields: Field elements (Name, Type, Title, Id, Hidden, ReadOnly), after the ones
-        /// every list has: Title, ContentTypeId (hidden), Created and Modified (read-only), and Attachments
-        /// on lists that are not libraries.
+        /// every list has: Title, ContentTypeId (hidden), Created and Modified (read-only), ContentType,
+        /// FileLeafRef (hidden on lists), and Attachments on lists that are not libraries.
         /// </summary>
         public SPFieldCollection Fields
         {
@@ -802,6 +802,8 @@ namespace Microsoft.SharePoint
                     new XElement("Field", new XAttribute("Name", "Created"), new XAttribute("Id", SPBuiltInFieldId.Created), new XAttribute("Type", "DateTime"), new XAttribute("ReadOnly", "true")),
                     new XElement("Field", new XAttribute("Name", "Modified"), new XAttribute("Type", "DateTime"), new XAttribute("ReadOnly", "true")),
                     new XElement("Field", new XAttribute("Name", "Attachments"), new XAttribute("Type", "Attachments")),
+                    new XElement("Field", new XAttribute("Name", "ContentType"), new XAttribute("Type", "Computed")),
+                    new XElement("Field", new XAttribute("Name", "FileLeafRef"), new XAttribute("Type", "File"), new XAttribute("Hidden", FarmFile.Attr(Element, "Template") != "DocumentLibrary")),
                 }.Where(c => FarmFile.Attr(c, "Name") != "Attachments" || FarmFile.Attr(Element, "Template") != "DocumentLibrary").ToArray();
                 IEnumerable<XElement> fields = common.Where(c => !own.Any(f => FarmFile.Attr(f, "Name") == FarmFile.Attr(c, "Name"))).Concat(own);
                 return new SPFieldCollection(this, fields.Select(e => new SPField(e)));
@@ -1739,14 +1741,56 @@ namespace Microsoft.SharePoint.Workflow
 
 namespace Microsoft.SharePoint.WebPartPages
 {
-    /// <summary>A list view web part: the list, the view's type and its XML.</summary>
+    /// <summary>
+    /// A list view web part: the request's list, its toolbar (the view selector template and the
+    /// Actions menu items of the site's features) and the items in the default view's columns.
+    /// </summary>
     public class ListViewWebPart : System.Web.UI.WebControls.WebParts.WebPart
     {
-        public string ListName { get; set; }
+        public ListViewWebPart()
+        {
+            ViewType = ViewType.Html;
+        }
+
+        public string ListName
+        {
+            get { return SPContext.Current.List.ID.ToString("B").ToUpperInvariant(); }
+        }
 
         public ViewType ViewType { get; set; }
 
         public string ListViewXml { get; set; }
+
+        protected override void CreateChildControls()
+        {
+            Controls.Add(new Microsoft.SharePoint.WebControls.TemplateBasedControl { TemplateName = "ViewSelector" });
+            SPSite site = SPContext.Current.Site;
+            foreach (SPFeature feature in site.Features)
+            {
+                foreach (XElement action in feature.Definition.Element.Elements("CustomAction").Where(a => FarmFile.Attr(a, "GroupId") == "ActionsMenu"))
+                {
+                    Controls.Add((System.Web.UI.Control)Activator.CreateInstance(Type.GetType(FarmFile.Attr(action, "ControlClass") + ", " + FarmFile.Attr(action, "ControlAssembly"), true)));
+                }
+            }
+        }
+
+        protected override void Render(System.Web.UI.HtmlTextWriter writer)
+        {
+            RenderContents(writer);
+        }
+
+        protected override void RenderContents(System.Web.UI.HtmlTextWriter writer)
+        {
+            RenderChildren(writer);
+            SPList list = SPContext.Current.List;
+            string[] columns = list.DefaultView.ViewFields.Any() ? list.DefaultView.ViewFields.ToArray() : list.Fields.Where(f => !f.Hidden).Select(f => f.InternalName).ToArray();
+            writer.Write("<table class=\"ms-listviewtable\"><tr>" + string.Concat(columns.Select(c => "<th>" + System.Web.HttpUtility.HtmlEncode(list.Fields.GetFieldByInternalName(c).Title) + "</th>")) + "</tr>");
+            foreach (SPListItem item in list.Items)
+            {
+                writer.Write("<tr>" + string.Concat(columns.Select(c => "<td>" + System.Web.HttpUtility.HtmlEncode(FarmFile.Text(item[c])) + "</td>")) + "</tr>");
+            }
+            writer.Write("</table>");
+        }
     }
 }
 

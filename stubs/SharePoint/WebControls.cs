@@ -102,21 +102,128 @@ namespace Microsoft.SharePoint.WebControls
         }
 
         protected TemplateContainer TemplateContainer { get; set; }
+
+        /// <summary>The attachments rows (TemplateName AttachmentRows): each attachment with its delete link.</summary>
+        protected override void CreateChildControls()
+        {
+            if (TemplateName == "AttachmentRows" && ListItem != null)
+            {
+                Controls.Add(new LiteralControl("<tr id=\"idAttachmentsRow\"><td class=\"ms-formlabel\">Attachments</td><td class=\"ms-formbody\">"
+                    + string.Concat(ListItem.Attachments.Select(a => "<a href=\"" + ListItem.Attachments.UrlPrefix + a + "\">" + HttpUtility.HtmlEncode(a) + "</a>"
+                        + (ControlMode == SPControlMode.Display ? string.Empty : " <a href=\"javascript:RemoveAttachmentFromServer('" + a + "')\">Delete</a>") + "<br/>"))
+                    + "</td></tr>"));
+            }
+        }
     }
 
     /// <summary>The fields of a list form, one control a field the form does not exclude.</summary>
     public class ListFieldIterator : FormComponent
     {
-        public ITemplate ControlTemplate { get; set; }
+        private ITemplate template = new FieldTemplate();
+
+        /// <summary>The template of one field: by default a row with the field's label and value or input.</summary>
+        public ITemplate ControlTemplate
+        {
+            get { return template; }
+            set { template = value; }
+        }
 
         public SPFieldCollection Fields
         {
             get { return List.Fields; }
         }
 
+        /// <summary>Hidden fields, read-only ones outside display forms, and those that have controls of their own.</summary>
         protected virtual bool IsFieldExcluded(SPField field)
         {
-            return field.Hidden;
+            return field.Hidden || (ControlMode != SPControlMode.Display && field.ReadOnlyField) || field.InternalName == "ContentType" || field.InternalName == "Attachments";
+        }
+
+        protected override void CreateChildControls()
+        {
+            foreach (SPField field in Fields)
+            {
+                if (!IsFieldExcluded(field))
+                {
+                    var container = new TemplateContainer { FieldName = field.InternalName, ControlMode = ControlMode };
+                    Controls.Add(container);
+                    ControlTemplate.InstantiateIn(container);
+                }
+            }
+        }
+
+        private class FieldTemplate : ITemplate
+        {
+            public void InstantiateIn(Control container)
+            {
+                container.Controls.Add(new CompositeField());
+            }
+        }
+    }
+
+    /// <summary>One field of a form: its label, and its value, or an input in edit and new forms.</summary>
+    public class CompositeField : Control
+    {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            var container = (TemplateContainer)Parent;
+            SPField field = SPContext.Current.List.Fields.GetFieldByInternalName(container.FieldName);
+            SPListItem item = SPContext.Current.ListItem;
+            string value = item == null ? string.Empty : HttpUtility.HtmlEncode(FarmFile.Text(item[field.InternalName]));
+            writer.Write("<tr><td class=\"ms-formlabel\">" + HttpUtility.HtmlEncode(field.Title) + "</td><td class=\"ms-formbody\">"
+                + (container.ControlMode == SPControlMode.Display ? value : "<input name=\"" + field.InternalName + "\" value=\"" + value + "\" />") + "</td></tr>");
+        }
+    }
+
+    /// <summary>A control template of the setup folder's CONTROLTEMPLATES, known by its ID.</summary>
+    [ParseChildren(true)]
+    public class RenderingTemplate : Control
+    {
+        [PersistenceMode(PersistenceMode.InnerProperty)]
+        [TemplateContainer(typeof(TemplateContainer))]
+        public ITemplate Template { get; set; }
+    }
+
+    /// <summary>
+    /// Shows the rendering template of its name (by default the list's form), taken from the control
+    /// templates as SharePoint takes them: each file of CONTROLTEMPLATES in name order, a later
+    /// template of the same ID replacing an earlier one.
+    /// </summary>
+    public class TemplateBasedControl : Control
+    {
+        public string TemplateName { get; set; }
+
+        protected override void CreateChildControls()
+        {
+            string folder = System.IO.Path.Combine(Microsoft.SharePoint.Utilities.SPUtility.GetGenericSetupPath("Template"), "CONTROLTEMPLATES");
+            RenderingTemplate found = null;
+            foreach (string file in System.IO.Directory.GetFiles(folder, "*.ascx").OrderBy(f => f, StringComparer.Ordinal))
+            {
+                Control templates = Page.LoadControl("~/_controltemplates/" + System.IO.Path.GetFileName(file));
+                found = templates.Controls.OfType<RenderingTemplate>().LastOrDefault(t => t.ID == TemplateName) ?? found;
+            }
+            var container = new TemplateContainer { TemplateName = TemplateName };
+            Controls.Add(container);
+            if (found != null)
+            {
+                found.Template.InstantiateIn(container);
+            }
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.Write("<table class=\"ms-formtable\">");
+            RenderChildren(writer);
+            writer.Write("</table>");
+        }
+    }
+
+    /// <summary>The form of a list item page: the list's form template.</summary>
+    public class ListFormWebPart : TemplateBasedControl
+    {
+        public ListFormWebPart()
+        {
+            TemplateName = "ListForm";
         }
     }
 
@@ -124,20 +231,51 @@ namespace Microsoft.SharePoint.WebControls
     {
     }
 
+    /// <summary>The name of a library item's file.</summary>
     public class FolderFormFields : FormComponent
     {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            if (ListItem != null && ListItem.ParentList.BaseType == SPBaseType.DocumentLibrary)
+            {
+                writer.Write("<tr><td class=\"ms-formlabel\">Name</td><td class=\"ms-formbody\">" + HttpUtility.HtmlEncode(ListItem.Name) + "</td></tr>");
+            }
+        }
     }
 
+    /// <summary>When the item was created and last modified.</summary>
     public class CreatedModifiedInfo : FormComponent
     {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            if (ListItem != null)
+            {
+                writer.Write("<tr><td class=\"ms-descriptiontext\">Created at " + FarmFile.Text(ListItem["Created"]) + ", last modified at " + FarmFile.Text(ListItem["Modified"]) + "</td></tr>");
+            }
+        }
     }
 
+    /// <summary>The item's content type, a choice of the list's content types in edit and new forms.</summary>
     public class ChangeContentType : FormComponent
     {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            string current = ListItem == null || ListItem.ContentType == null ? string.Empty : ListItem.ContentType.Name;
+            writer.Write("<tr><td class=\"ms-formlabel\">Content Type</td><td class=\"ms-formbody\">" + (ControlMode == SPControlMode.Display ? HttpUtility.HtmlEncode(current)
+                : "<select name=\"ContentType\">" + string.Concat(List.ContentTypes.Select(c => "<option" + (c.Name == current ? " selected=\"selected\"" : "") + ">" + HttpUtility.HtmlEncode(c.Name) + "</option>")) + "</select>") + "</td></tr>");
+        }
     }
 
+    /// <summary>The link that attaches a file, in edit and new forms.</summary>
     public class AttachmentButton : FormComponent
     {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            if (ControlMode != SPControlMode.Display)
+            {
+                writer.Write("<tr><td><a class=\"ms-toolbar\" href=\"javascript:UploadAttachment()\">Attach File</a></td></tr>");
+            }
+        }
     }
 
     public class ViewSelectorMenu : Control

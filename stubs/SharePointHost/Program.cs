@@ -64,7 +64,7 @@ namespace SharePointHost
                 // The pages and the commands before them share the ASP.NET application's farm.
                 string site = FarmFile.Folder("SP_SITE", "site");
                 var server = (Server)ApplicationHost.CreateApplicationHost(typeof(Server), "/", site);
-                server.Prepare(Path.Combine(FarmFile.Folder("SP_HIVE", "hive"), "ISAPI"));
+                server.Prepare(FarmFile.Folder("SP_HIVE", "hive"));
                 foreach (string[] command in commands.Take(commands.Count - 1))
                 {
                     Console.Write(server.Run(command));
@@ -84,7 +84,7 @@ namespace SharePointHost
 
         /// <summary>
         /// Lays out what SharePoint's setup would: the parts' resources in the hive's Resources
-        /// folder, the stock web services in ISAPI, the control templates in Template, and the site folder with the parts' assemblies in bin
+        /// folder, the stock web services in ISAPI, the control templates and stock list pages in Template, and the site folder with the parts' assemblies in bin
         /// and their pages in _admin and _layouts.
         /// </summary>
         private static void Deploy()
@@ -96,7 +96,7 @@ namespace SharePointHost
             Copy(Path.Combine(here, "ADMIN"), Path.Combine(site, "_admin"), "*.aspx");
             Copy(Path.Combine(here, "LAYOUTS"), Path.Combine(site, "_layouts"), "*.as?x", SearchOption.AllDirectories);
             Copy(Path.Combine(here, "ISAPI"), Path.Combine(hive, "ISAPI"), "*.asmx", SearchOption.AllDirectories);
-            Copy(Path.Combine(here, "Template"), Path.Combine(hive, "Template"), "*.ascx", SearchOption.AllDirectories);
+            Copy(Path.Combine(here, "Template"), Path.Combine(hive, "Template"), "*.as?x", SearchOption.AllDirectories);
             Copy(here, Path.Combine(site, "bin"), "*.dll");
             Copy(here, Path.Combine(site, "bin"), "*.exe");
             Copy(Path.Combine(here, "App_GlobalResources"), Path.Combine(site, "App_GlobalResources"), "wss.resx");

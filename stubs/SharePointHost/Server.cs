@@ -30,13 +30,14 @@ namespace SharePointHost
         }
 
         /// <summary>
-        /// Does what SharePoint's web site setup does for pages: _vti_bin is the setup folder's ISAPI
-        /// folder, and assemblies named by a strong name or by SharePoint's own name for its web
-        /// services (stssoap) come from bin, as from the global assembly cache.
+        /// Does what SharePoint's web site setup does for pages: _vti_bin and _controltemplates are
+        /// folders of the setup folder, list item forms and views are its stock pages, and
+        /// assemblies named by a strong name or by SharePoint's own name for its web services
+        /// (stssoap) come from bin, as from the global assembly cache.
         /// </summary>
-        public void Prepare(string isapi)
+        public void Prepare(string hive)
         {
-            HostingEnvironment.RegisterVirtualPathProvider(new IsapiFolder(isapi));
+            HostingEnvironment.RegisterVirtualPathProvider(new SetupFiles(hive));
             AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
             {
                 string name = new System.Reflection.AssemblyName(args.Name).Name;
@@ -73,20 +74,30 @@ namespace SharePointHost
         }
     }
 
-    /// <summary>The files of the setup folder's ISAPI folder, served as /_vti_bin/ of every web.</summary>
-    internal class IsapiFolder : VirtualPathProvider
+    /// <summary>Files of the setup folder that every web serves: /_vti_bin/, /_controltemplates/, and the stock list pages.</summary>
+    internal class SetupFiles : VirtualPathProvider
     {
-        private readonly string folder;
+        private readonly string hive;
 
-        internal IsapiFolder(string folder)
+        internal SetupFiles(string hive)
         {
-            this.folder = folder;
+            this.hive = hive;
         }
 
         private string Map(string virtualPath)
         {
-            int at = virtualPath.IndexOf("/_vti_bin/", StringComparison.OrdinalIgnoreCase);
-            return at < 0 ? null : Path.Combine(folder, virtualPath.Substring(at + "/_vti_bin/".Length));
+            foreach (var folder in new[] { new[] { "/_vti_bin/", "ISAPI" }, new[] { "/_controltemplates/", Path.Combine("Template", "CONTROLTEMPLATES") } })
+            {
+                int at = virtualPath.IndexOf(folder[0], StringComparison.OrdinalIgnoreCase);
+                if (at >= 0)
+                {
+                    return Path.Combine(hive, folder[1], virtualPath.Substring(at + folder[0].Length));
+                }
+            }
+            string page = VirtualPathUtility.GetFileName(virtualPath).ToLowerInvariant();
+            bool form = page == "dispform.aspx" || page == "editform.aspx" || page == "newform.aspx";
+            return (form || page == "allitems.aspx") && !File.Exists(HostingEnvironment.MapPath(virtualPath))
+                ? Path.Combine(hive, "Template", "Pages", form ? "form.aspx" : "viewpage.aspx") : null;
         }
 
         public override bool FileExists(string virtualPath)
@@ -98,14 +109,14 @@ namespace SharePointHost
         public override VirtualFile GetFile(string virtualPath)
         {
             string path = Map(virtualPath);
-            return path == null ? Previous.GetFile(virtualPath) : new IsapiFile(virtualPath, path);
+            return path == null ? Previous.GetFile(virtualPath) : new SetupFile(virtualPath, path);
         }
 
-        private class IsapiFile : VirtualFile
+        private class SetupFile : VirtualFile
         {
             private readonly string path;
 
-            internal IsapiFile(string virtualPath, string path)
+            internal SetupFile(string virtualPath, string path)
                 : base(virtualPath)
             {
                 this.path = path;

@@ -1,4 +1,4 @@
-<%@ Control Language="C#" %>
+<%@ Control Language="C#" LinePragmas="false" %>
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <%@ Register TagPrefix="SCP" Namespace="Sysabex.SharePointColumnProtectorPro.WebControls" Assembly="Sysabex.SharePointColumnProtectorPro" %>
 <SharePoint:RenderingTemplate ID="ListForm" runat="server">
