@@ -325,6 +325,7 @@ namespace Sysabex.Tests
             string open = ServedFarm.Get("http://127.0.0.1:8081/Lists/Invoices/EditForm.aspx?ID=2", out status);
             Assert.Contains("<input name=\"Amount\" value=\"80\" />", open);
             Assert.Contains("Amount</td><td class=\"ms-formbody\">80</td>", ServedFarm.Get("http://127.0.0.1:8081/Lists/Invoices/DispForm.aspx?ID=2", out status));
+            Assert.Contains("<input name=\"Amount\" value=\"\" />", ServedFarm.Get("http://127.0.0.1:8081/Lists/Invoices/NewForm.aspx", out status));
         }
 
         [Fact]

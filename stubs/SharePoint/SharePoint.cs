@@ -170,7 +170,7 @@ namespace Microsoft.SharePoint
                 }
                 try
                 {
-                    return Web.GetList(request.Url.AbsolutePath);
+                    return Web.GetList(Uri.UnescapeDataString(request.Url.AbsolutePath));
                 }
                 catch (System.IO.FileNotFoundException)
                 {
@@ -179,13 +179,22 @@ namespace Microsoft.SharePoint
             }
         }
 
-        /// <summary>The item of the request: its ID parameter in the list of the request.</summary>
+        /// <summary>
+        /// The item of the request: its ID parameter in the list of the request; on a new form, a new
+        /// item of the ContentTypeID parameter's content type.
+        /// </summary>
         public SPListItem ListItem
         {
             get
             {
                 int id;
                 SPList list = List;
+                if (list != null && FormContext.FormMode == Microsoft.SharePoint.WebControls.SPControlMode.New)
+                {
+                    SPListItem item = list.Items.Add();
+                    item.Element.SetAttributeValue("ContentTypeId", HttpContext.Current.Request.QueryString["ContentTypeID"]);
+                    return item;
+                }
                 return list != null && int.TryParse(HttpContext.Current.Request.QueryString["ID"], out id) ? list.GetItemById(id) : null;
             }
         }

@@ -145,7 +145,7 @@ namespace SharePointHost
             }
         }
 
-        public override string GetUriPath() { return context.Request.Url.AbsolutePath; }
+        public override string GetUriPath() { return Uri.UnescapeDataString(context.Request.Url.AbsolutePath); }
         public override string GetQueryString() { return context.Request.Url.Query.TrimStart('?'); }
         public override string GetRawUrl() { return context.Request.RawUrl; }
         public override string GetHttpVerbName() { return context.Request.HttpMethod; }
