@@ -16,7 +16,7 @@ namespace Sysabex.Packaging.ExtensibilityProviders.CSOM
         public static string GetRelativeUrl(this Microsoft.SharePoint.Client.Web web, string serverRelativeUrl)
         {
             var url = serverRelativeUrl;
-            var webUrl = web.ServerRelativeUrl;
+            var webUrl = web.ServerRelativeUrl.TrimEnd('/');
             int index = url.IndexOf(webUrl, StringComparison.OrdinalIgnoreCase);
             if (index > -1)
             {
