@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Xml.Linq;
 using Xunit;
 
@@ -10,10 +11,10 @@ namespace Sysabex.Tests
     /// <summary>009's handlers, called by the provisioning engine stand-in on the sample farm.</summary>
     public class ProvisioningTests
     {
-        private const string Handlers = "Sysabex.Packaging.ExtensibilityProviders.CSOM.{0}, Sysabex.Packaging.ExtensibilityProviders.CSOM";
+        internal const string Handlers = "Sysabex.Packaging.ExtensibilityProviders.CSOM.{0}, Sysabex.Packaging.ExtensibilityProviders.CSOM";
 
         /// <summary>Runs the engine on a copy of the farm (changed as asked) in a folder of its own; the template folder is in it.</summary>
-        private static string Run(string folder, string arguments, Action<XDocument> change = null)
+        internal static string Run(string folder, string arguments, Action<XDocument> change = null, string user = null)
         {
             Directory.CreateDirectory(folder);
             string farm = Path.Combine(folder, "farm.xml");
@@ -26,7 +27,7 @@ namespace Sysabex.Tests
                 }
                 document.Save(farm);
             }
-            using (Process engine = Stands.Start("PnPEngine.exe", arguments + " --save " + farm, farm, folder))
+            using (Process engine = Stands.Start("PnPEngine.exe", arguments + " --save " + farm, farm, folder, user))
             {
                 string output = engine.StandardOutput.ReadToEnd();
                 engine.WaitForExit();
@@ -34,7 +35,7 @@ namespace Sysabex.Tests
             }
         }
 
-        private static string NewFolder()
+        internal static string NewFolder()
         {
             return Path.Combine(Path.GetTempPath(), "pnp-" + Guid.NewGuid().ToString("N"));
         }
@@ -97,6 +98,55 @@ namespace Sysabex.Tests
             Assert.Equal("/finance/Lists/Workflow History/EditForm.aspx", (string)history.Attribute("DefaultEditFormUrl"));
             XElement form = history.Elements("File").Single(f => (string)f.Attribute("Name") == "DispForm.aspx");
             Assert.Contains("<property name=\"TitleUrl\">http://127.0.0.1:8081/finance/Lists/Workflow History</property>", form.Element("WebPart").ToString(SaveOptions.DisableFormatting));
+        }
+    }
+
+    /// <summary>009's workflow handler, through the WorkBox administration service of the served farm.</summary>
+    public class WorkflowProvisioningTests : IClassFixture<WorkflowProvisioningTests.Host>
+    {
+        public class Host : ServedFarm
+        {
+            public Host()
+                : base(string.Empty)
+            {
+            }
+        }
+
+        private const string Solution = "5a1c7e92-3d48-4b06-9f21-8e6d0c4b7a35";
+        private const string User = "dp\\jan.kowalski";
+
+        public WorkflowProvisioningTests(Host served)
+        {
+        }
+
+        [Fact]
+        public void Workflows_ExtractFromTheSolution_AndProvisionWithTheTemplatesMarkup()
+        {
+            string folder = ProvisioningTests.NewFolder();
+            string handler = string.Format(ProvisioningTests.Handlers, "SysabexWorkflowExtensibilityProvider");
+            ProvisioningTests.Run(folder, "extract http://127.0.0.1:8081 template \"" + handler + "=<Configuration><SolutionId>" + Solution + "</SolutionId><SolutionTemplateId>T1</SolutionTemplateId></Configuration>\"", null, User);
+            string markup = Path.Combine(folder, "template", "Invoice approval", "Invoice approval");
+            Assert.Contains("WBStateMachineWorkflowActivityWithData", File.ReadAllText(markup));
+            Assert.Contains("<Workflow Name=\"Invoice approval\"", File.ReadAllText(Path.Combine(folder, "template", "template.solution.xml")));
+            string configuration = (string)XElement.Load(Path.Combine(folder, "template", "template.xml")).Descendants("Configuration").Single();
+            Assert.Contains("SolutionId=\"{parameter:SolutionId}\"", configuration);
+            Assert.Contains("<Workflow Name=\"Invoice approval\" ListName=\"Invoices\" WorkflowType=\"List\"", configuration);
+
+            File.AppendAllText(markup, "<!-- provisioned -->");
+            Assert.Contains("Template applied", ProvisioningTests.Run(folder, "apply http://127.0.0.1:8081/finance template SolutionId=" + Solution, null, User));
+            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:8081/_layouts/15/Sysabex.WorkBox/WBAdministration.asmx");
+            request.Method = "POST";
+            request.ContentType = "text/xml; charset=utf-8";
+            request.Headers["SOAPAction"] = "\"http://sysabex.com/wbadministrationinterface/GetWorkflowDefinition\"";
+            byte[] body = System.Text.Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><GetWorkflowDefinition xmlns=\"http://sysabex.com/wbadministrationinterface/\"><title>Invoice approval</title></GetWorkflowDefinition></soap:Body></soap:Envelope>");
+            using (Stream stream = request.GetRequestStream())
+            {
+                stream.Write(body, 0, body.Length);
+            }
+            using (var response = request.GetResponse())
+            {
+                Assert.Contains("&lt;!-- provisioned --&gt;", new StreamReader(response.GetResponseStream()).ReadToEnd());
+            }
         }
     }
 }

@@ -111,7 +111,7 @@ namespace Sysabex.Tests
         }
 
         /// <summary>Starts a program of the test's folder under Mono, its input closed.</summary>
-        internal static Process Start(string program, string arguments, string farm, string folder)
+        internal static Process Start(string program, string arguments, string farm, string folder, string user = null)
         {
             var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program) + "\" " + arguments)
             {
@@ -123,6 +123,10 @@ namespace Sysabex.Tests
             if (farm != null)
             {
                 info.EnvironmentVariables["SP_FARM"] = farm;
+            }
+            if (user != null)
+            {
+                info.EnvironmentVariables["SP_USER"] = user;
             }
             Process process = Process.Start(info);
             process.StandardInput.Close();
@@ -148,7 +152,7 @@ namespace Sysabex.Tests
         }
     }
 
-    /// <summary>The host serving a fresh copy of the sample farm after its commands; Log holds its first two lines.</summary>
+    /// <summary>The host serving a fresh copy of the sample farm after its commands; Log holds its output up to the Serving line.</summary>
     public class ServedFarm : IDisposable
     {
         private readonly Process host;
@@ -159,8 +163,22 @@ namespace Sysabex.Tests
         {
             Directory.CreateDirectory(Folder);
             File.Copy(Path.Combine(Stands.Root, "stubs", "farm.xml"), Path.Combine(Folder, "farm.xml"));
-            host = Stands.Start("SharePointHost.exe", commands + " then serve", Path.Combine(Folder, "farm.xml"), Folder);
-            Log = host.StandardOutput.ReadLine() + "\n" + host.StandardOutput.ReadLine();
+            Directory.CreateDirectory(Path.Combine(Folder, "workflows"));
+            foreach (string markup in Directory.GetFiles(Path.Combine(Stands.Root, "stubs", "workflows")))
+            {
+                File.Copy(markup, Path.Combine(Folder, "workflows", Path.GetFileName(markup)));
+            }
+            host = Stands.Start("SharePointHost.exe", (commands.Length == 0 ? string.Empty : commands + " then ") + "serve", Path.Combine(Folder, "farm.xml"), Folder);
+            var log = new System.Text.StringBuilder();
+            for (string line = host.StandardOutput.ReadLine(); line != null; line = host.StandardOutput.ReadLine())
+            {
+                log.Append(line + "\n");
+                if (line.StartsWith("Serving", StringComparison.Ordinal))
+                {
+                    break;
+                }
+            }
+            Log = log.ToString();
             for (int i = 0; i < 100; i++)
             {
                 try

@@ -106,6 +106,8 @@ namespace Sysabex.Packaging.ExtensibilityProviders.CSOM
                 // The cast assumes the context credentials are a NetworkCredential; any other
                 // credential type throws here and ends up in the outer catch.
                 wbAdministrationCtx.ClientCredentials.Windows.ClientCredential = (NetworkCredential)credentials;
+                // Mono's HTTP channel takes the NTLM account from the user name credentials.
+                wbAdministrationCtx.ClientCredentials.UserName.UserName = ((NetworkCredential)credentials).UserName;
 
                 var main = provisioningConfig.PackageSolutionTemplate;
 
@@ -223,6 +225,8 @@ namespace Sysabex.Packaging.ExtensibilityProviders.CSOM
                 wbAdministrationCtx.ClientCredentials.Windows.AllowedImpersonationLevel =
                     System.Security.Principal.TokenImpersonationLevel.Impersonation;
                 wbAdministrationCtx.ClientCredentials.Windows.ClientCredential = (NetworkCredential)credentials;
+                // Mono's HTTP channel takes the NTLM account from the user name credentials.
+                wbAdministrationCtx.ClientCredentials.UserName.UserName = ((NetworkCredential)credentials).UserName;
 
             
                 // The service returns the solution template as a string; it is saved as UTF-8

@@ -36,6 +36,12 @@ namespace PnPEngine
             var pairs = words.Skip(3).Select(w => w.Split(new[] { '=' }, 2)).ToList();
             using (var ctx = new ClientContext(words[1]))
             {
+                // The run's user (SP_USER) is the one the engine signs in with.
+                string user = Environment.GetEnvironmentVariable("SP_USER");
+                if (!string.IsNullOrEmpty(user))
+                {
+                    ctx.Credentials = new System.Net.NetworkCredential(user, string.Empty);
+                }
                 var connector = new FileSystemConnector(words[2], string.Empty);
                 string file = Path.Combine(words[2], "template.xml");
                 if (words[0] == "extract")

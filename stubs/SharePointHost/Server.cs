@@ -74,7 +74,7 @@ namespace SharePointHost
         }
     }
 
-    /// <summary>Files of the setup folder that every web serves: /_vti_bin/, /_controltemplates/, and the stock list pages.</summary>
+    /// <summary>Files that every web serves: /_vti_bin/ and /_controltemplates/ of the setup folder, the site's /_layouts/, and the stock list pages.</summary>
     internal class SetupFiles : VirtualPathProvider
     {
         private readonly string hive;
@@ -93,6 +93,11 @@ namespace SharePointHost
                 {
                     return Path.Combine(hive, folder[1], virtualPath.Substring(at + folder[0].Length));
                 }
+            }
+            int layouts = virtualPath.IndexOf("/_layouts/", StringComparison.OrdinalIgnoreCase);
+            if (layouts > 0)
+            {
+                return Path.Combine(HostingEnvironment.ApplicationPhysicalPath, virtualPath.Substring(layouts + 1));
             }
             string page = VirtualPathUtility.GetFileName(virtualPath).ToLowerInvariant();
             bool form = page == "dispform.aspx" || page == "editform.aspx" || page == "newform.aspx";
