@@ -76,21 +76,7 @@ namespace Sysabex.Tests
         /// <summary>A SOAP call to a web service of the served portal.</summary>
         private static string Soap(string service, string space, string method, string parameters)
         {
-            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:8081/_vti_bin/" + service);
-            request.Method = "POST";
-            request.ContentType = "text/xml; charset=utf-8";
-            request.Headers["SOAPAction"] = "\"" + space.TrimEnd('/') + "/" + method + "\"";
-            byte[] body = System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><"
-                + method + " xmlns=\"" + space + "\">" + parameters + "</" + method + "></soap:Body></soap:Envelope>");
-            using (Stream stream = request.GetRequestStream())
-            {
-                stream.Write(body, 0, body.Length);
-            }
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                return reader.ReadToEnd();
-            }
+            return ServedFarm.Soap("http://127.0.0.1:8081/_vti_bin/" + service, space, method, parameters);
         }
 
         [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Xml.Linq;
 using Xunit;
 
@@ -134,19 +133,9 @@ namespace Sysabex.Tests
 
             File.AppendAllText(markup, "<!-- provisioned -->");
             Assert.Contains("Template applied", ProvisioningTests.Run(folder, "apply http://127.0.0.1:8081/finance template SolutionId=" + Solution, null, User));
-            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:8081/_layouts/15/Sysabex.WorkBox/WBAdministration.asmx");
-            request.Method = "POST";
-            request.ContentType = "text/xml; charset=utf-8";
-            request.Headers["SOAPAction"] = "\"http://sysabex.com/wbadministrationinterface/GetWorkflowDefinition\"";
-            byte[] body = System.Text.Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><GetWorkflowDefinition xmlns=\"http://sysabex.com/wbadministrationinterface/\"><title>Invoice approval</title></GetWorkflowDefinition></soap:Body></soap:Envelope>");
-            using (Stream stream = request.GetRequestStream())
-            {
-                stream.Write(body, 0, body.Length);
-            }
-            using (var response = request.GetResponse())
-            {
-                Assert.Contains("&lt;!-- provisioned --&gt;", new StreamReader(response.GetResponseStream()).ReadToEnd());
-            }
+            string definition = ServedFarm.Soap("http://127.0.0.1:8081/_layouts/15/Sysabex.WorkBox/WBAdministration.asmx", "http://sysabex.com/wbadministrationinterface/",
+                "GetWorkflowDefinition", "<title>Invoice approval</title>");
+            Assert.Contains("&lt;!-- provisioned --&gt;", definition);
         }
     }
 }

@@ -217,6 +217,26 @@ namespace Sysabex.Tests
             }
         }
 
+        /// <summary>A SOAP call to a web service of the served farm: the method's element, in the service's namespace, holding the parameters.</summary>
+        internal static string Soap(string url, string space, string method, string parameters)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Method = "POST";
+            request.ContentType = "text/xml; charset=utf-8";
+            request.Headers["SOAPAction"] = "\"" + space.TrimEnd('/') + "/" + method + "\"";
+            byte[] body = System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><"
+                + method + " xmlns=\"" + space + "\">" + parameters + "</" + method + "></soap:Body></soap:Envelope>");
+            using (Stream stream = request.GetRequestStream())
+            {
+                stream.Write(body, 0, body.Length);
+            }
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
         public void Dispose()
         {
             host.Kill();

@@ -879,7 +879,7 @@ namespace Microsoft.SharePoint
             {
                 return;
             }
-            XElement holder = scope.Parent.AncestorsAndSelf().FirstOrDefault(e => e.Elements("RoleAssignment").Any() || FarmFile.Flag(e, "UniqueRoleAssignments"));
+            XElement holder = Holder(scope.Parent);
             scope.SetAttributeValue("UniqueRoleAssignments", "true");
             if (copyRoleAssignments && holder != null)
             {
@@ -1068,7 +1068,7 @@ namespace Microsoft.SharePoint
         /// <summary>The assignments in force: the scope's own, else those it inherits; one per member.</summary>
         public IEnumerator<SPRoleAssignment> GetEnumerator()
         {
-            XElement holder = scope.AncestorsAndSelf().FirstOrDefault(e => e.Elements("RoleAssignment").Any() || FarmFile.Flag(e, "UniqueRoleAssignments"));
+            XElement holder = Permissions.Holder(scope);
             var web = new SPWeb(scope.AncestorsAndSelf("Web").First());
             var assignments = new List<SPRoleAssignment>();
             foreach (string member in holder == null ? new string[0] : holder.Elements("RoleAssignment").Select(a => FarmFile.Attr(a, "Member")).Distinct(StringComparer.OrdinalIgnoreCase))

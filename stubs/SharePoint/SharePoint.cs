@@ -499,7 +499,7 @@ namespace Microsoft.SharePoint
             {
                 return true;
             }
-            XElement holder = scope.AncestorsAndSelf().FirstOrDefault(e => e.Elements("RoleAssignment").Any() || FarmFile.Flag(e, "UniqueRoleAssignments"));
+            XElement holder = Holder(scope);
             if (holder == null)
             {
                 return false;
@@ -511,6 +511,12 @@ namespace Microsoft.SharePoint
                 granted |= Of((SPRoleType)Enum.Parse(typeof(SPRoleType), FarmFile.Attr(assignment, "Role")));
             }
             return (granted & wanted) == wanted;
+        }
+
+        /// <summary>The element whose role assignments are in force for the scope: itself, or the nearest one it inherits from.</summary>
+        internal static XElement Holder(XElement scope)
+        {
+            return scope.AncestorsAndSelf().FirstOrDefault(e => e.Elements("RoleAssignment").Any() || FarmFile.Flag(e, "UniqueRoleAssignments"));
         }
 
         internal static SPBasePermissions Of(SPRoleType role)

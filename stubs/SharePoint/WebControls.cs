@@ -434,10 +434,10 @@ namespace Microsoft.SharePoint.WebControls
             string key = needsValidation.Key;
             SPUser user = web.SiteUsers.FirstOrDefault(u => u.LoginName.Equals(key, StringComparison.OrdinalIgnoreCase));
             SPGroup group = web.SiteGroups.FirstOrDefault(g => g.Name.Equals(key, StringComparison.OrdinalIgnoreCase));
-            XElement account = FarmFile.Root.Elements().FirstOrDefault(a => (a.Name == "Account" || a.Name == "DomainGroup")
-                && FarmFile.Attr(a, a.Name == "Account" ? "Login" : "Name").Equals(key, StringComparison.OrdinalIgnoreCase));
+            Func<XElement, string> accountName = a => FarmFile.Attr(a, a.Name == "Account" ? "Login" : "Name");
+            XElement account = FarmFile.Root.Elements().FirstOrDefault(a => (a.Name == "Account" || a.Name == "DomainGroup") && accountName(a).Equals(key, StringComparison.OrdinalIgnoreCase));
             needsValidation.IsResolved = user != null || group != null || account != null;
-            needsValidation.Key = user != null ? user.LoginName : group != null ? group.Name : account != null ? FarmFile.Attr(account, account.Name == "Account" ? "Login" : "Name") : key;
+            needsValidation.Key = user != null ? user.LoginName : group != null ? group.Name : account != null ? accountName(account) : key;
             return needsValidation;
         }
 
