@@ -55,6 +55,23 @@ namespace Sysabex.Tests
         }
 
         [Fact]
+        public void LogicValue_ComputesFunctionsAsOperands()
+        {
+            int errors;
+            Assert.True(DecodingFunction.ParseXPathExpressionToLogicValue("(round(2.6)=3) &and; (concat('a','b')='ab')", out errors, false));
+            Assert.Equal(0, errors);
+        }
+
+        [Fact]
+        public void Lookup_FindsListItemByQuotedFilter()
+        {
+            Stands.UseSampleFarm();
+            string item = "SharePoint/SiteCollection/" + Site + "/WebCollection/" + Web + "/ListCollection/" + Invoices + "/ListItem[\"@Title='INV-002'\"]";
+            Assert.Equal(80.0, WBLookup.GetLookupValue(item + "/Amount", Site, Web, Invoices, 1));
+            Assert.Equal(2, WBLookup.GetLookupValue(item, Site, Web, Invoices, 1));
+        }
+
+        [Fact]
         public void Lookup_ReadsFarmValuesAndListsTreeNodes()
         {
             Stands.UseSampleFarm();

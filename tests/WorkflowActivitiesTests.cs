@@ -118,6 +118,13 @@ namespace Sysabex.Tests
         }
 
         [Fact]
+        public void LookupCopyField_EncodesTheCopiedString()
+        {
+            UseFarmWithWorkflow(Markup("Enc", "<wb:WBLookupCopyFieldActivity x:Name=\"Copy\" FieldFrom=\"x=1, y/2\" FieldTo=\"{ActivityBind W,Path=Enc}\" WBEncode=\"True\" />"));
+            Assert.Equal("x&amp;rownosc;1&amp;przecinek; y&amp;slasz;2", Variable(Start("Test"), "Enc"));
+        }
+
+        [Fact]
         public void IfElse_InvertsWithoutBehaviourAndTakesNoBranchOnErrors()
         {
             Func<string, string> branches = condition => "<IfElseActivity x:Name=\"If\"><IfElseBranchActivity x:Name=\"Yes\"><IfElseBranchActivity.Condition>" + condition

@@ -175,7 +175,7 @@ namespace Sysabex.WorkBox.Activities
         /// Tries, in order: direct assignment, conversion to the current type of FieldTo, then the
         /// string form of FieldFrom. Each step runs only if the previous one threw, and any failure
         /// is swallowed, so the activity always closes and FieldTo keeps its last value when every
-        /// attempt fails.
+        /// attempt fails. WBEncode then applies to whatever value FieldTo holds.
         /// </summary>
         protected override ActivityExecutionStatus Execute(ActivityExecutionContext context)
         {
@@ -187,16 +187,16 @@ namespace Sysabex.WorkBox.Activities
                 {
                     try { FieldTo = FieldFrom.ToString(); } catch { }
                 }
-                try
-                {
-                    // Encoding is applied only when the resulting value is exactly a String.
-                    if (this.WBEncode && FieldTo.GetType() == typeof(String))
-                    {
-                        FieldTo = WBEncoding.EncodeHtmlAndWB(FieldTo.ToString());
-                    }
-                }
-                catch { }
             }
+            try
+            {
+                // Encoding is applied only when the resulting value is exactly a String.
+                if (this.WBEncode && FieldTo.GetType() == typeof(String))
+                {
+                    FieldTo = WBEncoding.EncodeHtmlAndWB(FieldTo.ToString());
+                }
+            }
+            catch { }
             return ActivityExecutionStatus.Closed;
         }
     }

@@ -1156,7 +1156,7 @@ namespace Sysabex.WorkBox.Common
         private static string CreateTreeNodeSPQuerySQLFromWBLookupString(string wbLookupString)
         {
             var returnXMLCode = wbLookupString.Substring(wbLookupString.IndexOf("[") + 2);
-            returnXMLCode = returnXMLCode.Substring(0, returnXMLCode.LastIndexOf("]"));
+            returnXMLCode = returnXMLCode.Substring(0, returnXMLCode.LastIndexOf("]") - 1);
 
             returnXMLCode = DecodingSimpleSpecialCharacters(returnXMLCode);
             

@@ -1139,36 +1139,36 @@ namespace Sysabex.WorkBox.Common.WBXPathParser
 					{
 						val = DateTime.Today.ToLocalTime().ToShortDateString();
 					}
+				}
 
-					type = DecodingFunction.GetSystemVariableType(val);
+				type = DecodingFunction.GetSystemVariableType(val);
 
-					switch (type)
-					{
-						case SystemType.GUID:
-							Guid guidValue = new Guid(val);
-							value = guidValue;
-							break;
-						case SystemType.DATE:
-							DateTime dateValue = DateTime.Parse(val);
-							value = dateValue;
-							break;
-						case SystemType.DOUBLE:
-							double doubleValue = double.Parse(val);
-							value = doubleValue;
-							break;
-						case SystemType.INT:
-							int intValue = int.Parse(val);
-							value = intValue;
-							break;
-						case SystemType.BOOL:
-							bool boolValue = bool.Parse(val);
-							value = boolValue;
-							break;
-						case SystemType.STRING:
-						default:
-							value = val;
-							break;
-					}
+				switch (type)
+				{
+					case SystemType.GUID:
+						Guid guidValue = new Guid(val);
+						value = guidValue;
+						break;
+					case SystemType.DATE:
+						DateTime dateValue = DateTime.Parse(val);
+						value = dateValue;
+						break;
+					case SystemType.DOUBLE:
+						double doubleValue = double.Parse(val);
+						value = doubleValue;
+						break;
+					case SystemType.INT:
+						int intValue = int.Parse(val);
+						value = intValue;
+						break;
+					case SystemType.BOOL:
+						bool boolValue = bool.Parse(val);
+						value = boolValue;
+						break;
+					case SystemType.STRING:
+					default:
+						value = val;
+						break;
 				}
 			}
 
