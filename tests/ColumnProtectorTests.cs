@@ -188,7 +188,7 @@ namespace Sysabex.Tests
         }
 
         [Fact]
-        public void ListsService_IsTheProtectors_AndWithoutALicencePassesEveryColumn()
+        public void ListsAndViewsServices_AreTheProtectors_AndWithoutALicencePassEveryColumn()
         {
             Assert.Contains("Sysabex.SharePointColumnProtectorPro.Business.Lists", File.ReadAllText(Path.Combine(served.Folder, "hive", "ISAPI", "Lists.asmx")));
             const string Lists = "http://schemas.microsoft.com/sharepoint/soap/";
@@ -198,6 +198,8 @@ namespace Sysabex.Tests
             answer = Soap("Lists.asmx", Lists, "GetList", "<listName>Invoices</listName>");
             Assert.Contains("Name=\"Amount\"", answer);
             Assert.DoesNotContain("Hidden=", answer);
+            Assert.Contains("Sysabex.SharePointColumnProtectorPro.Business.Views", File.ReadAllText(Path.Combine(served.Folder, "hive", "ISAPI", "Views.asmx")));
+            Assert.Contains("<GetViewResult><View Name=\"Invoices\"", Soap("Views.asmx", Lists, "GetView", "<listName>Invoices</listName><viewName />"));
         }
 
         [Fact]

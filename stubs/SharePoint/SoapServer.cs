@@ -76,11 +76,13 @@ namespace Microsoft.SharePoint.SoapServer
                     names.Where(n => n != "ID" && i[n] != null).Select(n => new XAttribute("ows_" + n, i[n]))))));
         }
 
+        [WebMethod]
         public SoapXmlElement GetList(string listName)
         {
             return Wrap(ListXml(Find(listName)));
         }
 
+        [WebMethod]
         public SoapXmlElement GetListAndView(string listName, string viewName)
         {
             SPList list = Find(listName);
@@ -88,12 +90,14 @@ namespace Microsoft.SharePoint.SoapServer
                 list.DefaultView.ViewFields.Select(n => new XElement("FieldRef", new XAttribute("Name", n)))))));
         }
 
+        [WebMethod]
         public SoapXmlElement GetListItems(string listName, string viewName, SoapXmlElement query, SoapXmlElement viewFields, string rowLimit, SoapXmlElement queryOptions, string webID)
         {
             SPList list = Find(listName);
             return Wrap(Rows(list, FieldNames(list, viewFields)));
         }
 
+        [WebMethod]
         public SoapXmlElement GetListItemChanges(string listName, SoapXmlElement viewFields, string since, SoapXmlElement contains)
         {
             SPList list = Find(listName);
@@ -102,6 +106,7 @@ namespace Microsoft.SharePoint.SoapServer
             return Wrap(rows);
         }
 
+        [WebMethod]
         public SoapXmlElement GetListItemChangesSinceToken(string listName, string viewName, SoapXmlElement query, SoapXmlElement viewFields, string rowLimit, SoapXmlElement queryOptions, string changeToken, SoapXmlElement contains)
         {
             SPList list = Find(listName);
@@ -111,6 +116,7 @@ namespace Microsoft.SharePoint.SoapServer
         }
 
         /// <summary>Applies a Batch of Method elements (Cmd New, Update or Delete) and answers one Result per method.</summary>
+        [WebMethod]
         public SoapXmlElement UpdateListItems(string listName, SoapXmlElement updates)
         {
             SPList list = Find(listName);
@@ -137,12 +143,14 @@ namespace Microsoft.SharePoint.SoapServer
             return Wrap(results);
         }
 
+        [WebMethod]
         public void DeleteAttachment(string listName, string listItemID, string url)
         {
             SPListItem item = Find(listName).GetItemById(int.Parse(listItemID));
             item.Element.Elements("Attachment").Where(a => url.EndsWith("/" + (string)a.Attribute("Name"))).Remove();
         }
 
+        [WebMethod]
         public string AddAttachment(string listName, string listItemID, string fileName, byte[] attachment)
         {
             SPListItem item = Find(listName).GetItemById(int.Parse(listItemID));
@@ -160,16 +168,19 @@ namespace Microsoft.SharePoint.SoapServer
                 new XElement("ViewFields", list.DefaultView.ViewFields.Select(n => new XElement("FieldRef", new XAttribute("Name", n)))));
         }
 
+        [WebMethod]
         public SoapXmlElement GetView(string listName, string viewName)
         {
             return Lists.Wrap(ViewXml(Lists.Find(listName)));
         }
 
+        [WebMethod]
         public SoapXmlElement GetViewCollection(string listName)
         {
             return Lists.Wrap(new XElement("Views", ViewXml(Lists.Find(listName))));
         }
 
+        [WebMethod]
         public SoapXmlElement GetViewHtml(string listName, string viewName)
         {
             SPList list = Lists.Find(listName);

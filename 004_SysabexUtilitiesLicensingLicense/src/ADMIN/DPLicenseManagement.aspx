@@ -5,9 +5,9 @@
   <script type="text/javascript">
     function doNothing() { }
     function show(id, visible) { var e = document.getElementById(id); if (e) { e.style.display = visible ? "" : "none"; } }
-    function uploadLicense(productID, linkID) { show("divUpload_" + productID, true); }
-    function calcelUploadLicense(productID, linkID) { show("divUpload_" + productID, false); }
-    function cancelChangeBuyID(productID, linkID) { show("divBuyID_" + productID, false); }
+    function uploadLicense(productID, linkID) { show("pnUploadLicense_" + productID, true); }
+    function calcelUploadLicense(productID, linkID) { show("pnUploadLicense_" + productID, false); }
+    function cancelChangeBuyID(productID, linkID) { show("pnChangeBuyID_" + productID, false); show("pnDisplayBuyID_" + productID, true); }
     function verifyDigit(e) { var c = e.which || e.keyCode; return c < 32 || (c >= 48 && c <= 57); }
   </script>
 </head>
