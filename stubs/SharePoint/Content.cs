@@ -659,14 +659,20 @@ namespace Microsoft.SharePoint
     {
         internal XElement Site;
 
+        /// <summary>The group of that name; null when there is none.</summary>
+        internal SPGroup Find(string name)
+        {
+            return Items.FirstOrDefault(g => g.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        }
+
         public SPGroup this[string name]
         {
-            get { return Items.FirstOrDefault(g => g.Name.Equals(name, StringComparison.OrdinalIgnoreCase)) ?? throw new SPException("Group cannot be found."); }
+            get { return Find(name) ?? throw new SPException("Group cannot be found."); }
         }
 
         public void Add(string name, SPMember owner, SPUser defaultUser, string description)
         {
-            if (Items.Any(g => g.Name.Equals(name, StringComparison.OrdinalIgnoreCase)))
+            if (Find(name) != null)
             {
                 throw new SPException("The specified name is already in use.");
             }
@@ -691,9 +697,15 @@ namespace Microsoft.SharePoint
 
         internal XElement Site;
 
+        /// <summary>The user of that login; null when there is none.</summary>
+        internal SPUser Find(string loginName)
+        {
+            return Items.FirstOrDefault(u => u.LoginName.Equals(loginName, StringComparison.OrdinalIgnoreCase));
+        }
+
         public SPUser this[string loginName]
         {
-            get { return Items.FirstOrDefault(u => u.LoginName.Equals(loginName, StringComparison.OrdinalIgnoreCase)) ?? throw new SPException("User cannot be found."); }
+            get { return Find(loginName) ?? throw new SPException("User cannot be found."); }
         }
 
         /// <summary>Adds the user to the site, or, for a group's users, makes a site user a member.</summary>
@@ -707,7 +719,7 @@ namespace Microsoft.SharePoint
                 }
                 return;
             }
-            if (Items.Any(u => u.LoginName.Equals(loginName, StringComparison.OrdinalIgnoreCase)))
+            if (Find(loginName) != null)
             {
                 return;
             }
@@ -804,12 +816,12 @@ namespace Microsoft.SharePoint
         /// <summary>The site user of that login, added from the farm's directory (Account elements) when new.</summary>
         public SPUser EnsureUser(string logonName)
         {
-            SPUser user = SiteUsers.FirstOrDefault(u => u.LoginName.Equals(logonName, StringComparison.OrdinalIgnoreCase));
+            SPUser user = SiteUsers.Find(logonName);
             if (user != null)
             {
                 return user;
             }
-            XElement account = FarmFile.Root.Elements("Account").FirstOrDefault(a => FarmFile.Attr(a, "Login").Equals(logonName, StringComparison.OrdinalIgnoreCase));
+            XElement account = FarmFile.Account(logonName);
             if (account == null)
             {
                 throw new SPException("The user does not exist or is not unique.");
@@ -1073,8 +1085,8 @@ namespace Microsoft.SharePoint
             var assignments = new List<SPRoleAssignment>();
             foreach (string member in holder == null ? new string[0] : holder.Elements("RoleAssignment").Select(a => FarmFile.Attr(a, "Member")).Distinct(StringComparer.OrdinalIgnoreCase))
             {
-                SPPrincipal principal = web.SiteUsers.FirstOrDefault(u => u.LoginName.Equals(member, StringComparison.OrdinalIgnoreCase))
-                    ?? (SPPrincipal)web.SiteGroups.FirstOrDefault(g => g.Name.Equals(member, StringComparison.OrdinalIgnoreCase));
+                SPPrincipal principal = web.SiteUsers.Find(member)
+                    ?? (SPPrincipal)web.SiteGroups.Find(member);
                 if (principal != null)
                 {
                     assignments.Add(new SPRoleAssignment(principal));
@@ -1096,7 +1108,7 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                XElement account = FarmFile.Root.Elements("Account").FirstOrDefault(a => FarmFile.Attr(a, "Login").Equals(LoginName, StringComparison.OrdinalIgnoreCase));
+                XElement account = FarmFile.Account(LoginName);
                 return Element.Attribute("Sid") != null ? FarmFile.Attr(Element, "Sid") : account == null ? string.Empty : FarmFile.Attr(account, "Sid");
             }
         }

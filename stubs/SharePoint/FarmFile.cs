@@ -86,6 +86,12 @@ namespace Microsoft.SharePoint.Administration
             }
         }
 
+        /// <summary>The farm's directory account (Account element) of a login; null when there is none.</summary>
+        internal static XElement Account(string login)
+        {
+            return Root.Elements("Account").FirstOrDefault(a => Attr(a, "Login").Equals(login, StringComparison.OrdinalIgnoreCase));
+        }
+
         internal static string Attr(XElement element, string name)
         {
             XAttribute attribute = element.Attribute(name);

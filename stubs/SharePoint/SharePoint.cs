@@ -428,7 +428,7 @@ namespace Microsoft.SharePoint
             get
             {
                 string login = FarmFile.CurrentLogin;
-                return login.Length == 0 ? SiteAdministrators.FirstOrDefault() : SiteUsers.FirstOrDefault(u => u.LoginName.Equals(login, StringComparison.OrdinalIgnoreCase));
+                return login.Length == 0 ? SiteAdministrators.FirstOrDefault() : SiteUsers.Find(login);
             }
         }
 
@@ -460,7 +460,7 @@ namespace Microsoft.SharePoint
 
         public bool DoesUserHavePermissions(string login, SPBasePermissions permissions)
         {
-            return Permissions.Allow(Element, SiteUsers.FirstOrDefault(u => u.LoginName.Equals(login, StringComparison.OrdinalIgnoreCase)), permissions);
+            return Permissions.Allow(Element, SiteUsers.Find(login), permissions);
         }
 
         public void Dispose()

@@ -432,8 +432,8 @@ namespace Microsoft.SharePoint.WebControls
         {
             SPWeb web = SPContext.Current.Web;
             string key = needsValidation.Key;
-            SPUser user = web.SiteUsers.FirstOrDefault(u => u.LoginName.Equals(key, StringComparison.OrdinalIgnoreCase));
-            SPGroup group = web.SiteGroups.FirstOrDefault(g => g.Name.Equals(key, StringComparison.OrdinalIgnoreCase));
+            SPUser user = web.SiteUsers.Find(key);
+            SPGroup group = web.SiteGroups.Find(key);
             Func<XElement, string> accountName = a => FarmFile.Attr(a, a.Name == "Account" ? "Login" : "Name");
             XElement account = FarmFile.Root.Elements().FirstOrDefault(a => (a.Name == "Account" || a.Name == "DomainGroup") && accountName(a).Equals(key, StringComparison.OrdinalIgnoreCase));
             needsValidation.IsResolved = user != null || group != null || account != null;
