@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Workflow.Runtime;
 using Xunit;
@@ -33,20 +32,11 @@ namespace Sysabex.Tests
             return folder;
         }
 
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         [Fact]
         public void SendMail_SendsToTwoRecipientsWithALocalAndAnHttpAttachment()
         {
             string local = Path.Combine(Folder("report.txt"), "report.txt");
-            int port = FreePort();
+            int port = Stands.FreePort();
             var web = new HttpListener();
             web.Prefixes.Add("http://127.0.0.1:" + port + "/");
             web.Start();
@@ -141,23 +131,12 @@ namespace Sysabex.Tests
             Assert.Equal(new[] { "keep.txt" }, Directory.GetFiles(local).Select(Path.GetFileName));
 
             string served = Folder("old1.log", "old2.log", "new.txt");
-            int port = FreePort();
+            int port = Stands.FreePort();
             using (Process ftp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + port + " -w -d " + served) { UseShellExecute = false, RedirectStandardError = true }))
             {
                 try
                 {
-                    for (int i = 0; i < 50; i++)
-                    {
-                        try
-                        {
-                            new TcpClient("127.0.0.1", port).Close();
-                            break;
-                        }
-                        catch (SocketException)
-                        {
-                            Thread.Sleep(100);
-                        }
-                    }
+                    Stands.WaitForPort(port);
                     ran = Run("Deleted,Count", "<wb:WBDeleteFilesActivity x:Name=\"Delete\" Target=\"ftp://127.0.0.1:" + port + "/old*.log\" DeletedFileSplitter=\"*\" DeletedFileCount=\"{ActivityBind W,Path=Count}\" />");
                     Assert.Equal(2, Variable(ran, "Count"));
                     Assert.Equal(new[] { "new.txt" }, Directory.GetFiles(served).Select(Path.GetFileName));

@@ -20,16 +20,29 @@ namespace Sysabex.Tests
         {
             Directory.CreateDirectory(Folder);
             SqlLog = Path.Combine(Folder, "sql.log");
+            Port = FreePort();
+            sql = Start("Tds.exe", Port + " " + SqlLog, null);
+            WaitForPort(Port);
+        }
+
+        /// <summary>A port of this machine that nothing listens on.</summary>
+        internal static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            sql = Start("Tds.exe", Port + " " + SqlLog, null);
+            return port;
+        }
+
+        /// <summary>Waits, ten seconds at most, until something listens on the port of this machine.</summary>
+        internal static void WaitForPort(int port)
+        {
             for (int i = 0; i < 100; i++)
             {
                 try
                 {
-                    new TcpClient("127.0.0.1", Port).Close();
+                    new TcpClient("127.0.0.1", port).Close();
                     return;
                 }
                 catch (SocketException)
@@ -179,18 +192,7 @@ namespace Sysabex.Tests
                 }
             }
             Log = log.ToString();
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    new TcpClient("127.0.0.1", 2013).Close();
-                    break;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
+            Stands.WaitForPort(2013);
         }
 
         /// <summary>A page of the served farm, and its status.</summary>
