@@ -7,6 +7,7 @@ using System.Net;
 using Microsoft.SharePoint;
 using Sysabex.SharePointColumnProtectorPro.Business;
 using Xunit;
+using static Sysabex.Tests.WorkflowActivitiesTests;
 
 namespace Sysabex.Tests
 {
@@ -17,7 +18,6 @@ namespace Sysabex.Tests
         private const string Pages = "http://127.0.0.1:8081/_layouts/Sysabex.SharePointColumnProtectorPro/";
         private const string Invoice = "0x01008A1B2C3D4E5F60718293A4B5C6D7E8F9";
         private const string CreditNote = "0x01008A1B2C3D4E5F60718293A4B5C6D7E8FA";
-        private static readonly Guid Invoices = new Guid("b2a7d9c4-6e31-4f08-9c5a-8d1e3f7b0a26");
 
         public class Host : ServedFarm
         {

@@ -9,15 +9,12 @@ using Microsoft.SharePoint.WorkflowActions;
 using Sysabex.WorkBox.Common;
 using Sysabex.WorkBox.Common.WBXPathParser;
 using Xunit;
+using static Sysabex.Tests.WorkflowActivitiesTests;
 
 namespace Sysabex.Tests
 {
     public class WorkBoxCommonTests
     {
-        private static readonly Guid Site = new Guid("4d9e2a7c-1f35-4b80-a6c2-9e0d3b7f5a18");
-        private static readonly Guid Web = new Guid("0b6f3d9e-8a24-4c71-b5e0-3f9a2c6d8e14");
-        private static readonly Guid Invoices = new Guid("b2a7d9c4-6e31-4f08-9c5a-8d1e3f7b0a26");
-
         private static SPList InvoiceList
         {
             get { return new SPSite(Site).RootWeb.Lists[Invoices]; }
