@@ -93,8 +93,8 @@ namespace Sysabex.Framework45
     protected DPException(SerializationInfo info, StreamingContext context)
       : base(info, context)
     {
-      // Nothing in this class writes "ModuleType" or "Value" into SerializationInfo, so the stored
-      // data must come from elsewhere or GetValue throws SerializationException.
+      // GetObjectData writes "ModuleType" and "Value" into SerializationInfo; if either entry is
+      // missing, GetValue throws SerializationException.
       Type = (T)info.GetValue("ModuleType", typeof(T));
       object value = info.GetValue("Value", typeof(V));
 
@@ -105,6 +105,13 @@ namespace Sysabex.Framework45
         Value = (V)value;
       }
       else { Value = default(V); }
+    }
+
+    public override void GetObjectData(SerializationInfo info, StreamingContext context)
+    {
+      base.GetObjectData(info, context);
+      info.AddValue("ModuleType", Type, typeof(T));
+      info.AddValue("Value", Value, typeof(V));
     }
 
     private static string CreateMessage(string message, T type, params object[] parameters)
