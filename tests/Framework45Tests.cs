@@ -26,7 +26,7 @@ namespace Sysabex.Tests
             Assert.Equal(Outcome.None, factory.Create("plain").Type);
 
             Assert.Equal(Outcome.None, EnumUtility.Default<Outcome>());
-            Assert.Equal(new List<Access> { Access.Read, Access.ReadWrite }, EnumUtility.GetFlags(Access.Read));
+            Assert.Equal(new List<Access> { Access.Read }, EnumUtility.GetFlags(Access.Read));
 
             Cache.ChachedDictionary["a"] = 1;
             new Cache().Dispose();

@@ -115,8 +115,9 @@ namespace Sysabex.Framework45
         tt = FromString<T>(name);
 
         // A zero-valued member is never included, and a composite member such as ReadWrite = 3 is
-        // included whenever any of its bits is set.
-        if ((Convert.ToUInt64(tt) & lflags) != 0)
+        // included only when all of its bits are set.
+        ulong ltt = Convert.ToUInt64(tt);
+        if (ltt != 0 && (ltt & lflags) == ltt)
         {
           flaggedValues.Add(tt);
         }
@@ -161,9 +162,9 @@ namespace Sysabex.Framework45
         ValidateEnumType<T>();
       }
 
-      // Cast<int> unboxes, so an enum whose underlying type is not int throws InvalidCastException
-      // here.
-      return Enum.GetValues(typeof(T)).Cast<int>().ToList();
+      // Each value is converted to int, so an enum with values outside the int range throws
+      // OverflowException here.
+      return Enum.GetValues(typeof(T)).Cast<object>().Select(v => Convert.ToInt32(v)).ToList();
     }
 
     //Converts a string name to the value of the enumeration type
