@@ -30,7 +30,7 @@ namespace Sysabex.Tests
 
             Cache.ChachedDictionary["a"] = 1;
             new Cache().Dispose();
-            Assert.Null(Cache.ChachedDictionary);
+            Assert.Empty(Cache.ChachedDictionary);
 
             Assert.Equal("a &amp; b &lt;&amp;&gt; &quot;", "a & b <&amp;> \"".EncodeForXml());
             Assert.Equal("ab", "\ta\r\nb ".RemoveWhiteSpaces());

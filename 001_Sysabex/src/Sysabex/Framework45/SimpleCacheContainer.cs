@@ -30,8 +30,7 @@ namespace Sysabex.Framework45
     /// </summary>
     public static void ClearCache()
     {
-      // Throws NullReferenceException once Dispose has set the dictionary to null, because nothing
-      // recreates it.
+      // Dispose leaves the dictionary in place, so this is always safe to call.
       _chachedDictionary.Clear();
     }
 
@@ -40,15 +39,14 @@ namespace Sysabex.Framework45
     /// </summary>
     public void Dispose()
     {
-      // The field is static, so disposing any one instance empties and drops the cache for every
-      // instance of the same T1 and T2.
+      // The field is static, so disposing any one instance empties the cache for every instance
+      // of the same T1 and T2.
       if (_chachedDictionary != null)
       {
         ClearCache();
       }
-      // From here on ChachedDictionary returns null for this T1 and T2 until the process or
-      // AppDomain restarts.
-      _chachedDictionary = null;
+      // The shared dictionary stays available, empty, for the other instances of this T1 and T2.
+      _chachedDictionary = _chachedDictionary ?? new Dictionary<T1, T2>();
     }
   }
 }
