@@ -621,6 +621,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
             MemoryStream temp = new MemoryStream();
             configuration.LastModified = DateTime.UtcNow;
             ContentTypeManager.Serialize(temp, configuration);
+            temp.Position = 0;
 
             web.AllowUnsafeUpdates = true;
 
@@ -1651,6 +1652,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
                         {
                             alertSuccess = false;
                             localLogger.Unexpected("SCP Pro Alerts Functionality will not work on this list. Failed to find template " + alertName + "in the alert template collection.");
+                            return alertSuccess;
                         }
                         spList.AlertTemplate = alertTemplate;
                         try
