@@ -99,8 +99,8 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
         /// Content type ID prefixes; SharePoint IDs are hex strings where a child ID begins with
         /// its parent's ID.
         /// </summary>
-        internal const string CTYPE_DOCUMENT = "0x0107";
-        internal const string CTYPE_ITEM = "0x0120";
+        internal const string CTYPE_DOCUMENT = "0x0101";
+        internal const string CTYPE_ITEM = "0x01";
 
         internal const string ATTACHMENT_ROW_SET = @"AttachmentRows";
         internal const string CONTENT_TYPE = @"ContentType";
