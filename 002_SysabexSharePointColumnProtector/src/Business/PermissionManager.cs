@@ -436,9 +436,10 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
 
 			try
 			{
- 				PrincipalContext currentContext = new PrincipalContext(ContextType.Domain, domain);
-
-				result = principal.IsMemberOf(currentContext, IdentityType.Name, login);
+ 				using (PrincipalContext currentContext = new PrincipalContext(ContextType.Domain, domain))
+				{
+					result = principal.IsMemberOf(currentContext, IdentityType.Name, login);
+				}
 			}
 			catch
 			{
@@ -449,9 +450,10 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
 			{
 				try
 				{
-					PrincipalContext currentContext = new PrincipalContext(ContextType.Machine, domain);
-
-					result = principal.IsMemberOf(currentContext, IdentityType.Name, login);
+					using (PrincipalContext currentContext = new PrincipalContext(ContextType.Machine, domain))
+					{
+						result = principal.IsMemberOf(currentContext, IdentityType.Name, login);
+					}
 				}
 				catch
 				{
@@ -463,11 +465,12 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
 			{
 				try
 				{
-					PrincipalContext currentContext = new PrincipalContext(ContextType.ApplicationDirectory, domain);
-
-					// The application directory is queried by UserPrincipalName, while domain and
-					// machine are queried by Name.
-					result = principal.IsMemberOf(currentContext, IdentityType.UserPrincipalName, login);
+					using (PrincipalContext currentContext = new PrincipalContext(ContextType.ApplicationDirectory, domain))
+					{
+						// The application directory is queried by UserPrincipalName, while domain and
+						// machine are queried by Name.
+						result = principal.IsMemberOf(currentContext, IdentityType.UserPrincipalName, login);
+					}
 				}
 				catch
 				{
