@@ -98,9 +98,9 @@ namespace Sysabex.SharePointColumnProtectorPro.Business {
         } // end: GetAbsoluteUrl
 
         public static string GetAbsoluteUrl(SPWeb web, HttpContext context, bool encoded) {
-            // PathAndQuery already starts with "/". If the web URL has its own path, the result
-            // repeats that segment.
-            string url = web.Url + context.Request.Url.PathAndQuery;
+            // PathAndQuery already starts with "/". Only the scheme and authority of the web URL
+            // are used, so its own path is not repeated.
+            string url = new Uri(web.Url).GetLeftPart(UriPartial.Authority) + context.Request.Url.PathAndQuery;
 
             if (!encoded) {
                 return url;
