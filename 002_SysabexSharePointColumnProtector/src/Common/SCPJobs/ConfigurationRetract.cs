@@ -130,13 +130,12 @@ namespace Sysabex.SharePointColumnProtectorPro.Common.SCPJobs
 
 
         /// <summary>
-        /// Same removal as in ConfigurationApply, but this path uses the "12" hive folder, not
-        /// "14".
+        /// Same removal as in ConfigurationApply, using the same "14" hive folder.
         /// </summary>
         private static void RemoveReferenceInTimerConfig()
         {
             string basePath = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
-            string timerConfigPath = basePath + "\\Microsoft Shared\\web server extensions\\12\\BIN\\OWSTIMER.EXE.CONFIG";
+            string timerConfigPath = basePath + "\\Microsoft Shared\\web server extensions\\14\\BIN\\OWSTIMER.EXE.CONFIG";
 
             if (!File.Exists(timerConfigPath))
             {
