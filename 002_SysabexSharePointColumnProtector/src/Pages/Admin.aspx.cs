@@ -200,6 +200,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
             {
                 request.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
                 WebResponse response = request.GetResponse();
+                response.Close();
                 // On success the link is rebuilt as server-relative, so it keeps working whatever
                 // host name the user browsed with.
                 fileUrl = UrlHelper.GetServerRelativeUrl(Web) + "_layouts/Sysabex.SharePointColumnProtectorPro/docs/" + UrlHelper.GetUserGuideFileName(Web); // successfuly obtained response
