@@ -1162,5 +1162,14 @@ namespace Microsoft.SharePoint.Utilities
             context.Response.Redirect(target, true);
             return true;
         }
+
+        /// <summary>Ends the request with the message in place of the page, as the farm's error page does.</summary>
+        public static void TransferToErrorPage(string message)
+        {
+            HttpResponse response = HttpContext.Current.Response;
+            response.Clear();
+            response.Write(HttpUtility.HtmlEncode(message));
+            response.End();
+        }
     }
 }

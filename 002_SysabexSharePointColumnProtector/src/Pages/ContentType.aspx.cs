@@ -240,6 +240,10 @@ namespace Sysabex.SharePointColumnProtectorPro.Pages
             catch (Exception ex)
             {
                 logger.Unexpected("Ok button Click error: ", ex);
+                if (!(ex is System.Threading.ThreadAbortException))
+                {
+                    SPUtility.TransferToErrorPage("The column permissions could not be saved.");
+                }
             }
         }
 
