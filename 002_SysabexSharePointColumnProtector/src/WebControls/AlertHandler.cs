@@ -321,11 +321,14 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
 
                 }
 
+                finally
+                {
                 if (web != null)
                     web.Dispose();
                 
                 if (site != null)
                     site.Dispose();
+                }
                  
             });
 
@@ -412,7 +415,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
 
                             foreach (string field in cutFields)
                             {
-                                if (Regex.Match(bodyRow, "<td.*?>" + field + ":</td>").Success)
+                                if (Regex.Match(bodyRow, "<td.*?>" + Regex.Escape(field) + ":</td>").Success)
                                 {
 
                                     foundToHideItem = true;
