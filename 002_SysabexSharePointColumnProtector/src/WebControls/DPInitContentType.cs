@@ -137,7 +137,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
             }
             ctManager.LoadConfiguration();
 
-            if (ctManager.Edit(contentTypeField, user) || ctManager.Display(contentTypeField, user))
+            if (ctManager.Edit(contentTypeField, user) || (SPContext.Current.FormContext.FormMode == SPControlMode.Display && ctManager.Display(contentTypeField, user)))
             {
                 this.form.Visible = true;
             }
