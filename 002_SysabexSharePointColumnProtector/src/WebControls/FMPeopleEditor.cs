@@ -328,7 +328,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
                 strScript.AppendLine("         continue;");
                 strScript.AppendLine("     control.innerText=source.innerText;");
                 // The source picker is cleared after its value has been copied to every target.
-                strScript.AppendLine("}}source.innerText = '';}");
+                strScript.AppendLine("}source.innerText = '';}}");
 
 
 
