@@ -48,7 +48,9 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
             {
                 if (this.contentTypeId == null)
                 { 
-                    if (this.Page.Request.QueryString["ContentTypeID"] == null)
+                    // A display form follows the item's own content type; the query's
+                    // ContentTypeID serves new and edit forms, where the type may be switched.
+                    if (this.Page.Request.QueryString["ContentTypeID"] == null || (this.ControlMode == SPControlMode.Display && this.ListItem != null && this.ListItem.ContentType != null))
                     {
                         if (this.ListItem.ContentType == null)
                         {
