@@ -425,7 +425,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
             }
             else
             {
-              if ((isReadOnlyMode == true) && (deniedEditColumns != null) && (deniedEditColumns.Contains(splistField.InternalName)))
+              if ((deniedEditColumns != null) && (deniedEditColumns.Contains(splistField.InternalName)))
               {
                 XmlAttribute attr = node.Attributes["ReadOnly"];
                 if (attr != null)
@@ -473,7 +473,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
           SPField splistField = list.Fields.GetField(col);
           if ((deniedReadColumns != null) && (deniedReadColumns.Contains(splistField.InternalName)))
           {
-            XmlNode toRemove = viewFields.SelectSingleNode(string.Format("//FieldRef[@Name='{0}']", splistField.InternalName));
+            XmlNode toRemove = viewFields.SelectSingleNode(string.Format("./FieldRef[@Name='{0}']", splistField.InternalName));
             if (toRemove != null)
             {
               viewFields.RemoveChild(toRemove);
