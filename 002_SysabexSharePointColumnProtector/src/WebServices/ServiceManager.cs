@@ -108,6 +108,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebServices
       try
       {
         List<string> deniedFields = new List<string>();
+        bool isWorkBox = false;
         // The list is looked up through SPContext, not _currentWeb, so a request context must
         // exist.
         if (_fromForm)
@@ -125,15 +126,18 @@ namespace Sysabex.SharePointColumnProtectorPro.WebServices
                   !p.IsListFieldDisplayAllowed(field.InternalName))
                 deniedFields.Add(field.InternalName);
             }
-            return returnXmlDocument;
+            isWorkBox = true;
           }
         }
         //
         // do work - other permissions
-        ContentTypeManager ctManager = new ContentTypeManager(SPContext.Current.Web, this._listID, SPContext.Current.Web.CurrentUser, _ctId);
-        // Display mode asks for the columns the user may not see. This call replaces the list
-        // built above.
-        deniedFields = ctManager.GetDeniedFields(SPContext.Current.Web.CurrentUser, SCPPermissionMode.Display, "", true);
+        if (!isWorkBox)
+        {
+          ContentTypeManager ctManager = new ContentTypeManager(SPContext.Current.Web, this._listID, SPContext.Current.Web.CurrentUser, _ctId);
+          // Display mode asks for the columns the user may not see. This call runs only when the
+          // item is not a workbox.
+          deniedFields = ctManager.GetDeniedFields(SPContext.Current.Web.CurrentUser, SCPPermissionMode.Display, "", true);
+        }
         //
         // write output
         statusNode.InnerText = "Success";
@@ -197,6 +201,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebServices
       try
       {
         List<string> deniedFields = new List<string>();
+        bool isWorkBox = false;
         if (_fromForm)
         {
           SPList list = SPContext.Current.Web.Lists[_listID];
@@ -211,15 +216,18 @@ namespace Sysabex.SharePointColumnProtectorPro.WebServices
                    p.IsListFieldDisplayAllowed(field.InternalName))
                 deniedFields.Add(field.InternalName);
             }
-            return returnXmlDocument;
+            isWorkBox = true;
           }
         }
         //
         // do work - other permissions
         //
-        ContentTypeManager ctManager = new ContentTypeManager(SPContext.Current.Web, this._listID, SPContext.Current.Web.CurrentUser, _ctId);
-        // Edit mode asks for the columns the user may not change.
-        deniedFields = ctManager.GetDeniedFields(SPContext.Current.Web.CurrentUser, SCPPermissionMode.Edit, "", true);
+        if (!isWorkBox)
+        {
+          ContentTypeManager ctManager = new ContentTypeManager(SPContext.Current.Web, this._listID, SPContext.Current.Web.CurrentUser, _ctId);
+          // Edit mode asks for the columns the user may not change.
+          deniedFields = ctManager.GetDeniedFields(SPContext.Current.Web.CurrentUser, SCPPermissionMode.Edit, "", true);
+        }
         //
         // write output
         statusNode.InnerText = "Success";
@@ -283,6 +291,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebServices
       {
         List<string> hiddenFields = new List<string>();
         List<string> readOnlyFields = new List<string>();
+        bool isWorkBox = false;
         if (_fromForm)
         {
           SPList list = SPContext.Current.Web.Lists[_listID];
@@ -302,17 +311,20 @@ namespace Sysabex.SharePointColumnProtectorPro.WebServices
                   hiddenFields.Add(field.InternalName);
               }
             }
-            return returnXmlDocument;
+            isWorkBox = true;
           }
         }
         //
         // do work - other permissions
         //
-        ContentTypeManager ctManager = new ContentTypeManager(SPContext.Current.Web, this._listID, SPContext.Current.Web.CurrentUser, _ctId);
-        // These are two separate queries. A column denied for display can also show up in the edit
-        // list.
-        hiddenFields = ctManager.GetDeniedFields(SPContext.Current.Web.CurrentUser, SCPPermissionMode.Display, "", true);
-        readOnlyFields = ctManager.GetDeniedFields(SPContext.Current.Web.CurrentUser, SCPPermissionMode.Edit, "", true);
+        if (!isWorkBox)
+        {
+          ContentTypeManager ctManager = new ContentTypeManager(SPContext.Current.Web, this._listID, SPContext.Current.Web.CurrentUser, _ctId);
+          // These are two separate queries. A column denied for display can also show up in the edit
+          // list.
+          hiddenFields = ctManager.GetDeniedFields(SPContext.Current.Web.CurrentUser, SCPPermissionMode.Display, "", true);
+          readOnlyFields = ctManager.GetDeniedFields(SPContext.Current.Web.CurrentUser, SCPPermissionMode.Edit, "", true);
+        }
         //
         // write output
         statusNode.InnerText = "Success";
