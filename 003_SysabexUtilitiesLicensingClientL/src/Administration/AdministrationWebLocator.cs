@@ -13,15 +13,18 @@ namespace Sysabex.Utilities.Licensing.ClientLicensing.Administration
             SPWeb rootWeb = null;
             if (sites.Count > 0)
             {
-                if (sites[0].RootWeb.DoesUserHavePermissions(SPBasePermissions.FullMask))
+                SPSite adminSite = sites[0];
+                if (adminSite.RootWeb.DoesUserHavePermissions(SPBasePermissions.FullMask))
                 {
-                    rootWeb = sites[0].RootWeb;
+                    rootWeb = adminSite.RootWeb;
                 }
                 else
                 {
+                    var adminSiteId = adminSite.ID;
+                    adminSite.Dispose();
                     SPSecurity.CodeToRunElevated secureCode = delegate
                     {
-                        var sitesId = sites[0].ID;
+                        var sitesId = adminSiteId;
                         if (SPContext.Current != null)
                         {
                             sitesId = SPContext.Current.Site.ID;
@@ -29,10 +32,8 @@ namespace Sysabex.Utilities.Licensing.ClientLicensing.Administration
                         using (var site = new SPSite(sitesId))
                         {
                             var userToken = site.SystemAccount.UserToken;
-                            using (var elevatedSite = new SPSite(sites[0].ID, userToken))
-                            {
-                                rootWeb = elevatedSite.OpenWeb();
-                            }
+                            var elevatedSite = new SPSite(adminSiteId, userToken);
+                            rootWeb = elevatedSite.OpenWeb();
                         }
                     };
                     SPSecurity.RunWithElevatedPrivileges(secureCode);
