@@ -73,7 +73,7 @@ namespace Sysabex.WorkBox.Activities
                     int num = 0;
                     while (str != null)
                     {
-                        if (str.ToLower().Contains("<dir>"))
+                        if (str.ToLower().Contains("<dir>") || str.StartsWith("d", StringComparison.Ordinal))
                             ints.Add(num);
                         str = streamReader.ReadLine();
                         ++num;
