@@ -219,8 +219,8 @@ namespace Sysabex.WorkBox.Activities
             MemoryStream stream = new MemoryStream();
             XmlTextWriter writer = new XmlTextWriter(stream, Encoding.UTF8);
             serializer.Serialize(writer, sender);
-            // The writer is not flushed before rewinding, so the read sees only what it has
-            // already written to the stream.
+            // The writer is flushed before rewinding, so the read sees the whole markup.
+            writer.Flush();
             stream.Position = 0;
             StreamReader reader = new StreamReader(stream);
             string result = reader.ReadToEnd();
