@@ -102,6 +102,10 @@ namespace Sysabex.Tests
 
             ran = Run("From,Count", "<wb:WBCopyFilesActivity x:Name=\"Copy\" Source=\"" + source + "-missing\\*.txt\" Destination=\"" + target + "\\\" ConflictOption=\"Override\" CopiedFileCount=\"{ActivityBind W,Path=Count}\" />");
             Assert.Equal(0, Variable(ran, "Count"));
+
+            ran = Run("From,Count", "<wb:WBCopyFilesActivity x:Name=\"Copy\" Source=\"" + source + "\\b.txt\" Destination=\"" + target + "\\renamed.txt\" ConflictOption=\"Override\" CopiedFileCount=\"{ActivityBind W,Path=Count}\" />");
+            Assert.Equal(1, Variable(ran, "Count"));
+            Assert.Equal("content of b.txt", File.ReadAllText(Path.Combine(target, "renamed.txt")));
         }
 
         [Fact]

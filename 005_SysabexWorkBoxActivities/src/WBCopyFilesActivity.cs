@@ -321,7 +321,7 @@ namespace Sysabex.WorkBox.Activities
                     FileInfo[] originalFiles = originalDirectory.GetFiles(sourceFilename);
                     FileInfo[] candidateFiles = this.ApplyFilters(originalFiles);
                     // The destination folder is built from the full Destination value, not from
-                    // the folder part computed above, so Destination is treated as a folder.
+                    // the folder part computed above, so a wildcard copy treats Destination as a folder.
                     DirectoryInfo fileDestination = new DirectoryInfo(this.Destination);
 
                     // A wildcard pattern copies every filtered match under its own name. With an
@@ -337,24 +337,23 @@ namespace Sysabex.WorkBox.Activities
                     else if (candidateFiles.Length == 1)
                     {
                         FileInfo candidateFile = candidateFiles[0];
-                        // Keeps the source name when Destination ends in a backslash, or when the
-                        // DirectoryInfo string equals Destination, which holds when it was built
-                        // from that same value. Only otherwise is the last path segment used as a
-                        // new file name.
-                        if (destinationFilename.Length == 0 || fileDestination.ToString() == this.Destination)
+                        // Keeps the source name when Destination ends in a backslash, or when
+                        // Destination names an existing folder. Only otherwise is the last path
+                        // segment used as a new file name in the folder before it.
+                        if (destinationFilename.Length == 0 || fileDestination.Exists)
                         {
                             this.CopyFile(candidateFile, fileDestination, candidateFile.Name);
                         }
                         else
                         {
-                            this.CopyFile(candidateFile, fileDestination, destinationFilename);
+                            this.CopyFile(candidateFile, new DirectoryInfo(destinationFilepath), destinationFilename);
                         }
                     }
 
-                    // With nothing copied, the output lists keep their earlier values instead of
-                    // being set to an empty string, while CopiedFileCount still drops to 0.
-                    if (this.CopiedFileSourcesBuilder.Length > 0) this.CopiedFileSources = this.CopiedFileSourcesBuilder.ToString();
-                    if (this.CopiedFileDestinationsBuilder.Length > 0) this.CopiedFileDestinations = this.CopiedFileDestinationsBuilder.ToString();
+                    // With nothing copied, the output lists are set to an empty string, matching
+                    // CopiedFileCount of 0.
+                    this.CopiedFileSources = this.CopiedFileSourcesBuilder.ToString();
+                    this.CopiedFileDestinations = this.CopiedFileDestinationsBuilder.ToString();
 
                     WBLogger.TraceInfo(this, "Copying files done.");
                 });
