@@ -249,7 +249,7 @@ namespace Sysabex.Tests
             }
             Assert.Empty(File.ReadAllLines(connections));
             var provider = new ShareNetUseResourceAuthenticationProvider(@"\\files\other\a.txt", "", "");
-            Assert.Throws<Exception>(() => provider.Dispose());
+            provider.Dispose();
         }
     }
 }

@@ -48,6 +48,8 @@ namespace Sysabex.WorkBox.Common
     {
         public int Timeout { get; set; }
 
+        private bool _connected;
+
         /// <summary>
         /// Path is cut to its part before the last backslash, e.g. \\srv\share\file.txt becomes
         /// \\srv\share; it must contain a backslash.
@@ -69,15 +71,20 @@ namespace Sysabex.WorkBox.Common
                 {
                     throw new Exception("Connection failed. Net use exit code " + exitCode + ".");
                 }
+                _connected = true;
             }
         }
 
         /// <summary>
-        /// Always deletes the connection for Path, even when the constructor did not create one,
+        /// Deletes the connection for Path only when the constructor created one,
         /// and throws on a non-zero exit code.
         /// </summary>
         public override void Dispose()
         {
+            if (!_connected)
+            {
+                return;
+            }
             String arguments = String.Format("use {0} /delete", QuoteArgument(Path));
             int exitCode = ShellCommandExecuter.ExecuteProgram("net.exe", arguments, Timeout);
             if (exitCode != 0)
