@@ -135,19 +135,19 @@ namespace Sysabex.WorkBox.Common
         #region Support
 
         /// <summary>
-        /// Debug maps to Assert (7), ranked above Monitorable (15) on this scale; unknown levels
+        /// Trace and Debug map to Verbose (100), the least severe on this scale; unknown levels
         /// become Unassigned.
         /// </summary>
         private static TraceProvider.TraceSeverity LogLevelToTraceSeverity(LogLevel level)
         {
             if (level == LogLevel.Trace)
-                return TraceProvider.TraceSeverity.Monitorable;
+                return TraceProvider.TraceSeverity.Verbose;
             else if (level == LogLevel.Info)
                 return TraceProvider.TraceSeverity.Medium;
             else if (level == LogLevel.Warn)
                 return TraceProvider.TraceSeverity.High;
             else if (level == LogLevel.Debug)
-                return TraceProvider.TraceSeverity.Assert;
+                return TraceProvider.TraceSeverity.Verbose;
             else if (level == LogLevel.Error)
                 return TraceProvider.TraceSeverity.Exception;
             else if (level == LogLevel.Fatal)
