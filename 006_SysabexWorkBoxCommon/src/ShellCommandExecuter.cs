@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace Sysabex.WorkBox.Common
 {
@@ -16,9 +17,13 @@ namespace Sysabex.WorkBox.Common
             processInfo.UseShellExecute = false;
 
             Process process = Process.Start(processInfo);
-            // WaitForExit returns false after the timeout; reading ExitCode of a process still
-            // running then throws InvalidOperationException.
-            process.WaitForExit(timeout);
+            // WaitForExit returns false after the timeout; the process is then killed, so its
+            // ExitCode can be read.
+            if (!process.WaitForExit(timeout))
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
             int result = process.ExitCode;
             process.Close();
 
@@ -35,7 +40,11 @@ namespace Sysabex.WorkBox.Common
             processInfo.UseShellExecute = false;
 
             Process process = Process.Start(processInfo);
-            process.WaitForExit(timeout);
+            if (!process.WaitForExit(timeout))
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
             int result = process.ExitCode;
             process.Close();
 
@@ -48,7 +57,8 @@ namespace Sysabex.WorkBox.Common
         public static int ExecuteCommandCaptureOutput(String command, int timeout, out string output)
         {
             StringWriter writer = new StringWriter();
-            // Replaces this process's Console output with a writer that is never read.
+            TextWriter originalOut = Console.Out;
+            // Temporarily replaces this process's Console output with a writer that is never read.
             Console.SetOut(writer);
             
             ProcessStartInfo processInfo = new ProcessStartInfo("cmd.exe", "/C " + command);
@@ -58,12 +68,18 @@ namespace Sysabex.WorkBox.Common
             processInfo.RedirectStandardOutput = true;
 
             Process process = Process.Start(processInfo);
-            // Output is read to the end before waiting, so a full output pipe cannot stall the
-            // child; the read blocks until the child closes its output.
-            output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit(timeout);
+            // Output is read asynchronously while waiting, so a full output pipe cannot stall the
+            // child and the timeout still applies.
+            Task<string> readTask = process.StandardOutput.ReadToEndAsync();
+            if (!process.WaitForExit(timeout))
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
+            output = readTask.Wait(timeout) ? readTask.Result : string.Empty;
             int result = process.ExitCode;
             process.Close();
+            Console.SetOut(originalOut);
 
             return result;
         }
