@@ -93,8 +93,8 @@ namespace Sysabex.WorkBox.Common
             for (cnt = 0; cnt < this.WorkBoxForms.Count; cnt++)
             {
                 xmlContent += "<Form ContentTypeId=\""           + this.WorkBoxForms[cnt].ContentTypeId     + 
-                                            "\" DisplayFormUrl=\""           + this.WorkBoxForms[cnt].DisplayFormUrl     +
-                                            "\" EditFormUrl=\""              + this.WorkBoxForms[cnt].EditFormUrl        +
+                                            "\" DisplayFormUrl=\""           + System.Security.SecurityElement.Escape(this.WorkBoxForms[cnt].DisplayFormUrl)     +
+                                            "\" EditFormUrl=\""              + System.Security.SecurityElement.Escape(this.WorkBoxForms[cnt].EditFormUrl)        +
                                             "\" DisplayEnabled=\""           + this.WorkBoxForms[cnt].DisplayEnabled.ToString() +
                                             "\" EditEnabled=\""              + this.WorkBoxForms[cnt].EditEnabled.ToString() + "\"/>\r\n";
             }
@@ -102,7 +102,7 @@ namespace Sysabex.WorkBox.Common
             xmlContent += " <AdministrationPermissions>";
             for (cnt = 0; cnt < this.AdministrationPermissions.Allow.Count; cnt++)
             {
-                xmlContent += "<Allow>" + this.AdministrationPermissions.Allow[cnt] + "</Allow>";
+                xmlContent += "<Allow>" + System.Security.SecurityElement.Escape(this.AdministrationPermissions.Allow[cnt]) + "</Allow>";
             }
             xmlContent += "    </AdministrationPermissions>\r\n" +
                             "</WorkBoxListConfiguration>";
