@@ -110,7 +110,7 @@ namespace Sysabex.WorkBox.Common
 
         /// <summary>
         /// Only a type with exactly one attribute of type i gets a logger; with none it returns
-        /// null, and callers then dereference that null.
+        /// null, and callers then log nothing.
         /// </summary>
         private static Logger GetLogger(Type a, Dictionary<Type, Logger> c, Type i, CreateTarget s, WorkflowContext t)
         {
@@ -119,6 +119,8 @@ namespace Sysabex.WorkBox.Common
             {
                 // Each type gets its own LogFactory and configuration, so per-class levels and
                 // targets never affect other classes.
+                lock (c)
+                {
                 if (!c.ContainsKey(a))
                 {
                     Attribute at = (Attribute)attrs[0];
@@ -148,6 +150,7 @@ namespace Sysabex.WorkBox.Common
                     c.Add(a, l);
                 }
                 return c[a];
+                }
 
             }
             return null;
@@ -291,7 +294,10 @@ namespace Sysabex.WorkBox.Common
 
                     WorkflowContext wc = (WorkflowContext)sender.GetValue(p);
                     Logger logger = GetMailLogger(loggedType, wc);
-                    logger.Error(logMessageBuilder);
+                    if (logger != null)
+                    {
+                        logger.Error(logMessageBuilder);
+                    }
                 }
 
                 if (WBGlobals.TraceMailedExceptions)
@@ -335,7 +341,10 @@ namespace Sysabex.WorkBox.Common
             {
                 e = s;
             }
-            logger.Error(e);
+            if (logger != null)
+            {
+                logger.Error(e);
+            }
 
             if (WBGlobals.TraceMailedExceptions)
             {
@@ -354,6 +363,10 @@ namespace Sysabex.WorkBox.Common
             Type loggedType = sender.GetType();
 
             Logger logger = GetSharePoinLogger(loggedType);
+            if (logger == null)
+            {
+                return;
+            }
 
             object[] attrs = sender.GetType().GetCustomAttributes(typeof(System.ComponentModel.DisplayNameAttribute), false);
             if (attrs.Length == 1)
@@ -382,6 +395,10 @@ namespace Sysabex.WorkBox.Common
             string[] errorRows = error.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
 
             Logger logger = GetSharePoinLogger(loggedType);
+            if (logger == null)
+            {
+                return;
+            }
             foreach (string errorRow in errorRows)
             {
                 logger.Error(errorRow);
