@@ -13,14 +13,19 @@ namespace Sysabex.WorkBox.Common
 
         #region public static string GetNodeChildrenXml(string lookupString, Guid siteID, Guid webID, Guid listID)
 
+        [ThreadStatic]
         private static string _result;
 
+        [ThreadStatic]
         private static string _lookupString;
 
+        [ThreadStatic]
         private static Guid _siteID;
 
+        [ThreadStatic]
         private static Guid _webID;
 
+        [ThreadStatic]
         private static Guid _listID;
 
         public static string GetNodeChildrenXml(string lookupString, Guid siteID, Guid webID, Guid listID)
@@ -47,16 +52,22 @@ namespace Sysabex.WorkBox.Common
 
         #region public static object GetLookupValue(string lookupString, Guid siteID, Guid webID, Guid listID, int itemID)
 
+        [ThreadStatic]
         private static object _returnValue;
 
+        [ThreadStatic]
         private static string _lookupStringToLookup;
 
+        [ThreadStatic]
         private static Guid _siteIDLookup;
 
+        [ThreadStatic]
         private static Guid _webIDLookup;
 
+        [ThreadStatic]
         private static Guid _listIDLookup;
 
+        [ThreadStatic]
         private static int _itemIDLookup;
 
         public static object GetLookupValue(string lookupString, Guid siteID, Guid webID, Guid listID, int itemID)
@@ -148,6 +159,8 @@ namespace Sysabex.WorkBox.Common
             string wsFunctions;
 
             // Przeszukuje po kolei wszystkie elementy szukanego XPath
+            try
+            {
             while (lookupStringLastElementIndex >= childrenIndex)
             {
                 // Tutaj w CurrentNodeName jest tylko nazwa wyszukiwanego elementu z path'a np 
@@ -297,6 +310,7 @@ namespace Sysabex.WorkBox.Common
                                     foreach (SPSite siteCollection in SPContext.Current.Site.WebApplication.Sites)
                                     {
                                         responseOpenCurrent += CreateTreeNodeInnerXml(siteCollection.ID.ToString(), WBLookupTreeNodeType.Site, WBVariableType.Guid, WBLookupTreeNodeSearchType.None, siteCollection.Url);
+                                        siteCollection.Dispose();
                                     }
                                 }
                                 else
@@ -556,7 +570,12 @@ namespace Sysabex.WorkBox.Common
                                             {
                                                 nodeSPSite = webAppSite;
                                             }
+                                            else
+                                            {
+                                                webAppSite.Dispose();
+                                            }
                                         }
+                                        itemSite.Dispose();
 
                                         if (lookupStringLastElementIndex != childrenIndex) break;
 
@@ -627,7 +646,7 @@ namespace Sysabex.WorkBox.Common
                                         }
                                         else
                                         {
-                                            return nodeSPList.ParentWeb.Site.Url + nodeSPList.DefaultViewUrl;
+                                            return nodeSPList.ParentWeb.Site.MakeFullUrl(nodeSPList.DefaultViewUrl);
                                         }
 
                                         break;
@@ -907,6 +926,12 @@ namespace Sysabex.WorkBox.Common
 
                 childrenIndex++;
             }
+            }
+            finally
+            {
+                if (nodeSPWeb != null) nodeSPWeb.Dispose();
+                if (nodeSPSite != null) nodeSPSite.Dispose();
+            }
 
             return CreateTreeNodeCollection(responseOpenCurrent);
         }
@@ -948,8 +973,8 @@ namespace Sysabex.WorkBox.Common
         {
             string responseTreeNodeName = string.Empty;
             responseTreeNodeName += "<TreeNode " +
-                "Name=\"" + nodeName + "\" " +
-                "Title=\"" + nodeTitle + "\" " +
+                "Name=\"" + System.Security.SecurityElement.Escape(nodeName) + "\" " +
+                "Title=\"" + System.Security.SecurityElement.Escape(nodeTitle) + "\" " +
                 "Type=\"" + nodeType.ToString() + "\" " +
                 "ValueType=\"" + nodeValueType.ToString() + "\" " +
                 "SearchType=\"" + nodeSearchType.ToString() + "\" />";

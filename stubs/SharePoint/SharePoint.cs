@@ -281,6 +281,12 @@ namespace Microsoft.SharePoint
             get { return FarmFile.Attr(Element, "Url").TrimEnd('/'); }
         }
 
+        /// <summary>The absolute URL of a server-relative URL on this site's host.</summary>
+        public string MakeFullUrl(string strUrl)
+        {
+            return new Uri(new Uri(Url), strUrl).AbsoluteUri;
+        }
+
         public int Port
         {
             get { return new Uri(Url).Port; }
