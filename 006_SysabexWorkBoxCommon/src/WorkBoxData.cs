@@ -23,7 +23,7 @@ namespace Sysabex.WorkBox.Common
             // The file is read and parsed once here; later edits to the stored file are not seen
             // by this instance.
             byte[] arrByte = this.workBoxWorkflow.OpenBinary();
-            xml = Encoding.UTF8.GetString(arrByte);
+            xml = Encoding.UTF8.GetString(arrByte).TrimStart('\uFEFF');
 
             xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(xml);
