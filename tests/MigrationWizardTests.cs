@@ -146,6 +146,22 @@ namespace Sysabex.Tests
         }
 
         [Fact]
+        public void Migration_TakesItemsPlacedDirectlyInTheGuidFolder()
+        {
+            using (var stands = Farm(farm =>
+            {
+                XElement folder = farm.Descendants("Folder").First(f => (string)f.Attribute("Name") == "1");
+                folder.Parent.Add(folder.Elements());
+                folder.Remove();
+                farm.Descendants("Web").Last().Remove();
+            }))
+            {
+                MigrationManager.Migrate(new MigrationStep());
+                Assert.Equal(3, Calls(stands).Length);
+            }
+        }
+
+        [Fact]
         public void Migration_ClassifiesEvents_SkipsBadItems_AndPagesBy500()
         {
             const string guid = "71c3e8a2-5f06-4b9d-8e14-2a6c9f0d3b57";

@@ -584,8 +584,9 @@ namespace Sysabex.Workbox.Migrator.Code
                                 // The expected count is each subfolder's ItemCount plus one for
                                 // the subfolder itself. For example, two subfolders with 300 and
                                 // 450 items give 300 + 1 + 450 + 1 = 752, which makes two 500-row
-                                // pages. Items placed directly in the guid folder are not counted.
-                                itemsToCopy = 0;
+                                // pages. Items placed directly in the guid folder are added on top
+                                // of this, taken from its own ItemCount less its subfolders.
+                                itemsToCopy = guidFolder.ItemCount - subFolders.Count;
 
                                 foreach (SPFolder subFolder in subFolders)
                                 {
@@ -601,9 +602,9 @@ namespace Sysabex.Workbox.Migrator.Code
                                 // When hitting for the first time to the list, for Progress Bar window update purposes
                                 UpdateListProgress(historyList, itemsCopied, itemsToCopy);
 
-                                // The loop ends on the computed count, not on an empty page. Each
-                                // page adds 500 whether or not rows were returned, so 752 expected
-                                // items always means exactly two queries.
+                                // The loop ends on the computed count, or once the last page has
+                                // been read. Each page adds 500 whether or not rows were returned,
+                                // so 752 expected items means at most two queries.
                                 while (itemsCopied < itemsToCopy)
                                 {
                                     CheckIfPaused();
@@ -655,9 +656,13 @@ namespace Sysabex.Workbox.Migrator.Code
                                     UpdateListProgress(historyList, itemsCopied, itemsToCopy);
 
                                     // Carries the paging position into the next query. When the
-                                    // last page is reached it becomes null, and a further GetItems
-                                    // call starts again from the first page.
+                                    // last page is reached it becomes null and the loop stops, as a
+                                    // further GetItems call would start again from the first page.
                                     query.ListItemCollectionPosition = listItems.ListItemCollectionPosition;
+                                    if (query.ListItemCollectionPosition == null)
+                                    {
+                                        break;
+                                    }
                                 }
 
                                 // Adds the expected count, which includes folders, not the number
