@@ -56,9 +56,10 @@ namespace Sysabex.Workbox.Migrator
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Warning);
 
-                // Dispose does not stop this handler, so execution continues into the
+                // Dispose does not stop this handler, so it returns here to skip the
                 // administrator check and AddSteps on a disposed form.
                 this.Dispose();
+                return;
             }
 
             if (!this.IsUserAdministrator())
@@ -70,6 +71,7 @@ namespace Sysabex.Workbox.Migrator
                     MessageBoxIcon.Warning);
 
                 this.Dispose();
+                return;
             }
 
             this.AddSteps();
