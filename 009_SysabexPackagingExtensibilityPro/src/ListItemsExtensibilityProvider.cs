@@ -72,8 +72,9 @@ namespace Sysabex.Packaging.ExtensibilityProviders.CSOM
                 if (templateList != null)
                 {
                     CamlQuery query = new CamlQuery();
-                    // An empty view applies no filter, so every item of the list is requested.
-                    query.ViewXml = "<View/>";
+                    // A view with recursive scope and no filter requests every item of the list,
+                    // including items inside folders.
+                    query.ViewXml = "<View Scope=\"Recursive\"/>";
                     ListItemCollection items = list.GetItems(query);
                     ctx.Load(items);
 
