@@ -107,9 +107,9 @@ namespace Sysabex.WorkBox.Utilities.WBInfo
                 try
                 {
                     // Takes everything after the first colon, skipping the colon and the space
-                    // after it; "Approve : Send" gives "Send". A title without a colon has IndexOf
-                    // -1, so the cut starts at index 1 and drops only the first character.
-                    return Title.Substring(Title.IndexOf(":") + 2);
+                    // after it; "Approve : Send" gives "Send". A title without a colon is
+                    // returned whole.
+                    return Title.IndexOf(":") < 0 ? Title : Title.Substring(Title.IndexOf(":") + 2);
                 }
                 catch
                 {
