@@ -198,7 +198,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
             }
             // The element name is captured before the loop so its end tag can be recognised
             // without regard to case.
-            string this_elementName = reader.Name.ToLower();
+            string this_elementName = reader.Name.ToLowerInvariant();
             string thisElementName;
             XmlSerializer tempSerializer;
             string outerXml;
@@ -277,6 +277,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
                         case XmlNodeType.EndElement:
                             if (thisElementName == this_elementName)
                             {
+                                reader.ReadEndElement();
                                 return;
                             }
                             break;
