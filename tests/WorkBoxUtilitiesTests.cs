@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -63,6 +65,24 @@ namespace Sysabex.Tests
             var bad = xml.Replace("<Type>Int</Type>", "<Type>Number</Type>");
             var ex = Assert.Throws<InvalidOperationException>(() => Read<Iface.WBActionInfo>(bad));
             Assert.IsType<WBXmlDeserializationException>(ex.InnerException);
+        }
+
+        [Fact]
+        public void WBInterface_ReadsCollectionsUnderAnyCulture()
+        {
+            var actions = new Iface.WBActionInfoCollection();
+            actions.Add(Action());
+            actions.Add(Action());
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("tr-TR");
+            try
+            {
+                Assert.Equal(2, Read<Iface.WBActionInfoCollection>(Write(actions)).Count);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -86,7 +86,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
             {
                 // Remembered so the loop stops at this element's own end tag instead of reading
                 // into the parent's content.
-                string parentName = reader.Name.ToLower();
+                string parentName = reader.Name.ToLowerInvariant();
 
                 try
                 {
