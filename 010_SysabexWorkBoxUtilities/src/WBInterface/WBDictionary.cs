@@ -131,6 +131,8 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
                         }
                     }
                 }
+
+                reader.ReadEndElement();
             }
             catch (Exception e)
             {
