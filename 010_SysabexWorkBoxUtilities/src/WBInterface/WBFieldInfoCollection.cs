@@ -108,7 +108,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
             // An empty collection element adds nothing and leaves the existing items.
             if (!reader.IsEmptyElement)
             {
-                string parentName = reader.Name.ToLower();
+                string parentName = reader.Name.ToLowerInvariant();
 
                 try
                 {
