@@ -281,7 +281,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
             {
                 // The root name is kept in lower case so the closing tag can be matched without
                 // regard to case. Every child name is lowered the same way before it is compared.
-                string ownElementName = reader.Name.ToLower();
+                string ownElementName = reader.Name.ToLowerInvariant();
                 string currentElement = string.Empty;
                 try
                 {
