@@ -59,7 +59,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
             // collection as it was.
             if (!reader.IsEmptyElement)
             {
-                string ownElementName = reader.Name.ToLower();
+                string ownElementName = reader.Name.ToLowerInvariant();
                 string currentElement = string.Empty;
                 try
                 {
