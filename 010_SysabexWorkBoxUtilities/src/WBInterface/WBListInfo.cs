@@ -177,7 +177,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
             // A self-closing root has no end tag to stop the loop, so the defaults are returned.
             if (!reader.IsEmptyElement)
             {
-                string ownElementName = reader.Name.ToLower();
+                string ownElementName = reader.Name.ToLowerInvariant();
                 string currentElement = string.Empty;
                 try
                 {
