@@ -205,7 +205,10 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
                                     // The end tag of this record stops the loop. End tags of
                                     // nested elements with other names are passed over.
                                     if (element == endElement)
+                                    {
+                                        reader.Read();
                                         return;
+                                    }
                                     break;
                             }
                         }
@@ -221,6 +224,8 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
                     throw new WBXmlDeserializationException(ParseExceptionString, ex, buffer);
                 }
             }
+            else
+                reader.Read();
         }
 
         public override void WriteXml(XmlWriter writer)
