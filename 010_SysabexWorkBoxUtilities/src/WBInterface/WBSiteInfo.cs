@@ -76,7 +76,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
                 // No content to deserialize
                 return;
             }
-            string this_elementName = reader.Name.ToLower();
+            string this_elementName = reader.Name.ToLowerInvariant();
             string thisElementName;
             XmlSerializer tempSerializer;
             string outerXml;
