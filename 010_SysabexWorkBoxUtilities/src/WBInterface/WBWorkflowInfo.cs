@@ -195,7 +195,10 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
                                     // Only this record's end tag ends the loop. End tags inside
                                     // nested actions have other names.
                                     if (element == endElement)
+                                    {
+                                        reader.Read();
                                         return;
+                                    }
                                     break;
                             }
                         }
