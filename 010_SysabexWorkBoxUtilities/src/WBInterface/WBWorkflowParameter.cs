@@ -139,7 +139,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
 					// A value that fails to parse for Type under the LCID culture is returned as
 					// null instead of throwing, so null here can mean either an unparsable or an
 					// absent value.
-					result = WBVariableTypeHelper.Parse(Type, _value, new CultureInfo(_lcid)); 
+					result = WBVariableTypeHelper.Parse(Type, _value, _valueCulture()); 
 				}
 				catch(Exception) 
 				{
@@ -151,8 +151,14 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
 			{
 				// Type must be set before Value, because the conversion depends on it; setting
 				// Value first formats it as the default type Object.
-				_value = WBVariableTypeHelper.ToString(Type, value, new CultureInfo(_lcid));
+				_value = WBVariableTypeHelper.ToString(Type, value, _valueCulture());
 			}
+		}
+
+		private CultureInfo _valueCulture()
+		{
+			// LCID zero means no culture was given; the invariant culture is used then.
+			return _lcid == 0 ? CultureInfo.InvariantCulture : new CultureInfo(_lcid);
 		}
 
 		/// <summary>
