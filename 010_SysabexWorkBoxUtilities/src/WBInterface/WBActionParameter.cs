@@ -188,7 +188,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
 
             if (!reader.IsEmptyElement)
             {
-                string parentName = reader.Name.ToLower();
+                string parentName = reader.Name.ToLowerInvariant();
 
                 try
                 {

@@ -193,7 +193,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
             // as they are.
             if (!reader.IsEmptyElement)
             {
-                string ownElementName = reader.Name.ToLower();
+                string ownElementName = reader.Name.ToLowerInvariant();
                 string currentElement = string.Empty;
                 try
                 {

@@ -75,7 +75,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
             }
             // The own element name is kept in lower case so the loop can recognise its end tag
             // whatever the casing.
-            string this_elementName = reader.Name.ToLower();
+            string this_elementName = reader.Name.ToLowerInvariant();
             string thisElementName;
             XmlSerializer tempSerializer;
             string outerXml;

@@ -235,7 +235,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
 			{
 				// The end tag of this element is matched against the current start tag's name, so
 				// nested elements with another name are never taken as the end.
-				string thisElementName			= reader.Name.ToLower();
+				string thisElementName			= reader.Name.ToLowerInvariant();
 				string elementName				= string.Empty;
 				string xmlText					= string.Empty;
 				

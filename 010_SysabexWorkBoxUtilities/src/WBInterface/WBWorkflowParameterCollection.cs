@@ -77,7 +77,7 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
 			if (!reader.IsEmptyElement)
 			{
 				// Used to recognise the collection's own end tag and stop reading there.
-				string thisElementName			= reader.Name.ToLower();
+				string thisElementName			= reader.Name.ToLowerInvariant();
 				string elementName				= string.Empty;
 				string xmlText					= string.Empty;
 				XmlSerializer ser				= null;
