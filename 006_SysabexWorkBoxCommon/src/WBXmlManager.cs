@@ -60,7 +60,7 @@ namespace Sysabex.WorkBox.Common
         private string GetDataFromSPFile(SPFile file)
         {
             byte[] data = file.OpenBinary();
-            return System.Text.Encoding.UTF8.GetString(data);
+            return System.Text.Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Sysabex.WorkBox.Common
         private static string GetWorkflowStateXml(SPFile wf)
         {
             byte[] content = wf.OpenBinary();
-            return System.Text.Encoding.UTF8.GetString(content);
+            return System.Text.Encoding.UTF8.GetString(content).TrimStart('\uFEFF');
         }
         /// <summary>
         /// Vrati XML dokument kde koren je elemnt State, obsahuje elementy Action pre povolene akcie a ich uri.
