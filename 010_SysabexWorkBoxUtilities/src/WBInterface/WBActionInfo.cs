@@ -146,10 +146,9 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
                 try
                 {
                     // For "Approve: Send", IndexOf gives 7 and the substring from 9 is "Send".
-                    // With no colon, IndexOf gives -1, so only the first character is dropped. A
-                    // null Title, or a colon as the last character, throws and yields an empty
-                    // string.
-                    return this.Title.Substring(this.Title.IndexOf(":") + 2);
+                    // A title without a colon is returned whole. A null Title, or a colon as the
+                    // last character, throws and yields an empty string.
+                    return this.Title.IndexOf(":") < 0 ? this.Title : this.Title.Substring(this.Title.IndexOf(":") + 2);
                 }
                 catch
                 {
