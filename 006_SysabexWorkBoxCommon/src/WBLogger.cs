@@ -31,8 +31,7 @@ namespace Sysabex.WorkBox.Common
 
         #region Konstruktor
         /// <summary>
-        /// Plain static dictionaries with no locking; concurrent first calls for one type can race
-        /// on Add.
+        /// Plain static dictionaries; GetLogger locks one while it looks a type up or adds it.
         /// </summary>
         static WBLogger()
         {
@@ -109,23 +108,23 @@ namespace Sysabex.WorkBox.Common
         #region Generyczna funkcja pobrania loggera
 
         /// <summary>
-        /// Only a type with exactly one attribute of type i gets a logger; with none it returns
-        /// null, and callers then log nothing.
+        /// Only a type with exactly one attribute of type attributeType gets a logger; with none it
+        /// returns null, and callers then log nothing.
         /// </summary>
-        private static Logger GetLogger(Type a, Dictionary<Type, Logger> c, Type i, CreateTarget s, WorkflowContext t)
+        private static Logger GetLogger(Type loggedType, Dictionary<Type, Logger> loggers, Type attributeType, CreateTarget createTarget, WorkflowContext context)
         {
-            object[] attrs = a.GetCustomAttributes(i, false);
+            object[] attrs = loggedType.GetCustomAttributes(attributeType, false);
             if (attrs.Length == 1)
             {
                 // Each type gets its own LogFactory and configuration, so per-class levels and
                 // targets never affect other classes.
-                lock (c)
+                lock (loggers)
                 {
-                if (!c.ContainsKey(a))
+                if (!loggers.ContainsKey(loggedType))
                 {
                     Attribute at = (Attribute)attrs[0];
 
-                    Target target = s(at, t);
+                    Target target = createTarget(at, context);
 
                     LogFactory f = new LogFactory();
 
@@ -147,9 +146,9 @@ namespace Sysabex.WorkBox.Common
 
                     Logger l = f.GetLogger("*");
 
-                    c.Add(a, l);
+                    loggers.Add(loggedType, l);
                 }
-                return c[a];
+                return loggers[loggedType];
                 }
 
             }
