@@ -83,14 +83,15 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
                 }
             }
 
-            // The workflow instance field is hidden and not among the content type's fields, so it
-            // is fetched from the list by its fixed ID and appended to every content type.
-            SPField workflowInstance = spList.Fields[new System.Guid("8c06beca-0777-48f7-91c7-6da68bc07b69")]; // Workflow instance is hidden
-            var workflowInstanceField = new Field(workflowInstance, spList, copyListPermissions);
-            fields.Add(workflowInstanceField);
+            // The Created field, which stands for the created and modified info, is not among the
+            // content type's fields, so it is fetched from the list by its fixed ID and appended to
+            // every content type.
+            SPField createdInfo = spList.Fields[new System.Guid("8c06beca-0777-48f7-91c7-6da68bc07b69")];
+            var createdInfoField = new Field(createdInfo, spList, copyListPermissions);
+            fields.Add(createdInfoField);
 
             // Order of the array is content type fields first, then Attachments if any, then the
-            // workflow instance field.
+            // created info field.
             this.Fields = fields.ToArray();
         }
 
