@@ -86,7 +86,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
             // The Created field, which stands for the created and modified info, is not among the
             // content type's fields, so it is fetched from the list by its fixed ID and appended to
             // every content type.
-            SPField createdInfo = spList.Fields[new System.Guid("8c06beca-0777-48f7-91c7-6da68bc07b69")];
+            SPField createdInfo = spList.Fields[SPBuiltInFieldId.Created];
             var createdInfoField = new Field(createdInfo, spList, copyListPermissions);
             fields.Add(createdInfoField);
 

@@ -1390,7 +1390,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
                                 }
                                 if (ContentTypeManager.IsCreatedInfoField(fieldName))
                                 {
-                                    spField = this.List.Fields[new System.Guid("8c06beca-0777-48f7-91c7-6da68bc07b69")];
+                                    spField = this.List.Fields[SPBuiltInFieldId.Created];
                                 }
 
                                 if (ct.Id.StartsWith(ContentTypeManager.DocumentSetContentType))

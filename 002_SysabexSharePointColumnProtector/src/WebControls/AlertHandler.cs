@@ -571,7 +571,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
 
                 // addittional hidden fields
 
-                Field createdField = Field.Get(ctManager.ContentType.Fields, new Guid("8c06beca-0777-48f7-91c7-6da68bc07b69"));
+                Field createdField = Field.Get(ctManager.ContentType.Fields, SPBuiltInFieldId.Created);
 
                 if (createdField != null)
                 {
@@ -633,7 +633,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
             if (ContentTypeManager.IsCreatedInfoField(fieldName))
             {
                 // SCP permissions are set to field Created only. Other hidden fields are not wrapped with SCP.
-                field = listForAlert.Fields[new Guid("8c06beca-0777-48f7-91c7-6da68bc07b69")];
+                field = listForAlert.Fields[SPBuiltInFieldId.Created];
             }
 
             if (ctManager.ContentType.Id.StartsWith("0x0120") && listForAlert.BaseType != SPBaseType.DocumentLibrary)

@@ -81,7 +81,7 @@ namespace Sysabex.SharePointColumnProtectorPro.WebControls
                 return;
             }
 
-            SPField createdField = this.List.Fields[new Guid("8c06beca-0777-48f7-91c7-6da68bc07b69")];
+            SPField createdField = this.List.Fields[SPBuiltInFieldId.Created];
 
             if (!HttpContext.Current.User.Identity.IsAuthenticated) 
             {
