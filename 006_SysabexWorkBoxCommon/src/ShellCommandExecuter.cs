@@ -8,6 +8,19 @@ namespace Sysabex.WorkBox.Common
     static class ShellCommandExecuter
     {
         /// <summary>
+        /// Waits for the process up to the timeout; one still running then is killed, so its
+        /// ExitCode can be read.
+        /// </summary>
+        private static void WaitOrKill(Process process, int timeout)
+        {
+            if (!process.WaitForExit(timeout))
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
+        }
+
+        /// <summary>
         /// Execute the command in Shell
         /// </summary>
         public static int ExecuteCommand(String command, int timeout)
@@ -17,13 +30,7 @@ namespace Sysabex.WorkBox.Common
             processInfo.UseShellExecute = false;
 
             Process process = Process.Start(processInfo);
-            // WaitForExit returns false after the timeout; the process is then killed, so its
-            // ExitCode can be read.
-            if (!process.WaitForExit(timeout))
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
+            WaitOrKill(process, timeout);
             int result = process.ExitCode;
             process.Close();
 
@@ -40,11 +47,7 @@ namespace Sysabex.WorkBox.Common
             processInfo.UseShellExecute = false;
 
             Process process = Process.Start(processInfo);
-            if (!process.WaitForExit(timeout))
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
+            WaitOrKill(process, timeout);
             int result = process.ExitCode;
             process.Close();
 
@@ -71,11 +74,7 @@ namespace Sysabex.WorkBox.Common
             // Output is read asynchronously while waiting, so a full output pipe cannot stall the
             // child and the timeout still applies.
             Task<string> readTask = process.StandardOutput.ReadToEndAsync();
-            if (!process.WaitForExit(timeout))
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
+            WaitOrKill(process, timeout);
             output = readTask.Wait(timeout) ? readTask.Result : string.Empty;
             int result = process.ExitCode;
             process.Close();
