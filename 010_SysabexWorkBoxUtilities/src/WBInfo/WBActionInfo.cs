@@ -109,7 +109,8 @@ namespace Sysabex.WorkBox.Utilities.WBInfo
                     // Takes everything after the first colon, skipping the colon and the space
                     // after it; "Approve : Send" gives "Send". A title without a colon is
                     // returned whole.
-                    return Title.IndexOf(":") < 0 ? Title : Title.Substring(Title.IndexOf(":") + 2);
+                    int colon = Title.IndexOf(":");
+                    return colon < 0 ? Title : Title.Substring(colon + 2);
                 }
                 catch
                 {

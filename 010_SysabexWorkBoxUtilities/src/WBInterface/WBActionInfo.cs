@@ -148,7 +148,8 @@ namespace Sysabex.WorkBox.Utilities.WBInterface
                     // For "Approve: Send", IndexOf gives 7 and the substring from 9 is "Send".
                     // A title without a colon is returned whole. A null Title, or a colon as the
                     // last character, throws and yields an empty string.
-                    return this.Title.IndexOf(":") < 0 ? this.Title : this.Title.Substring(this.Title.IndexOf(":") + 2);
+                    int colon = this.Title.IndexOf(":");
+                    return colon < 0 ? this.Title : this.Title.Substring(colon + 2);
                 }
                 catch
                 {
