@@ -136,12 +136,12 @@ namespace Sysabex.Tests
 
             string served = Folder("old1.log", "old2.log", "new.txt");
             int port = Stands.FreePort();
-            using (Process ftp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + port + " -w -d " + served) { UseShellExecute = false, RedirectStandardError = true }))
+            using (Process ftp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + port + " -w -u mover -P secret -d " + served) { UseShellExecute = false, RedirectStandardError = true }))
             {
                 try
                 {
                     Stands.WaitForPort(port);
-                    ran = Run("Deleted,Count", "<wb:WBDeleteFilesActivity x:Name=\"Delete\" Target=\"ftp://127.0.0.1:" + port + "/old*.log\" DeletedFileSplitter=\"*\" DeletedFileCount=\"{ActivityBind W,Path=Count}\" />");
+                    ran = Run("Deleted,Count", "<wb:WBDeleteFilesActivity x:Name=\"Delete\" Target=\"ftp://127.0.0.1:" + port + "/old*.log\" TargetUser=\"mover\" TargetPassword=\"secret\" DeletedFileSplitter=\"*\" DeletedFileCount=\"{ActivityBind W,Path=Count}\" />");
                     Assert.Equal(2, Variable(ran, "Count"));
                     Assert.Equal(new[] { "new.txt" }, Directory.GetFiles(served).Select(Path.GetFileName));
                 }

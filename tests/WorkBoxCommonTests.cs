@@ -29,6 +29,10 @@ namespace Sysabex.Tests
             Assert.Equal(new[] { "INV-001" }, InvoiceList.GetItems(new SPQuery { Query = caml }).Select(i => i.Title));
             caml = DecodingFunction.ParserXPathToSPQery("", "(@Status='Closed') &or; (@Title='INV-003')", false);
             Assert.Equal(new[] { "INV-002", "INV-003" }, InvoiceList.GetItems(new SPQuery { Query = caml }).Select(i => i.Title));
+            caml = DecodingFunction.ParserXPathToSPQery("", "@Title='INV-002' {wb*;*} 'INV-003'", false);
+            Assert.Equal(new[] { "INV-002", "INV-003" }, InvoiceList.GetItems(new SPQuery { Query = caml }).Select(i => i.Title));
+            Assert.Equal("R&D", XElement.Parse(DecodingFunction.ParserXPathToSPQery("", "@Title='R&amp;D'", false)).Descendants("Value").Single().Value);
+            Assert.Equal("R'D", XElement.Parse(DecodingFunction.ParserXPathToSPQery("", "contains(@Title,'R&amp;apostroff;D')", false)).Descendants("Value").Single().Value);
 
             int errors;
             Assert.True(DecodingFunction.ParseXPathExpressionToLogicValue("('a'='a') &and; (2>1)", out errors, false));
@@ -56,6 +60,7 @@ namespace Sysabex.Tests
         {
             int errors;
             Assert.True(DecodingFunction.ParseXPathExpressionToLogicValue("(round(2.6)=3) &and; (concat('a','b')='ab')", out errors, false));
+            Assert.True(DecodingFunction.ParseXPathExpressionToLogicValue("(round(floor(2.7))=2) &and; (concat(concat('a','b'),concat('c','d'))='abcd')", out errors, false));
             Assert.Equal(0, errors);
         }
 
@@ -115,6 +120,9 @@ namespace Sysabex.Tests
             Assert.Equal(7, parser.getUserId(state));
             Assert.True(parser.IsAllowed(state, "Accept"));
             Assert.False(parser.IsAllowed(state, "Reject"));
+            string sign = "<State><Actions><Action Name='Sign'><Allow>Approvers Board;dp\\anna.nowakowska</Allow><Disallow></Disallow></Action></Actions></State>";
+            Assert.False(parser.IsAllowed(sign, "Sign"));
+            Assert.True(parser.IsAllowed(sign.Replace("Board;", "Board; Approvers;"), "Sign"));
 
             var provider = new WBSCPProvider();
             Assert.True(provider.LoadPermissions(InvoiceList.GetItemById(1)));

@@ -155,7 +155,7 @@ namespace Sysabex.WorkBox.Activities
                         directory = directory.Substring(0, directory.LastIndexOf('/'));
                         filename = filename.Substring(filename.LastIndexOf('/') + 1);
                         WBLogger.TraceInfo(this, "Acquireing full file list.");
-                        List<string> filenames = FtpDirectoryReader.GetFileNames(directory);
+                        List<string> filenames = FtpDirectoryReader.GetFileNames(directory, targetCredential);
                         WBLogger.TraceInfo(this, "Found {0} files.", filenames.Count);
                         WBLogger.TraceInfo(this, "Filtering file list using wildcard.");
                         wildcard = new Wildcard(filename, RegexOptions.IgnoreCase);

@@ -175,16 +175,14 @@ namespace Sysabex.WorkBox.Activities
                     else
                     {
                         TryUpdate(item);
-                        if (item != web) web.Close();
                         WBLogger.TraceInfo(this, "User or group \"{0}\" seems not to be found.", login);
                     }
                 }
             }
 
             TryUpdate(item);
-            // The web is closed only when it was reached through a list or item. A web passed in
-            // directly is left open for the caller.
-            if (item != web) web.Close();
+            // The web, reached through a list or item or passed in directly, is the caller's, and
+            // the caller closes it.
         }
 
     }

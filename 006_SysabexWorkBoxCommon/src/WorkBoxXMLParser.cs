@@ -233,6 +233,15 @@ namespace Sysabex.WorkBox.Common
             return userId;
         }
 
+        /// <summary>
+        /// Whether the login or group name stands whole in an Allow or Disallow list, whose names
+        /// are split by ';', ',' or a line break.
+        /// </summary>
+        private static bool ListsName(string names, string name)
+        {
+            return Array.Exists(names.Split(';', ',', '\r', '\n'), n => n.Trim() == name);
+        }
+
         public bool IsAllowed(string xmlToParse, string actionName)
         {
             List<string> userGroups = new List<string>();
@@ -261,7 +270,7 @@ namespace Sysabex.WorkBox.Common
 		    {
 			    for (cnt = 0; cnt < userGroups.Count; cnt++)
 			    {
-				    if (allowedGroup.IndexOf(userGroups[cnt]) > -1)
+				    if (ListsName(allowedGroup, userGroups[cnt]))
 				    {
 					    isAllowed = true;
 					    break;
@@ -278,7 +287,7 @@ namespace Sysabex.WorkBox.Common
 		    {
 			    for (cnt = 0; cnt < userGroups.Count; cnt++)
 			    {
-				    if (disallowedGroup.IndexOf(userGroups[cnt]) > -1)
+				    if (ListsName(disallowedGroup, userGroups[cnt]))
 				    {
 					    isAllowed = false;
 					    break;
@@ -329,7 +338,7 @@ namespace Sysabex.WorkBox.Common
                         {
                             for (cnt2 = 0; cnt2 < userGroups.Count; cnt2++)
                             {
-                                if (allow.IndexOf(userGroups[cnt2]) > -1)
+                                if (ListsName(allow, userGroups[cnt2]))
                                 {
                                     lfp.AllowEdit = true;
                                     break;
@@ -340,7 +349,7 @@ namespace Sysabex.WorkBox.Common
                         {
                             for (cnt2 = 0; cnt2 < userGroups.Count; cnt2++)
                             {
-                                if (disallow.IndexOf(userGroups[cnt2]) > -1)
+                                if (ListsName(disallow, userGroups[cnt2]))
                                 {
                                     lfp.AllowEdit = false;
                                     break;
@@ -358,7 +367,7 @@ namespace Sysabex.WorkBox.Common
                         {
                             for (cnt2 = 0; cnt2 < userGroups.Count; cnt2++)
                             {
-                                if (allowd.IndexOf(userGroups[cnt2]) > -1)
+                                if (ListsName(allowd, userGroups[cnt2]))
                                 {
                                     lfp.AllowDisplay = true;
                                     break;
@@ -369,7 +378,7 @@ namespace Sysabex.WorkBox.Common
                         {
                             for (cnt2 = 0; cnt2 < userGroups.Count; cnt2++)
                             {
-                                if (disallowd.IndexOf(userGroups[cnt2]) > -1)
+                                if (ListsName(disallowd, userGroups[cnt2]))
                                 {
                                     lfp.AllowDisplay = false;
                                     break;
@@ -414,7 +423,7 @@ namespace Sysabex.WorkBox.Common
                 {
                     for (cnt2 = 0; cnt2 < userGroups.Count; cnt2++)
                     {
-                        if (allowd.IndexOf(userGroups[cnt2]) > -1)
+                        if (ListsName(allowd, userGroups[cnt2]))
                         {
                             result = true;
                             break;
@@ -425,7 +434,7 @@ namespace Sysabex.WorkBox.Common
                 {
                     for (cnt2 = 0; cnt2 < userGroups.Count; cnt2++)
                     {
-                        if (disallowd.IndexOf(userGroups[cnt2]) > -1)
+                        if (ListsName(disallowd, userGroups[cnt2]))
                         {
                             result = false;
                             break;
@@ -472,7 +481,7 @@ namespace Sysabex.WorkBox.Common
                 {
                     for (cnt2 = 0; cnt2 < userGroups.Count; cnt2++)
                     {
-                        if (allow.IndexOf(userGroups[cnt2]) > -1)
+                        if (ListsName(allow, userGroups[cnt2]))
                         {
                             result = true;
                             break;
@@ -483,7 +492,7 @@ namespace Sysabex.WorkBox.Common
                 {
                     for (cnt2 = 0; cnt2 < userGroups.Count; cnt2++)
                     {
-                        if (disallow.IndexOf(userGroups[cnt2]) > -1)
+                        if (ListsName(disallow, userGroups[cnt2]))
                         {
                             result = false;
                             break;

@@ -59,6 +59,8 @@ namespace System.DirectoryServices.AccountManagement
         {
             get { return new SecurityIdentifier((string)Element.Attribute("Sid")); }
         }
+
+        public PrincipalContext Context { get; internal set; }
     }
 
     public class GroupPrincipal : Principal
@@ -92,7 +94,7 @@ namespace System.DirectoryServices.AccountManagement
         {
             string attribute = identityType == IdentityType.Sid ? "Sid" : "Login";
             XElement account = PrincipalContext.Directory.Elements("Account").FirstOrDefault(a => string.Equals((string)a.Attribute(attribute), identityValue, StringComparison.OrdinalIgnoreCase));
-            return account == null ? null : new UserPrincipal { Element = account };
+            return account == null ? null : new UserPrincipal { Element = account, Context = context };
         }
 
         public PrincipalSearchResult<Principal> GetGroups()

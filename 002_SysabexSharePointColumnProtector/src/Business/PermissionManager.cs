@@ -337,6 +337,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
 						PrincipalContext currentContext = new PrincipalContext(ContextType.Domain);
 
 						tempu = UserPrincipal.FindByIdentity(currentContext, IdentityType.Sid, user.Sid);
+						if (tempu == null) currentContext.Dispose();
 					}
 					catch
 					{
@@ -349,6 +350,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
 							PrincipalContext currentContext = new PrincipalContext(ContextType.Machine);
 
 							tempu = UserPrincipal.FindByIdentity(currentContext, IdentityType.Sid, user.Sid);
+							if (tempu == null) currentContext.Dispose();
 						}
 						catch
 						{
@@ -362,6 +364,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
 							PrincipalContext currentContext = new PrincipalContext(ContextType.ApplicationDirectory);
 
 							tempu = UserPrincipal.FindByIdentity(currentContext, IdentityType.Sid, user.Sid);
+							if (tempu == null) currentContext.Dispose();
 						}
 						catch
 						{
@@ -399,6 +402,7 @@ namespace Sysabex.SharePointColumnProtectorPro.Business
 								}
 							}
 						}
+						tempu.Context.Dispose();
 					}
 				}
 			}

@@ -308,6 +308,14 @@ namespace Sysabex.WorkBox.Common.WBXPathParser
 					if (statement.StartsWith(FunctionName.START_WITH + "(") && statement.EndsWith(")"))
 						ret = true;
 					break;
+				case FunctionType.CEL:
+				case FunctionType.FLOOR:
+				case FunctionType.ROUND:
+				case FunctionType.CONCAT:
+				case FunctionType.SUB_BEFORE:
+				case FunctionType.SUB_AFTER:
+					ret = GetFunctionTypeOnStart(statement) == type && statement.EndsWith(")");
+					break;
 			}
 
 			return ret;
@@ -460,7 +468,7 @@ namespace Sysabex.WorkBox.Common.WBXPathParser
 					break;
 			}
 
-			retValue += val;
+			retValue += System.Security.SecurityElement.Escape(val);
 			retValue += "</Value>";
 
 			return retValue;
@@ -719,6 +727,7 @@ namespace Sysabex.WorkBox.Common.WBXPathParser
 					if (IsStringVariable(val))
 					{
 						val = RemoveStatementEnds(val, 1);
+						val = DecodeText(val);
 					}
 				}
 				else if (funcType != FunctionType.CONTAINS)
@@ -862,9 +871,9 @@ namespace Sysabex.WorkBox.Common.WBXPathParser
 					string[] splitted = statement.Split(new string[] { "," }, StringSplitOptions.None);
 					string preBeg = splitted[posOfExternalComma];
 
-					// IndexOf of a string within itself is 0, so this sets the cut to the length
-					// of the chosen piece.
-					posOfExternalComma = preBeg.IndexOf(preBeg) + preBeg.Length;
+					// The cut falls at the end of the chosen piece, found where its text first
+					// occurs in the statement.
+					posOfExternalComma = statement.IndexOf(preBeg) + preBeg.Length;
 
 					string part01 = statement.Substring(0, posOfExternalComma);
 					string part02 = statement.Substring(posOfExternalComma + 1);
@@ -1203,8 +1212,9 @@ namespace Sysabex.WorkBox.Common.WBXPathParser
 						string[] values = getValuesList(afterbeg);
 
 						// A whole list wrapped in one pair of quotes, as in 'a;b', has its outer
-						// quotes removed and is split again so each value stands alone.
-						if (values.Length > 1 && IsStringVariable(afterbeg))
+						// quotes removed and is split again so each value stands alone. A list
+						// whose values have their own quotes, as in 'a';'b', is kept as it is.
+						if (values.Length > 1 && IsStringVariable(afterbeg) && !IsStringVariable(values[0]))
 						{
 							afterbeg = RemoveStatementEnds(afterbeg, 1);
 							values = getValuesList(afterbeg);
